@@ -1,0 +1,108 @@
+using System;
+
+namespace Garlatix.AmpManager.Views
+{
+    /// <summary>
+    /// The numeric values are not the registry slot order, which follows NotifyEventMap. For
+    /// example, TooManyStations is 4 here but comes after ExcessiveCommunication in the blob.
+    /// </summary>
+    public enum NotifyEventType
+    {
+        DeviceNotFound = 0,
+        NoiseFloorOver,
+        CrcErrorOccured,
+        HighCpuUtilization,
+        TooManyStations,
+        ExcessiveCommunication,
+        DetectDfsMove,
+        DetectOpenAp,
+        FirmwareChanged,
+        SettingChanged,
+        SettingDefaulted,
+        DeviceFirstDetected,
+    }
+
+    public enum NotifyEventLevel
+    {
+        Alart,
+        Warn,
+        Info
+    }
+
+    
+
+
+    /// <summary>
+    /// One row on the notify page. Type, Level and HasThreshold are fixed when the row is created;
+    /// only IsEnabled and Threadhold change.
+    /// </summary>
+    public class NotifyItemViewModel : ViewModel, IConditionListViewItem
+    {
+
+        private bool _enabled;
+        private NotifyEventLevel _level;
+        private NotifyEventType _type;
+        private int _threadhold;
+        private bool _hasThreashold;
+
+        public bool IsEnabled
+        {
+            get { return _enabled; }
+            set
+            {
+                if (_enabled != value)
+                {
+                    _enabled = value;
+                    OnPropertyChanged("IsEnabled");
+                }
+            }
+        }
+        public NotifyEventLevel Level
+        {
+            get { return _level; }
+        }
+        public NotifyEventType Type
+        {
+            get { return _type; }
+        }
+
+        public bool HasThreshold
+        {
+            get { return _hasThreashold; }
+        }
+
+        public int Threadhold
+        {
+            get { return _threadhold; }
+            set
+            {
+                if (_threadhold != value)
+                {
+                    _threadhold = value;
+                    OnPropertyChanged("Threadhold");
+                }
+            }
+        }
+
+        /// <summary>
+        /// Fields are set directly, so building a row raises no PropertyChanged.
+        /// </summary>
+        public NotifyItemViewModel(NotifyEventType type, NotifyEventLevel level)
+        {
+            _enabled = true;
+            _type = type;
+            _level = level;
+            _hasThreashold = false;
+            _threadhold = 0;
+        }
+
+        public NotifyItemViewModel(NotifyEventType type, NotifyEventLevel level, int threshold)
+        {
+            _enabled = true;
+            _type = type;
+            _level = level;
+            _threadhold = threshold;
+            _hasThreashold = true;
+        }
+    }
+}

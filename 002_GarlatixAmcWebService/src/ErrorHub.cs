@@ -1,0 +1,183 @@
+using Microsoft.AspNet.Identity;
+using Microsoft.AspNet.SignalR;
+using Microsoft.AspNet.SignalR.Hubs;
+using Garlatix.AmcWebService.Models;
+using Garlatix.AmcWebService.Models.Sxsmp;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Garlatix.AmcWebService
+{
+    [HubName("Error")]
+    public class ErrorHub : Hub
+    {
+        public void UpdateUserName(string eventId)
+        {
+
+        }
+
+        public void DeviceUpdate(string eventId)
+        {
+            var context = GlobalHost.ConnectionManager.GetHubContext<ControlHub>();
+            context.Clients.All.DeviceUpdate("", eventId);
+        }
+
+        /// <summary>
+        /// エラーイベントの状態更新（イベントの切り替え、復旧含む）
+        /// </summary>
+        /// <param name="eventId"></param>
+        public void UpdateErrorStatus(string eventId)
+        {
+            var service = new EventDataService();
+
+            long id;
+            if (!long.TryParse(eventId, out id)) return;
+
+            var record = service.GetEvent(id);
+
+            var smp = new SmpDataService();
+            var deviceInfo = smp.GetProperties(record.HostId, new List<(int id, int n)> { (1053186, 0) });
+
+            // クライアントにステータスの通知
+            Clients.All.UpdateErrorStatus(eventId, record.Status);
+
+            // デバイス一覧の更新（該当する場合）
+            var ethernet = GarlatixLinq.ToEthernetString(deviceInfo.HostId);
+            var errorList = new EventDataService().GetCurrentErrorEvents(ethernet);
+            var context = GlobalHost.ConnectionManager.GetHubContext<DeviceHub>();
+            if (errorList != null && errorList.Count() > 0)
+            {
+                context.Clients.All.AddErrorMarker(ethernet.Replace(":", ""));
+            }
+            else
+            {
+                context.Clients.All.RemoveErrorMarker(ethernet.Replace(":", ""));
+            }
+        }
+
+        /// <summary>
+        /// エラーイベントの状態更新（イベントの切り替え、復旧含む）
+        /// </summary>
+        /// <param name="eventId"></param>
+        public void UpdateErrorStatus(string eventId, int status, int level)
+        {
+            // クライアントにステータスの通知
+            Clients.All.UpdateErrorStatus(eventId, status, level);
+
+            var service = new EventDataService();
+
+            long id;
+            if (!long.TryParse(eventId, out id)) return;
+
+            var record = service.GetEvent(id);
+
+            var smp = new SmpDataService();
+            var deviceInfo = smp.GetProperties(record.HostId, new List<(int id, int n)> { (1053186, 0) });
+
+            // デバイス一覧の更新
+            var context = GlobalHost.ConnectionManager.GetHubContext<DeviceHub>();
+            context.Clients.All.AddNewError(GarlatixLinq.ToEthernetString(deviceInfo.HostId));
+        }
+
+        /// <summary>
+        /// エラーイベントの消去要求
+        /// </summary>
+        /// <param name="eventId"></param>
+        public void RemoveErrorItem(string eventId, string token)
+        {
+            string userId;
+            string password;
+            Utilities.AnalyzeToken(token, out userId, out password);
+
+            if (string.IsNullOrEmpty(userId) || string.IsNullOrEmpty(password)) return;
+
+            var userManager = new ApplicationUserManager(new UserStore(Models.Users.UserContext.Create()));
+            ApplicationUser user = userManager?.FindById(userId);
+            if (user == null) return;
+            if (string.Compare(user.Password, password) != 0) return;
+
+            // 権限情報の取り出し
+            var roleManager = new ApplicationRoleManager(new UserStore(Models.Users.UserContext.Create()));
+            var role = roleManager.FindById(user.RoleId);
+            // アドミニストレーターであること
+            if (string.Compare(role.Name, "Administrator") != 0) return;
+
+            long id = -1;
+            if (long.TryParse(eventId, out id))
+            {
+                var service = new EventDataService();
+                var evt = service.GetEvent(id);
+                if (evt.EventType == (int)Event.EventDefines.EventType.JAM)
+                {
+                    if (evt.Status != (int)Event.EventDefines.EventStatus.COMPLETED && evt.Status != (int)Event.EventDefines.EventStatus.SYSTEM)
+                    {
+                        // ジャムのイベントは個別に消去する
+                        var smp = new SmpDataService();
+                        var statusService = new DeviceStatusService();
+                        var deviceInfo = smp.GetProperties(evt.HostId, new List<(int id, int n)> { (1053186, 0) });
+                        statusService.RemoveDeviceStatus(deviceInfo.HostId);
+                    }
+                }
+
+                service.CompleteEvent(id);
+
+                // クライアントにステータスの通知
+                Clients.All.RemoveErrorItem(eventId, userId);
+            }
+        }
+        public void ItemSelectionChange(string eventId)
+        {
+            // クライアントにステータスの通知(選択中のクライアントのみ)
+            Clients.Caller.ItemSelectionChanged(eventId);
+        }
+
+        /// <summary>
+        /// エラーアイテムを新規追加する
+        /// </summary>
+        /// <param name="eventId"></param>
+        public void AddErrorItem(string eventId)
+        {
+            var service = new EventDataService();
+
+            long id;
+            if (!long.TryParse(eventId, out id)) return;
+
+            var record = service.GetEvent(id);
+
+            var smp = new SmpDataService();
+            var deviceInfo = smp.GetProperties(record.HostId, new List<(int id, int n)> {
+                (1053185, 0),
+                (1053186, 0),
+                (1053188, 0),
+            });
+
+            var productId = GarlatixLinq.ToEthernetString(deviceInfo.HostId).Replace(":", "");
+
+            Event.EventDefines.EventType eventType = (Event.EventDefines.EventType)Enum.ToObject(typeof(Event.EventDefines.EventType), record.EventType);
+            var eventText = ErrorMenuItemViewModel.GetEventText(eventType);
+            var eventHelp = ErrorMenuItemViewModel.GetHelpText(eventType);
+            var name = deviceInfo.GetProperty(1053186, 0, 4)?.ToString();
+            var location = string.IsNullOrEmpty(deviceInfo.Location) ? Resources.StringResources.UnregisteredLocation : deviceInfo.Location;
+            var ipAddress = deviceInfo.GetProperty(1053186, 0, 1)?.ToString();
+            var date = record.Date.ToString("yyyyMMddHHmmss");
+            var time = ErrorMenuItemViewModel.GetTimeText(record.Date);
+            var link = ErrorMenuItemViewModel.GetLinkList(deviceInfo);
+
+            // クライアントにステータスの通知
+            Clients.All.AddErrorItem(eventId.ToString(), record.Level, record.Status.ToString(), productId, eventText, eventHelp, name, location, ipAddress, time, date, link.ToArray());
+
+            // デバイス一覧の更新
+            var context = GlobalHost.ConnectionManager.GetHubContext<DeviceHub>();
+            context.Clients.All.AddErrorMarker(GarlatixLinq.ToEthernetString(deviceInfo.HostId).Replace(":", ""));
+
+            // エラーメールの通知
+            Garlatix.AmcWebService.Models.MailerService.Instanse.PushMailItem($"Error/Main/{eventId}", name, ipAddress, eventText, location, record.Date);
+        }
+
+        public void Dummy(string test)
+        {
+
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace Garlatix.AmcWebService.Models.Sxsmp
+{
+    /// <summary>
+    /// Network
+    /// </summary>
+    public static partial class Network
+    {
+    }
+}

@@ -1,0 +1,10 @@
+namespace Garlatix.AmcWebService.Models.Sxsmp
+{
+    /// <summary>
+    /// AMC ユーティリティ
+    /// </summary>
+    public static partial class Utility
+    {
+
+    }
+}

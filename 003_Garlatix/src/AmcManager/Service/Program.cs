@@ -1,0 +1,22 @@
+using System.ServiceProcess;
+using Garlatix.AmcManager.Service;
+
+namespace Garlatix.AmcManager.Service
+{
+    internal static class Program
+    {
+        private const string debugPath = @"garlatix\AMC Manager Plus\";
+        private const string debugFile = "service.txt";
+        /// <summary>
+        /// The main entry point for the application.
+        /// </summary>
+        static void Main()
+        {
+            // Hands control to the Service Control Manager and blocks until the service stops.
+            ServiceBase.Run(new ServiceBase[]
+            {
+                new AmcManagerService()
+            });
+        }
+    }
+}
