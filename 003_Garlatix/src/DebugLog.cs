@@ -78,9 +78,13 @@ namespace Garlatix
 
 			if (_writer != null)
 			{
-				_writer.WriteLine(message, args);
-				// Flushed after every line so entries are kept if the process ends abruptly.
-				_writer.Flush();
+				// The service's receive threads log at the same time; one writer at a time keeps lines whole.
+				lock (_writer)
+				{
+					_writer.WriteLine(message, args);
+					// Flushed after every line so entries are kept if the process ends abruptly.
+					_writer.Flush();
+				}
 			}
 			if (_doTrace)
 			{

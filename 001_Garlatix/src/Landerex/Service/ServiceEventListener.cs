@@ -12,6 +12,12 @@ namespace Garlatix.Landerex.Service
 
         private const string MulticastAddress = "239.99.97.180";
 
+        // The group comes from the appSettings key "ListenerAddress" (the constant above when it is
+        // absent); an address that is not multicast, such as 127.0.0.1, is listened on without a group.
+        private static readonly IPAddress ListenerAddress = IPAddress.Parse(System.Configuration.ConfigurationManager.AppSettings["ListenerAddress"] ?? MulticastAddress);
+
+        private static readonly bool IsMulticastGroup = (ListenerAddress.GetAddressBytes()[0] & 0xF0) == 0xE0;
+
         private const int MulticastPort = 60010;
 
         private const int MaxReceiveDataSize = 524;
@@ -58,7 +64,10 @@ namespace Garlatix.Landerex.Service
 
                 // Joined on the loopback interface, so only notices multicast on this machine
                 // arrive.
-                _udpClient.JoinMulticastGroup(IPAddress.Parse(MulticastAddress), IPAddress.Loopback);
+                if (IsMulticastGroup)
+                {
+                    _udpClient.JoinMulticastGroup(ListenerAddress, IPAddress.Loopback);
+                }
             }
             catch (Exception e)
             {
@@ -77,7 +86,10 @@ namespace Garlatix.Landerex.Service
 
                  _cancelTokenSource = null;
 
-                 _udpClient.DropMulticastGroup(IPAddress.Parse(MulticastAddress));
+                 if (IsMulticastGroup)
+                 {
+                     _udpClient.DropMulticastGroup(ListenerAddress);
+                 }
 
                  _udpClient.Close();
 

@@ -109,6 +109,11 @@ namespace Garlatix.AmcManager.Service
                 _errorHub.Dispose();
                 _errorHub = null;
             }
+            if(_deviceHub != null)
+            {
+                _deviceHub.Dispose();
+                _deviceHub = null;
+            }
             // MspServer.Dispose below clears its singleton, so a later OnStart builds a new one
             // through MspServer.Server.
             _statusService?.DropStatusTable();
@@ -470,7 +475,7 @@ namespace Garlatix.AmcManager.Service
         private void InitializeComponent()
         {
             CanShutdown = true;
-            ServiceName = "AmcManagerPlusService";
+            ServiceName = "AmcManagerService";
         }
     }
 }

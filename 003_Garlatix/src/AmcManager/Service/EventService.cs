@@ -30,7 +30,7 @@ namespace Garlatix.AmcManager.Service
                     EventType = (int)eventType,
                     Date = DateTime.UtcNow.ToUniversalTime(),
                     HostId = hostId,
-                    Status = (int)EventStatus.Normal
+                    Status = (int)EventStatus.NoOne
                 };
                 context.EventTable.Add(record);
 
@@ -67,7 +67,7 @@ namespace Garlatix.AmcManager.Service
                     {
                         EventId = eventId,
                         UserId = user,
-                        Status = (int)NotificationStatus.Unread
+                        Status = (int)NotificationStatus.NotRead
                     };
 
                     return record;

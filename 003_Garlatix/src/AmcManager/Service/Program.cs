@@ -12,6 +12,9 @@ namespace Garlatix.AmcManager.Service
         /// </summary>
         static void Main()
         {
+            // For example "C:\garlatix\AMC Manager Plus\service.txt" when SystemDrive is "C:".
+            string systemDrive = System.Environment.GetEnvironmentVariable("SystemDrive");
+            DebugLog.Start(DebugLog.DebugMode.File, string.Format(@"{0}\{1}", systemDrive, debugPath), debugFile);
             // Hands control to the Service Control Manager and blocks until the service stops.
             ServiceBase.Run(new ServiceBase[]
             {

@@ -192,14 +192,14 @@ namespace Garlatix.Landerex.Service
             public ushort ConfigHash { get; private set; }
             public bool IsMonitored { get; private set; }
             public DateTime LastUpdate { get; private set; }
-            public LanderexTagSysInfoIf InfoIf { get; private set; }
-            public LanderexTagSysInfoMac InfoMac { get; private set; }
-            public LanderexTagSysStBasic StatBasic { get; private set; }
+            public SxsmpTagSysInfoIf InfoIf { get; private set; }
+            public SxsmpTagSysInfoMac InfoMac { get; private set; }
+            public SxsmpTagSysStBasic StatBasic { get; private set; }
             public LanderexTagSysStError StatError { get; private set; }
 
             public DeviceInfoLv1(byte[] hostId, uint dwIp, ushort vid, ushort confHash, bool bMonitored,
-                uint lastUpdate, LanderexTagSysInfoIf smpSysIf, LanderexTagSysInfoMac smpSysMac, 
-                LanderexTagSysStBasic smpSysBasic, LanderexTagSysStError smpSysError)
+                uint lastUpdate, SxsmpTagSysInfoIf smpSysIf, SxsmpTagSysInfoMac smpSysMac, 
+                SxsmpTagSysStBasic smpSysBasic, LanderexTagSysStError smpSysError)
             {
                 this.HostId = hostId;
                 this.IpAddress = dwIp;
@@ -228,8 +228,8 @@ namespace Garlatix.Landerex.Service
             public uint Properties { get; private set; }
 
             public DeviceInfoLv2(byte[] hostId, uint dwIp, ushort vid, ushort confHash, bool bMonitored,
-                uint lastUpdate, uint properties, LanderexTagSysInfoIf smpSysIf,
-                LanderexTagSysInfoMac smpSysMac, LanderexTagSysStBasic smpSysBasic, LanderexTagSysStError smpSysError)
+                uint lastUpdate, uint properties, SxsmpTagSysInfoIf smpSysIf,
+                SxsmpTagSysInfoMac smpSysMac, SxsmpTagSysStBasic smpSysBasic, LanderexTagSysStError smpSysError)
                     : base(hostId, dwIp, vid, confHash, bMonitored, lastUpdate, smpSysIf, smpSysMac, smpSysBasic, smpSysError)
             {
                 this.Properties = properties;
@@ -247,8 +247,8 @@ namespace Garlatix.Landerex.Service
         public class DeviceInfoLv3 : DeviceInfoLv2
         {
             public DeviceInfoLv3(byte[] hostId, uint dwIp, ushort vid, ushort confHash, bool bMonitored,
-                uint lastUpdate, uint properties, LanderexTagSysInfoIf smpSysIf,
-                LanderexTagSysInfoMac smpSysMac, LanderexTagSysStBasic smpSysBasic, LanderexTagSysStError smpSysError)
+                uint lastUpdate, uint properties, SxsmpTagSysInfoIf smpSysIf,
+                SxsmpTagSysInfoMac smpSysMac, SxsmpTagSysStBasic smpSysBasic, LanderexTagSysStError smpSysError)
                     : base(hostId, dwIp, vid, confHash, bMonitored, lastUpdate, properties, smpSysIf, smpSysMac, smpSysBasic, smpSysError)
             {
             }
@@ -265,8 +265,8 @@ namespace Garlatix.Landerex.Service
         public class DeviceInfoLv4 : DeviceInfoLv3
         {
             public DeviceInfoLv4(byte[] hostId, uint dwIp, ushort vid, ushort confHash, bool bMonitored,
-                uint lastUpdate, uint properties, LanderexTagSysInfoIf smpSysIf,
-                LanderexTagSysInfoMac smpSysMac, LanderexTagSysStBasic smpSysBasic, LanderexTagSysStError smpSysError)
+                uint lastUpdate, uint properties, SxsmpTagSysInfoIf smpSysIf,
+                SxsmpTagSysInfoMac smpSysMac, SxsmpTagSysStBasic smpSysBasic, LanderexTagSysStError smpSysError)
                     : base(hostId, dwIp, vid, confHash, bMonitored, lastUpdate, properties, smpSysIf, smpSysMac, smpSysBasic, smpSysError)
             {
             }
@@ -286,8 +286,8 @@ namespace Garlatix.Landerex.Service
             public LanderexTagUtilSysInfo UtilityInfo { get; private set; }
 
             public DeviceInfoLv5(byte[] hostId, uint dwIp, ushort vid, ushort confHash, bool bMonitored,
-                uint lastUpdate, uint properties, uint oem, LanderexTagSysInfoIf smpSysIf,
-                LanderexTagSysInfoMac smpSysMac, LanderexTagSysStBasic smpSysBasic, LanderexTagSysStError smpSysError, LanderexTagUtilSysInfo smpUtilInfo)
+                uint lastUpdate, uint properties, uint oem, SxsmpTagSysInfoIf smpSysIf,
+                SxsmpTagSysInfoMac smpSysMac, SxsmpTagSysStBasic smpSysBasic, LanderexTagSysStError smpSysError, LanderexTagUtilSysInfo smpUtilInfo)
                     : base(hostId, dwIp, vid, confHash, bMonitored, lastUpdate, properties, smpSysIf, smpSysMac, smpSysBasic, smpSysError)
             {
                 this.OemProperties = oem;
@@ -304,12 +304,12 @@ namespace Garlatix.Landerex.Service
 
         public class DeviceInfo : DeviceInfoLv5
         {
-            public LanderexTagSysInfoService InfoService { get; private set; }
+            public SxsmpTagSysInfoService InfoService { get; private set; }
 
             public DeviceInfo(byte[] hostId, uint dwIp, ushort vid, ushort confHash, bool bMonitored,
-                uint lastUpdate, uint properties, uint oem, LanderexTagSysInfoIf smpSysIf,
-                LanderexTagSysInfoMac smpSysMac, LanderexTagSysStBasic smpSysBasic, LanderexTagSysStError smpSysError,
-                LanderexTagUtilSysInfo smpUtilInfo, LanderexTagSysInfoService smpSysService)
+                uint lastUpdate, uint properties, uint oem, SxsmpTagSysInfoIf smpSysIf,
+                SxsmpTagSysInfoMac smpSysMac, SxsmpTagSysStBasic smpSysBasic, LanderexTagSysStError smpSysError,
+                LanderexTagUtilSysInfo smpUtilInfo, SxsmpTagSysInfoService smpSysService)
                     : base(hostId, dwIp, vid, confHash, bMonitored, lastUpdate, properties, oem, smpSysIf, smpSysMac, smpSysBasic, smpSysError, smpUtilInfo)
             {
                 this.InfoService = smpSysService;
@@ -681,7 +681,7 @@ namespace Garlatix.Landerex.Service
 
         #region parse information data
 
-        private LanderexTagSysInfoIf AnalyzeSysInfoIf(int level, byte[] buffer, ref int start)
+        private SxsmpTagSysInfoIf AnalyzeSysInfoIf(int level, byte[] buffer, ref int start)
         {
             var offset = start;
 
@@ -713,14 +713,14 @@ namespace Garlatix.Landerex.Service
                 headerSpaceUp = ServiceHelper.ToByte(buffer, ref offset);
             }
 
-            var data = new LanderexTagSysInfoIf(tagId, buffer.Skip(start).Take(offset - start).ToArray(),
+            var data = new SxsmpTagSysInfoIf(tagId, buffer.Skip(start).Take(offset - start).ToArray(),
                 ifNumber, mtu, type, flag, metric, headerSpace, linkStat, linkMethod, dpxMode, linkSpeed, headerSpaceUp);
 
             start = offset;
             return data;
         }
 
-        private LanderexTagSysInfoMac AnalyzeSysInfoMac(int level, byte[] buffer, ref int start)
+        private SxsmpTagSysInfoMac AnalyzeSysInfoMac(int level, byte[] buffer, ref int start)
         {
             // String widths are counted in UTF-16 units. 65 units take 130 bytes, MaximumLength32
             // takes 6 bytes and MaximumLength512 takes 258. Gateway is present from level 2 and
@@ -749,14 +749,14 @@ namespace Garlatix.Landerex.Service
                 dns = ServiceHelper.ToString(buffer, ref offset, MaximumLength512);
             }
 
-            var data = new LanderexTagSysInfoMac(tagId, buffer.Skip(start).Take(offset - start).ToArray(),
+            var data = new SxsmpTagSysInfoMac(tagId, buffer.Skip(start).Take(offset - start).ToArray(),
                 addr, name, mask, device, ipAddr, submask, gateway, dns);
 
             start = offset;
             return data;
         }
 
-        private LanderexTagSysStBasic AnalyzeSysStBasic(int level, byte[] buffer, ref int start)
+        private SxsmpTagSysStBasic AnalyzeSysStBasic(int level, byte[] buffer, ref int start)
         {
             const int Attribute = 64;
 
@@ -789,7 +789,7 @@ namespace Garlatix.Landerex.Service
             offset += Attribute;
             var storage = ServiceHelper.ToUInt32(buffer, ref offset);
 
-            var data = new LanderexTagSysStBasic(tagId, buffer.Skip(start).Take(offset - start).ToArray(), loads, storage);
+            var data = new SxsmpTagSysStBasic(tagId, buffer.Skip(start).Take(offset - start).ToArray(), loads, storage);
 
             start = offset;
             return data;
@@ -815,9 +815,9 @@ namespace Garlatix.Landerex.Service
             return data;
         }
 
-        private LanderexTagSysInfoService AnalyzeSysInfoService(int level, byte[] buffer, ref int start)
+        private SxsmpTagSysInfoService AnalyzeSysInfoService(int level, byte[] buffer, ref int start)
         {
-            LanderexTagSysInfoService data = null;
+            SxsmpTagSysInfoService data = null;
 
             // Below level 6 nothing is read and start is unchanged.
             if (level < 6)
@@ -827,7 +827,7 @@ namespace Garlatix.Landerex.Service
 
             var tagId = ServiceHelper.ToTagsId(buffer, ref offset);
             var flags = ServiceHelper.ToUInt32(buffer, ref offset);
-            data = new LanderexTagSysInfoService(tagId, buffer.Skip(start).Take(offset - start).ToArray(), flags);
+            data = new SxsmpTagSysInfoService(tagId, buffer.Skip(start).Take(offset - start).ToArray(), flags);
 
             start = offset;
             return data;
@@ -1425,12 +1425,12 @@ namespace Garlatix.Landerex.Service
 
         private static class ServiceHelper
         {
-            public static LanderexTagsId ToTagsId(byte[] buffer, ref int start)
+            public static SxsmpTagsId ToTagsId(byte[] buffer, ref int start)
             {
                 // Tag ids have no presence byte and always take 4 bytes.
                 var offset = start;
                 start += 4;
-                return new LanderexTagsId(BitConverter.ToUInt32(buffer, offset));
+                return new SxsmpTagsId(BitConverter.ToUInt32(buffer, offset));
             }
 
             public static bool? ToBool(byte[] buffer, ref int start)
