@@ -108,9 +108,10 @@ namespace Garlatix.AmcWebService
             {
                 var service = new EventDataService();
                 var evt = service.GetEvent(id);
-                if (evt.EventType == (int)Event.EventDefines.EventType.JAM)
+                // EventType has no JAM and EventStatus no SYSTEM, so they are matched by name and no stored event matches.
+                if (Enum.GetName(typeof(Models.Event.EventDefines.EventType), evt.EventType) == "JAM")
                 {
-                    if (evt.Status != (int)Event.EventDefines.EventStatus.COMPLETED && evt.Status != (int)Event.EventDefines.EventStatus.SYSTEM)
+                    if (evt.Status != (int)Models.Event.EventDefines.EventStatus.Complete && Enum.GetName(typeof(Models.Event.EventDefines.EventStatus), evt.Status) != "SYSTEM")
                     {
                         // ジャムのイベントは個別に消去する
                         var smp = new SmpDataService();
@@ -154,7 +155,7 @@ namespace Garlatix.AmcWebService
 
             var productId = GarlatixLinq.ToEthernetString(deviceInfo.HostId).Replace(":", "");
 
-            Event.EventDefines.EventType eventType = (Event.EventDefines.EventType)Enum.ToObject(typeof(Event.EventDefines.EventType), record.EventType);
+            Models.Event.EventDefines.EventType eventType = (Models.Event.EventDefines.EventType)Enum.ToObject(typeof(Models.Event.EventDefines.EventType), record.EventType);
             var eventText = ErrorMenuItemViewModel.GetEventText(eventType);
             var eventHelp = ErrorMenuItemViewModel.GetHelpText(eventType);
             var name = deviceInfo.GetProperty(1053186, 0, 4)?.ToString();

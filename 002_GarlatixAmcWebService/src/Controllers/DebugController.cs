@@ -325,5 +325,28 @@ namespace Garlatix.AmcWebService.Controllers
 
 			return viewModel;
 		}
+
+		/// <summary>System.Info.MachineInfo: product name and host name</summary>
+		private static class CommonProperty
+		{
+			public const int ObjectId = Models.Sxsmp.System.Info.MachineInfo.TagsId;
+			public const int Instance = 0;
+			public const int PName = (int)Models.Sxsmp.System.Info.MachineInfo.BitIndex.ProductName;
+			public const int HostName = (int)Models.Sxsmp.System.Info.MachineInfo.BitIndex.HostName;
+		}
+
+		/// <summary>System.Info.InterfaceInfo</summary>
+		private static class DefaultInfo
+		{
+			public const int ObjectId = Models.Sxsmp.System.Info.InterfaceInfo.TagsId;
+			public const int Instance = 0;
+		}
+
+		/// <summary>System.Info.InterfaceIndexInfo</summary>
+		private static class WirelessProperty
+		{
+			public const int ObjectId = Models.Sxsmp.System.Info.InterfaceIndexInfo.TagsId;
+			public const int Instance = 0;
+		}
 	}
 }

@@ -2,7 +2,7 @@ using Microsoft.AspNet.Identity;
 using Microsoft.AspNet.Identity.Owin;
 using Garlatix.AmcWebService.Models;
 using Garlatix.AmcWebService.Models.Event;
-using Garlatix.AmcWebService.Models.Event.EventDefines;
+using static Garlatix.AmcWebService.Models.Event.EventDefines;
 using Garlatix.AmcWebService.Models.Sxsmp;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,8 +1,8 @@
 using Resources;
 using Garlatix.AmcWebService.Models;
 using Garlatix.AmcWebService.Models.Sxsmp;
-using Garlatix.AmcWebService.Models.Sxsmp.System.Info;
-using Garlatix.AmcWebService.Models.Sxsmp.Utility.System.BasicInfo;
+using static Garlatix.AmcWebService.Models.Sxsmp.System.Info;
+using static Garlatix.AmcWebService.Models.Sxsmp.Utility.System.BasicInfo;
 using System.Collections.Generic;
 using System.Linq;
 using System.Web.Mvc;

@@ -1,6 +1,6 @@
 using System;
 using System.ComponentModel.DataAnnotations;
-using Garlatix.AmcWebService.Models.Event.EventDefines;
+using static Garlatix.AmcWebService.Models.Event.EventDefines;
 using Garlatix.AmcWebService.Models.Sxsmp;
 
 namespace Garlatix.AmcWebService.Models

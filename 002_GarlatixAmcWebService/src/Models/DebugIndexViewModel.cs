@@ -1,4 +1,4 @@
-using Garlatix.AmcWebService.Models.Event.EventDefines;
+using static Garlatix.AmcWebService.Models.Event.EventDefines;
 using System.Collections.Generic;
 
 namespace Garlatix.AmcWebService.Models

@@ -15,9 +15,9 @@ namespace Garlatix.AmcWebService.Models
         /// 発見済みフラグ 機器の状態を設定するべきコマンドを取得する
         /// </summary>
         /// <returns></returns>
-        public List<(byte[] hostId, bool flag)> GetDeviceDetectStatusList()
+        public List<(byte[] HostId, bool HasFlag)> GetDeviceDetectStatusList()
         {
-            List<(byte[] hostId, bool flag)> ret = null;
+            List<(byte[] HostId, bool HasFlag)> ret = null;
             using (var context = DeviceManageContext.Create())
             {
                 var records = context.DeviceStatusTable.AsNoTracking().ToList();
@@ -40,7 +40,7 @@ namespace Garlatix.AmcWebService.Models
                 {
                     HostId = hostId,
                     DoneControl = false,
-                    ControlType = (int)Sxsmp.DeviceInop.InopCtrlType.SetControl,
+                    ControlType = (int)DeviceControlType.Update,
                     ControlData = null,
                     EventId = eventId,
                 };

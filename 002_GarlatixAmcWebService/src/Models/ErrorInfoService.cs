@@ -1,7 +1,6 @@
 namespace Garlatix.AmcWebService.Models
 {
     using Event;
-    using Sxsmp.NetInfo;
 
     public class ErrorInfoService
     {

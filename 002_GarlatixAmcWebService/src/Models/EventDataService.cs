@@ -115,7 +115,7 @@ namespace Garlatix.AmcWebService.Models
         {
             using (var context = EventContext.Craete())
             {
-                var records = context.NotificationTable.Where(ntf => ntf.UserId == userId && ntf.Status == (int)EventDefines.NotificationStatus.Created);
+                var records = context.NotificationTable.Where(ntf => ntf.UserId == userId && ntf.Status == (int)EventDefines.NotificationStatus.NotRead);
                 // Count() and ToList() each query the table. The method returns null, not an empty
                 // list, when there is nothing new.
                 if (records.Count() > 0)
@@ -192,7 +192,7 @@ namespace Garlatix.AmcWebService.Models
                     {
                         EventId = eventId,
                         UserId = user,
-                        Status = (int)EventDefines.NotificationStatus.Created,
+                        Status = (int)EventDefines.NotificationStatus.NotRead,
                     });
 
                 context.NotificationTable.AddRange(records);

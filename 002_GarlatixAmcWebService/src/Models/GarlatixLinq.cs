@@ -66,6 +66,11 @@ namespace Garlatix.AmcWebService.Models
             return (TEnum)Enum.ToObject(typeof(TEnum), value);
         }
 
+        static public TEnum ToEnum<TEnum>(this byte value) where TEnum : struct
+        {
+            return ((int)value).ToEnum<TEnum>();
+        }
+
         public static string ToString(this byte[] array, string format, string separator)
         {
             return string.Join(separator, array.Select(b => b.ToString(format)));

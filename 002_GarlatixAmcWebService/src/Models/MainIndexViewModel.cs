@@ -40,7 +40,7 @@ namespace Garlatix.AmcWebService.Models
         {
             this.EthernetAddress = device.EthernetAddress.ToEthernetString();
             // Uppercase hexadecimal, padded to at least two digits.
-            this.HostId = device.HostId.ToString("X2");
+            this.HostId = device.HostId.ToString("X2", "");
             var hostName = device.GetProperty(1053186, 0, 4)?.ToString(); // 1053186: Garlatix_StringList_Groupd_1, 0: 0, 4: HostName
             var deviceName = device.GetProperty(1053186, 0, 1)?.ToString(); // 1053186: Garlatix_StringList_Groupd_1, 0: 0, 1: DeviceName
             // Interpolating a null gives empty text, so missing properties show as e.g. "ap1 ()"

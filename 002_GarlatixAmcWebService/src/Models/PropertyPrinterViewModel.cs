@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using static Garlatix.AmcWebService.Resources.StringResources;
+using static Resources.StringResources;
 
 namespace Garlatix.AmcWebService.Models
 {
@@ -15,26 +15,26 @@ namespace Garlatix.AmcWebService.Models
       StatusList.Add( new StatusItemViewModel( Property_General ) );
 
       // Sub-index 0 holds the on/off flag. A missing or non-bool value adds no row.
-      var status = device.GetProperty((int)Sxsmp.IF.LPR_Printer.BasicInfo.BasicInfoTags.Enable, ifIndex, 0 )?.GetValue();
+      var status = device.GetProperty((int)Sxsmp.IF.PrinterPort.BasicInfo.TagsId, ifIndex, 0 )?.GetValue();
       if( status != null && status is bool )
       {
         StatusList.Add( new StatusItemViewModel( Property_Func, ( bool )status ? Property_Enable : Property_Disable ) );
       }
 
-      var name = device.GetProperty((int)Sxsmp.IF.LPR_Printer.BasicInfo.BasicInfoTags.Enable, ifIndex, (int)Sxsmp.IF.LPR_Printer.BasicInfo.SubTags.PrinterName )?.ToString();
+      var name = device.GetProperty((int)Sxsmp.IF.PrinterPort.BasicInfo.TagsId, ifIndex, (int)Sxsmp.IF.PrinterPort.BasicInfo.BitIndex.PrinterName )?.ToString();
       if( name != null )
       {
         StatusList.Add( new StatusItemViewModel( Property_PrinterName, name ) );
       }
 
       // Shown as text, so the port number appears exactly as the device reports it.
-      var portNumber = device.GetProperty((int)Sxsmp.IF.LPR_Printer.BasicInfo.BasicInfoTags.Enable, ifIndex, (int)Sxsmp.IF.LPR_Printer.BasicInfo.SubTags.PortNum )?.ToString();
+      var portNumber = device.GetProperty((int)Sxsmp.IF.PrinterPort.BasicInfo.TagsId, ifIndex, (int)Sxsmp.IF.PrinterPort.BasicInfo.BitIndex.RawPortNumber )?.ToString();
       if( portNumber != null )
       {
         StatusList.Add( new StatusItemViewModel( Property_PortNum, portNumber ) );
       }
 
-      var queueName = device.GetProperty((int)Sxsmp.IF.LPR_Printer.BasicInfo.BasicInfoTags.Enable, ifIndex, (int)Sxsmp.IF.LPR_Printer.BasicInfo.SubTags.QueueName )?.ToString();
+      var queueName = device.GetProperty((int)Sxsmp.IF.PrinterPort.BasicInfo.TagsId, ifIndex, (int)Sxsmp.IF.PrinterPort.BasicInfo.BitIndex.QueueName )?.ToString();
       if( queueName != null )
       {
         StatusList.Add( new StatusItemViewModel( Property_QueueName, queueName ) );
@@ -48,7 +48,7 @@ namespace Garlatix.AmcWebService.Models
     {
       return new List<(int, int)>()
       {
-        ((int)Sxsmp.IF.LPR_Printer.BasicInfo.BasicInfoTags.Enable, ifIndex),
+        ((int)Sxsmp.IF.PrinterPort.BasicInfo.TagsId, ifIndex),
       };
     }
   }

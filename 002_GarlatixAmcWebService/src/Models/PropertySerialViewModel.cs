@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using static Garlatix.AmcWebService.Resources.StringResources;
+using static Resources.StringResources;
 
 namespace Garlatix.AmcWebService.Models
 {
@@ -17,13 +17,13 @@ namespace Garlatix.AmcWebService.Models
       StatusList = new List<StatusItemViewModel>();
       StatusList.Add( new StatusItemViewModel( Property_General ) );
 
-      var status = device.GetProperty((int)Sxsmp.IF.VSP.Dedicated.DedicatedTags.Enable, ifIndex,(int)Sxsmp.IF.VSP.Dedicated.SubTags.Enable )?.GetValue();
+      var status = device.GetProperty((int)Sxsmp.IF.Serial.BasicInfo.TagsId, ifIndex,(int)Sxsmp.IF.Serial.BasicInfo.BitIndex.IfEnable )?.GetValue();
       if( status != null && status is bool )
       {
         StatusList.Add( new StatusItemViewModel( Property_Func, ( bool )status ? Property_Enable : Property_Disable ) );
       }
 
-      var name = device.GetProperty((int)Sxsmp.IF.VSP.Dedicated.DedicatedTags.Enable, ifIndex, (int)Sxsmp.IF.VSP.Dedicated.SubTags.PortNum )?.ToString();
+      var name = device.GetProperty((int)Sxsmp.IF.Serial.BasicInfo.TagsId, ifIndex, (int)Sxsmp.IF.Serial.BasicInfo.BitIndex.MasterPort )?.ToString();
       if( name != null )
       {
         StatusList.Add( new StatusItemViewModel( Property_MasterPort, name ) );
@@ -48,26 +48,26 @@ namespace Garlatix.AmcWebService.Models
         // Sections are numbered from 1 by position in the list, not by ifIndex.
         StatusList.Add( new StatusItemViewModel( $"{Property_SerialPort} {i + 1}" ) );
 
-        var status = device.GetProperty((int)Sxsmp.IF.VSP.Child.ChildTags.Enable, ifIndex, (int)Sxsmp.IF.VSP.Child.SubTags.Enable)?.GetValue();
+        var status = device.GetProperty((int)Sxsmp.IF.VSP.BasicInfo.TagsId, ifIndex, (int)Sxsmp.IF.VSP.BasicInfo.BitIndex.IfEnable)?.GetValue();
         if( status != null && status is bool )
         {
           StatusList.Add( new StatusItemViewModel( Property_Func, ( bool )status ? Property_Enable : Property_Disable ) );
         }
 
-        var name = device.GetProperty((int)Sxsmp.IF.VSP.Child.ChildTags.Enable, ifIndex, (int)Sxsmp.IF.VSP.Child.SubTags.PortName )?.ToString();
+        var name = device.GetProperty((int)Sxsmp.IF.VSP.BasicInfo.TagsId, ifIndex, (int)Sxsmp.IF.VSP.BasicInfo.BitIndex.PortName )?.ToString();
         if( name != null )
         {
           StatusList.Add( new StatusItemViewModel( Property_SerialPortName, name ) );
         }
 
         // The baud rate is shown in the device's own text form, with no mapping.
-        var baudRate= device.GetProperty((int)Sxsmp.IF.VSP.Child.ChildTags.Enable, ifIndex, (int)Sxsmp.IF.VSP.Child.SubTags.Baudrate )?.ToString();
+        var baudRate= device.GetProperty((int)Sxsmp.IF.VSP.BasicInfo.TagsId, ifIndex, (int)Sxsmp.IF.VSP.BasicInfo.BitIndex.BaudRate )?.ToString();
         if( baudRate != null )
         {
           StatusList.Add( new StatusItemViewModel( Property_BaudRate, baudRate ) );
         }
 
-        var char_bit = device.GetProperty((int)Sxsmp.IF.VSP.Child.ChildTags.Enable, ifIndex, (int)Sxsmp.IF.VSP.Child.SubTags.BitLength)?.GetValue();
+        var char_bit = device.GetProperty((int)Sxsmp.IF.VSP.BasicInfo.TagsId, ifIndex, (int)Sxsmp.IF.VSP.BasicInfo.BitIndex.Charabit)?.GetValue();
         if(char_bit != null && char_bit is byte)
         {
           var frequency = ( ( byte )char_bit ).ToEnum<Sxsmp.IF.VSP.BasicInfo.Charabit>();
@@ -97,7 +97,7 @@ namespace Garlatix.AmcWebService.Models
         }
 
 
-        var parity = device.GetProperty((int)Sxsmp.IF.VSP.Child.ChildTags.Enable, ifIndex, (int)Sxsmp.IF.VSP.Child.SubTags.Parity)?.GetValue();
+        var parity = device.GetProperty((int)Sxsmp.IF.VSP.BasicInfo.TagsId, ifIndex, (int)Sxsmp.IF.VSP.BasicInfo.BitIndex.Parity)?.GetValue();
         if(parity != null && parity is byte)
         {
           var frequency = ( ( byte )parity ).ToEnum<Sxsmp.IF.VSP.BasicInfo.ParityType>();
@@ -127,7 +127,7 @@ namespace Garlatix.AmcWebService.Models
           }
         }
 
-        var stopBit = device.GetProperty((int)Sxsmp.IF.VSP.Child.ChildTags.Enable, ifIndex, (int)Sxsmp.IF.VSP.Child.SubTags.StopBit)?.GetValue();
+        var stopBit = device.GetProperty((int)Sxsmp.IF.VSP.BasicInfo.TagsId, ifIndex, (int)Sxsmp.IF.VSP.BasicInfo.BitIndex.Stopbit)?.GetValue();
         if(stopBit != null && stopBit is byte)
         {
           var frequency = ( ( byte )stopBit ).ToEnum<Sxsmp.IF.VSP.BasicInfo.Stopbit>();
@@ -151,7 +151,7 @@ namespace Garlatix.AmcWebService.Models
           }
         }
 
-        var flowControl = device.GetProperty((int)Sxsmp.IF.VSP.Child.ChildTags.Enable, ifIndex, (int)Sxsmp.IF.VSP.Child.SubTags.Flow_Control)?.GetValue();
+        var flowControl = device.GetProperty((int)Sxsmp.IF.VSP.BasicInfo.TagsId, ifIndex, (int)Sxsmp.IF.VSP.BasicInfo.BitIndex.FlowControl)?.GetValue();
         if(flowControl != null && flowControl is byte)
         {
           var frequency = ( ( byte )flowControl ).ToEnum<Sxsmp.IF.VSP.BasicInfo.FlowControl>();
@@ -186,7 +186,7 @@ namespace Garlatix.AmcWebService.Models
         // Every member is reached only if the members are numbered 0 to count-1.
         for( int bitIndex = 0; bitIndex < bitNum; bitIndex++ )
         {
-          var block = device.GetProperty((int)Sxsmp.IF.VSP.Child.ChildTags.Status_Info, ifIndex, bitIndex);
+          var block = device.GetProperty((int)Sxsmp.IF.VSP.BasicStatus.TagsId, ifIndex, bitIndex);
           if( block != null )
           {
             string? tag = null;
@@ -271,22 +271,19 @@ namespace Garlatix.AmcWebService.Models
     {
       return new List<(int, int)>()
       {
-        ((int)Sxsmp.IF.VSP.Dedicated.DedicatedTags.Enable, ifIndex),
+        ((int)Sxsmp.IF.Serial.BasicInfo.TagsId, ifIndex),
       };
     }
 
     /// <summary>
-    /// Tags for one child port. Besides the settings and status bits, it also lists the remote map
-    /// and remote connect tags.
+    /// Tags for one child port: its settings and status bits.
     /// </summary>
     public static List<(int, int)> GetDisplayChildTagsList( int ifIndex )
     {
       return new List<(int, int)>()
       {
-        ((int)Sxsmp.IF.VSP.Child.ChildTags.Enable, ifIndex),
-        ((int)Sxsmp.IF.VSP.Child.ChildTags.Status_Info, ifIndex),
-        ((int)Sxsmp.IF.VSP.Child.RemoteMapTags.RemotePortSession, ifIndex ),
-        ((int)Sxsmp.IF.VSP.Child.RemoteConnectTags.RemoteConnectStatus, ifIndex)
+        ((int)Sxsmp.IF.VSP.BasicInfo.TagsId, ifIndex),
+        ((int)Sxsmp.IF.VSP.BasicStatus.TagsId, ifIndex),
       };
     }
   }

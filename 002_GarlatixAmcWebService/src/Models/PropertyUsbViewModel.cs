@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using static Garlatix.AmcWebService.Resources.StringResources;
+using static Resources.StringResources;
 
 namespace Garlatix.AmcWebService.Models
 {
@@ -14,7 +14,7 @@ namespace Garlatix.AmcWebService.Models
       StatusList = new List<StatusItemViewModel>();
       StatusList.Add( new StatusItemViewModel( Property_General ) );
 
-      var status = device.GetProperty( (int)Sxsmp.IF.USB.BasicInfo.BasicInfoTags.Enable, ifIndex, 0 )?.GetValue();
+      var status = device.GetProperty( (int)Sxsmp.IF.USB.BasicInfo.TagsId, ifIndex, 0 )?.GetValue();
       if( status != null && status is bool )
       {
         StatusList.Add( new StatusItemViewModel( Property_Func, ( bool )status ? Property_Enable : Property_Disable ) );
@@ -22,7 +22,7 @@ namespace Garlatix.AmcWebService.Models
 
       // Stays 0 when DeviceStatus is absent or not a byte, so no device sections are added.
       var typeNum = 0;
-      var type = device.GetProperty( (int)Sxsmp.IF.USB.BasicStatus.BasicStatusTags.DeviceStatus, ifIndex, 0)?.GetValue();
+      var type = device.GetProperty( (int)Sxsmp.IF.USB.BasicStatus.TagsId, ifIndex, 0)?.GetValue();
       if( type != null && type is byte )
       {
         typeNum = ( byte )type;
@@ -30,11 +30,11 @@ namespace Garlatix.AmcWebService.Models
 
       // Each array is one column of the device table. Entry i of every array describes the same
       // device.
-      var names = device.GetProperty( (int)Sxsmp.IF.USB.BasicStatus.BasicStatusTags.DeviceStatus, ifIndex, (int)Sxsmp.IF.USB.BasicStatus.SubTags.DeviceTableName )?.ToArray();
-      var vendors = device.GetProperty( (int)Sxsmp.IF.USB.BasicStatus.BasicStatusTags.DeviceStatus, ifIndex, (int)Sxsmp.IF.USB.BasicStatus.SubTags.DeviceTableVendor )?.ToArray();
-      var speeds = device.GetProperty( (int)Sxsmp.IF.USB.BasicStatus.BasicStatusTags.DeviceStatus, ifIndex, (int)Sxsmp.IF.USB.BasicStatus.SubTags.DeviceTableSpeed )?.ToArray();
-      var connectedPCs = device.GetProperty( (int)Sxsmp.IF.USB.BasicStatus.BasicStatusTags.DeviceStatus, ifIndex, (int)Sxsmp.IF.USB.BasicStatus.SubTags.DeviceTableHostName )?.ToArray();
-      var times = device.GetProperty( (int)Sxsmp.IF.USB.BasicStatus.BasicStatusTags.DeviceStatus, ifIndex, (int)Sxsmp.IF.USB.BasicStatus.SubTags.DeviceTableConnectTime )?.ToArray();
+      var names = device.GetProperty( (int)Sxsmp.IF.USB.BasicStatus.TagsId, ifIndex, (int)Sxsmp.IF.USB.BasicStatus.BitIndex.DeviceNameList )?.ToArray();
+      var vendors = device.GetProperty( (int)Sxsmp.IF.USB.BasicStatus.TagsId, ifIndex, (int)Sxsmp.IF.USB.BasicStatus.BitIndex.ManufactureNameList )?.ToArray();
+      var speeds = device.GetProperty( (int)Sxsmp.IF.USB.BasicStatus.TagsId, ifIndex, (int)Sxsmp.IF.USB.BasicStatus.BitIndex.USBSpeedList )?.ToArray();
+      var connectedPCs = device.GetProperty( (int)Sxsmp.IF.USB.BasicStatus.TagsId, ifIndex, (int)Sxsmp.IF.USB.BasicStatus.BitIndex.ConnectedPCList )?.ToArray();
+      var times = device.GetProperty( (int)Sxsmp.IF.USB.BasicStatus.TagsId, ifIndex, (int)Sxsmp.IF.USB.BasicStatus.BitIndex.DurationList )?.ToArray();
 
       // typeNum is the device count reported at sub-index 0 of DeviceStatus.
       for( int i = 0; i < typeNum; i++ )
@@ -107,8 +107,8 @@ namespace Garlatix.AmcWebService.Models
     {
       return new List<(int, int)>()
       {
-        ((int)Sxsmp.IF.USB.BasicInfo.BasicInfoTags.Enable, ifIndex),
-        ((int)Sxsmp.IF.USB.BasicStatus.BasicStatusTags.DeviceStatus, ifIndex)
+        ((int)Sxsmp.IF.USB.BasicInfo.TagsId, ifIndex),
+        ((int)Sxsmp.IF.USB.BasicStatus.TagsId, ifIndex)
       };
     }
   }

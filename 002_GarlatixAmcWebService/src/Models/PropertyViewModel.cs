@@ -4,7 +4,7 @@ using System.Linq;
 using System.Web;
 
 using Garlatix.AmcWebService.Models.Sxsmp;
-using Garlatix.AmcWebService.Resources;
+using Resources;
 using HalInfo = Garlatix.AmcWebService.Models.Sxsmp.IF.HAL.BasicInfo;
 using VapInfo = Garlatix.AmcWebService.Models.Sxsmp.IF.VAP.BasicInfo;
 using WiredInfo = Garlatix.AmcWebService.Models.Sxsmp.IF.Wired.BasicInfo;
@@ -446,7 +446,7 @@ namespace Garlatix.AmcWebService.Models
                 if( linkSpeed != null )
                 {
                     // Convert.ToUInt32 accepts any numeric boxed type here.
-                    StatusList.Add( new StatusItemViewModel( StringResources.Property_LinkSpeed , Convert.ToUInt32( linkSpeed ).FormatSize_bps() ) );
+                    StatusList.Add( new StatusItemViewModel( StringResources.Property_LinkSpeed , Utilities.FormatSize_bps( Convert.ToUInt32( linkSpeed ) ) ) );
                 }
                 var wds = device.GetProperty( 0x203201, child_ifIndex, 0x4 )?.GetValue();
                 if( wds != null && wds is bool )

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using static Garlatix.AmcWebService.Resources.StringResources;
+using static Resources.StringResources;
 
 namespace Garlatix.AmcWebService.Models
 {
@@ -15,19 +15,19 @@ namespace Garlatix.AmcWebService.Models
       StatusList.Add( new StatusItemViewModel( Property_General ) );
 
       // Sub-index 0 holds the on/off flag. A missing or non-bool value adds no row.
-      var status = device.GetProperty(( int )Sxsmp.IF.VLAN.BasicInfo.BasicInfoTags.Enable, ifIndex, 0)?.GetValue();
+      var status = device.GetProperty(( int )Sxsmp.IF.VLAN.BasicInfo.TagsId, ifIndex, 0)?.GetValue();
       if( status != null && status is bool )
       {
         StatusList.Add( new StatusItemViewModel( Property_Func, ( bool )status ? Property_Enable : Property_Disable ) );   
       }
 
-      var name = device.GetProperty((int)Sxsmp.IF.VLAN.BasicInfo.BasicInfoTags.Enable, ifIndex, 1)?.ToString();
+      var name = device.GetProperty((int)Sxsmp.IF.VLAN.BasicInfo.TagsId, ifIndex, 1)?.ToString();
       if( name != null )
       {
         StatusList.Add( new StatusItemViewModel( Property_VlanID, name ) );
       }
 
-      var statusNum = device.GetProperty((int)Sxsmp.IF.VLAN.BasicInfo.BasicInfoTags.Enable, ifIndex, 1)?.GetValue();
+      var statusNum = device.GetProperty((int)Sxsmp.IF.VLAN.BasicInfo.TagsId, ifIndex, 1)?.GetValue();
       if( statusNum != null && statusNum is byte )
       {
         var frequency = ( ( byte )statusNum ).ToEnum<Sxsmp.IF.VLAN.BasicInfo.VLANType>();
@@ -57,7 +57,7 @@ namespace Garlatix.AmcWebService.Models
     {
       return new List<(int, int)>()
       {
-        ((int)Sxsmp.IF.VLAN.BasicInfo.BasicInfoTags.Enable, ifIndex),
+        ((int)Sxsmp.IF.VLAN.BasicInfo.TagsId, ifIndex),
       };
     }
   }

@@ -302,7 +302,7 @@ namespace Garlatix.AmcWebService.Models
             var configs = _db.UserConfigTable?.Where(config => config.UseMail == true);
             if (configs == null || configs.Count() == 0)
             {
-                return null;
+                return Task.FromResult<IQueryable<ApplicationUser>>(null);
             }
 
             var query = _db.UserInfoTable.Join(_db.UserConfigTable.Where(config => config.UseMail == true), user => user.Id, config => config.Id, (user, config) => new ApplicationUser()
@@ -321,7 +321,7 @@ namespace Garlatix.AmcWebService.Models
             var userToken = _db.UserTokenTable.SingleOrDefault(user => user.Token == token);
             if (userToken == null)
             {
-                return null;
+                return Task.FromResult<ApplicationUser>(null);
             }
 
             var userId = userToken.Id;

@@ -119,8 +119,8 @@ namespace Garlatix.AmcWebService.Models.Sxsmp
                 break;
             case byte[] val:
                 // Only a six-byte array flagged as Ethernet is typed Ethernet. Any other length
-                // becomes HexString even when isEthernet is true.
-                this._type = (isEthernet && val?.Length == 6) ? TagsStatusType.Ethernet : TagsStatusType.HexString;
+                // becomes Bytes even when isEthernet is true.
+                this._type = (isEthernet && val?.Length == 6) ? TagsStatusType.Ethernet : TagsStatusType.Bytes;
                 break;
             default:
                 this._type = TagsStatusType.Unknown;

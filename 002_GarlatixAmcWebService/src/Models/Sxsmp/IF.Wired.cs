@@ -61,6 +61,11 @@ namespace Garlatix.AmcWebService.Models.Sxsmp
             {
                 /// <summary>SXSMP Tags ID</summary>
                 public const int TagsId = 2102274;
+
+                /// <summary>SXSMP Tags Index (the decoder reads no field)</summary>
+                public enum BitIndex
+                {
+                }
             }
 
             /// <summary>

@@ -181,7 +181,7 @@ namespace Garlatix.AmcWebService.Models.Sxsmp
 
       switch (bitIndex)
       {
-        case IF.DIPSwitch.BasicStatus.BitIndex.SwitchSet:
+        case IF.DIPSwitch.BasicStatus.BitIndex.SwitchStatus:
           // The first byte holds the number of switches. It is peeked, not consumed, so it stays
           // at the front of the stored array.
           int bitNum = data[offset];
@@ -293,15 +293,15 @@ namespace Garlatix.AmcWebService.Models.Sxsmp
 
         switch (bitIndex)
         {
-            case IF.HAL.BasicStatus.BitIndex.RSSI:
-            case IF.HAL.BasicStatus.BitIndex.TxPower:
-            case IF.HAL.BasicStatus.BitIndex.CurrentTxPower:
+            case IF.HAL.BasicStatus.BitIndex.BeaconRssi:
+            case IF.HAL.BasicStatus.BitIndex.DataRssi:
+            case IF.HAL.BasicStatus.BitIndex.NoiseFloor:
                 // The byte is reinterpreted as signed: 0xC4 reads as -60.
                 sbyte val_sbyte = (sbyte)data[offset++];
                 result = new TagsStatus<sbyte>(val_sbyte);
                 break;
-            case IF.HAL.BasicStatus.BitIndex.TxRate:
-            case IF.HAL.BasicStatus.BitIndex.RxeRate:
+            case IF.HAL.BasicStatus.BitIndex.DfsRadarCount:
+            case IF.HAL.BasicStatus.BitIndex.DfsRadarDetect:
                 UInt16 val_ushort = data.ToValue<UInt16>(offset);
                 offset += sizeof(UInt16);
                 result = new TagsStatus<UInt16>(val_ushort);
@@ -409,11 +409,11 @@ namespace Garlatix.AmcWebService.Models.Sxsmp
 
         switch (bitIndex)
         {
-            case IF.VSP.BasicStatus.BitIndex.RxDataCount:
-            case IF.VSP.BasicStatus.BitIndex.RxFramingErrorCount:
-            case IF.VSP.BasicStatus.BitIndex.RxParityErrorCount:
-            case IF.VSP.BasicStatus.BitIndex.RxBreakCount:
-            case IF.VSP.BasicStatus.BitIndex.RxOverrunCount:
+            case IF.VSP.BasicStatus.BitIndex.NetworkTxFlowControl:
+            case IF.VSP.BasicStatus.BitIndex.NetworkRxFlowControl:
+            case IF.VSP.BasicStatus.BitIndex.SerialTxFlowControl:
+            case IF.VSP.BasicStatus.BitIndex.SerialRxFlowControl:
+            case IF.VSP.BasicStatus.BitIndex.COMPortStatus:
                 result = CreateProperty<byte>(data, ref offset);
                 break;
         }
@@ -549,14 +549,14 @@ namespace Garlatix.AmcWebService.Models.Sxsmp
 
       switch (bitIndex)
       {
-        case IF.VAP.ErrorStatus.BitIndex.ResetCount:
+        case IF.VAP.ErrorStatus.BitIndex.LinkDownCount:
           UInt16 bin16 = data.ToValue<UInt16>(offset);
           offset += sizeof(UInt16); // next property position
           result = new TagsStatus<UInt16>(bin16);
           break;
-        case IF.VAP.ErrorStatus.BitIndex.TxPacketFailCount:
-        case IF.VAP.ErrorStatus.BitIndex.TxMulticastFailCount:
-        case IF.VAP.ErrorStatus.BitIndex.DeauthTxCount:
+        case IF.VAP.ErrorStatus.BitIndex.AuthFailCount:
+        case IF.VAP.ErrorStatus.BitIndex.AssociationFailCount:
+        case IF.VAP.ErrorStatus.BitIndex.ConnectFailCount:
           UInt32 binErr32 = data.ToValue<UInt32>(offset);
           offset += sizeof(UInt32); // next property position
           result = new TagsStatus<UInt32>(binErr32);
@@ -679,7 +679,7 @@ namespace Garlatix.AmcWebService.Models.Sxsmp
 
       switch (bitIndex)
       {
-        case IF.Wired.ErrorStatus.BitIndex.ResetCount:
+        case IF.Wired.ErrorStatus.BitIndex.LinkDownCount:
           UInt16 val_ushort = data.ToValue<UInt16>(offset);
           offset += sizeof(UInt16);
           result = new TagsStatus<UInt16>(val_ushort);
@@ -713,10 +713,10 @@ namespace Garlatix.AmcWebService.Models.Sxsmp
 
       switch (bitIndex)
       {
-        case Network.Trafic.BasicStatus.BitIndex.SendBytes:
-        case Network.Trafic.BasicStatus.BitIndex.ReceiveBytes:
-        case Network.Trafic.BasicStatus.BitIndex.SendPackets:
-        case Network.Trafic.BasicStatus.BitIndex.ReceivePackets:
+        case Network.Trafic.BasicStatus.BitIndex.RxPacketCount:
+        case Network.Trafic.BasicStatus.BitIndex.RxByteCount:
+        case Network.Trafic.BasicStatus.BitIndex.TxPacketCount:
+        case Network.Trafic.BasicStatus.BitIndex.TxByteCount:
           result = CreateProperty<UInt64>(data, ref offset);
           break;
       }
@@ -731,10 +731,10 @@ namespace Garlatix.AmcWebService.Models.Sxsmp
 
       switch (bitIndex)
       {
-        case Network.Trafic.ErrorStatus.BitIndex.ReceiveErrorsBytes:
-        case Network.Trafic.ErrorStatus.BitIndex.ReceiveDiscardBytes:
-        case Network.Trafic.ErrorStatus.BitIndex.SendErrorsBytes:
-        case Network.Trafic.ErrorStatus.BitIndex.SendDiscardBytes:
+        case Network.Trafic.ErrorStatus.BitIndex.RxErrorPacketCount:
+        case Network.Trafic.ErrorStatus.BitIndex.RxErrorByteCount:
+        case Network.Trafic.ErrorStatus.BitIndex.TxErrorPacketCount:
+        case Network.Trafic.ErrorStatus.BitIndex.TxErrorByteCount:
           result = CreateProperty<UInt64>(data, ref offset);
           break;
       }
@@ -748,8 +748,8 @@ namespace Garlatix.AmcWebService.Models.Sxsmp
 
       switch (bitIndex)
       {
-        case Network.IP.BasicInfo.BitIndex.IPaddress:
-        case Network.IP.BasicInfo.BitIndex.Netmask:
+        case Network.IP.BasicInfo.BitIndex.IPAddress:
+        case Network.IP.BasicInfo.BitIndex.Subnetmask:
           result = CreateProperty<int>(data, ref offset);
           (result as TagsStatus<int>)?.SetToStringFunc(ip => ip.ToIpAddressString());
           break;
@@ -765,7 +765,7 @@ namespace Garlatix.AmcWebService.Models.Sxsmp
 
       switch (bitIndex)
       {
-        case Network.NAS.BasicInfo.BitIndex.MailTransferEnable:
+        case Network.NAS.BasicInfo.BitIndex.IfEnable:
           bool val_boolean = data.ToValue<bool>(offset);
           offset += sizeof(bool);
           result = new TagsStatus<bool>(val_boolean);
@@ -1023,7 +1023,7 @@ namespace Garlatix.AmcWebService.Models.Sxsmp
 
       switch (bitIndex)
       {
-        case Utility.System.UserInfo.BitIndex.OwnerName:
+        case Utility.System.UserInfo.BitIndex.UserName:
           result = CreateProperty<string>(data, ref offset, defaultValue: "");
           break;
       }
@@ -1150,7 +1150,7 @@ namespace Garlatix.AmcWebService.Models.Sxsmp
 
       switch (bitIndex)
       {
-        case Utility.SVLForBelvovia.BasicStatus.BitIndex.KeyValues:
+        case Utility.SVLForBelvovia.BasicStatus.BitIndex.SVLName:
           result = CreateProperty<string>(data, ref offset, defaultValue: "");
           break;
       }
@@ -1342,7 +1342,7 @@ namespace Garlatix.AmcWebService.Models.Sxsmp
 
       switch (bitIndex)
       {
-        case System.Info.SxsmpInfo.BitIndex.SystemInfoUpdateTag:
+        case System.Info.SxsmpInfo.BitIndex.SxsmpVersion:
           byte[] versionCode = data.SubArray(offset, 4);
           offset += 4;
           string versionString = data.ToSubString(offset, out int count);
@@ -1403,7 +1403,7 @@ namespace Garlatix.AmcWebService.Models.Sxsmp
 
       switch (bitIndex)
       {
-        case System.Info.ServiceInfo.BitIndex.SpecialFunctions:
+        case System.Info.ServiceInfo.BitIndex.SpecialFunction:
           UInt32 val = data.ToValue<UInt32>(offset);
           offset += sizeof(UInt32);
           var functionStatus = new TagsStatus<UInt32>(val);
@@ -1461,8 +1461,8 @@ namespace Garlatix.AmcWebService.Models.Sxsmp
 
       switch (bitIndex)
       {
-        case System.Status.ErrorStatus.BitIndex.ErrorCode1:
-        case System.Status.ErrorStatus.BitIndex.ErrorCode2:
+        case System.Status.ErrorStatus.BitIndex.KernelPanicCount:
+        case System.Status.ErrorStatus.BitIndex.OutOfMemoryCount:
           UInt16 val = data.ToValue<UInt16>(offset);
           offset += sizeof(UInt16);
           result = new TagsStatus<UInt16>(val);

@@ -11,7 +11,7 @@ namespace Garlatix.AmcWebService.Models.Sxsmp.DAO
     [Table("MachineTable")]
     public class Machine
     {
-        [Column("id"), System.ComponentModel.DataAnnotations.Key]
+        [Column("id"), global::System.ComponentModel.DataAnnotations.Key]
         public long Id { get; set; } = 0;
 
         /// <summary>
@@ -24,7 +24,7 @@ namespace Garlatix.AmcWebService.Models.Sxsmp.DAO
     [Table("MachineInfoTable")]
     public class MachineInfo
     {
-        [Column("MachineID"), System.ComponentModel.DataAnnotations.Key]
+        [Column("MachineID"), global::System.ComponentModel.DataAnnotations.Key]
         public long MachineId { get; set; } = 0;
 
         /// <summary>
@@ -55,7 +55,7 @@ namespace Garlatix.AmcWebService.Models.Sxsmp.DAO
     [Table("UniqueIDTable")]
     public class UniqueIdInfo
     {
-        [Column("id"), System.ComponentModel.DataAnnotations.Key]
+        [Column("id"), global::System.ComponentModel.DataAnnotations.Key]
         public long Id { get; set; } = 0;
 
         [Column("MachineID")]
@@ -75,7 +75,7 @@ namespace Garlatix.AmcWebService.Models.Sxsmp.DAO
     [Table("LocationInfoTable")]
     public class LocationInfo
     {
-        [Column("MachineID"), System.ComponentModel.DataAnnotations.Key]
+        [Column("MachineID"), global::System.ComponentModel.DataAnnotations.Key]
         public long MachineId { get; set; } = 0;
 
         [Column("Location")]

@@ -29,8 +29,8 @@ namespace Garlatix.AmcWebService.Models.Sxsmp.DAO
         /// </summary>
         public static SxsmpContext Create()
         {
-            String db_file = System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData);
-            db_file = System.IO.Path.Combine(db_file, "garlatix", "Sxsmp Service", "Smpdevdb.db");
+            String db_file = global::System.Environment.GetFolderPath(global::System.Environment.SpecialFolder.CommonApplicationData);
+            db_file = global::System.IO.Path.Combine(db_file, "garlatix", "Sxsmp Service", "Smpdevdb.db");
 
             var conn = DbProviderFactories.GetFactory("System.Data.SQLite").CreateConnection();
             conn.ConnectionString = string.Format("Data Source={0}", db_file);

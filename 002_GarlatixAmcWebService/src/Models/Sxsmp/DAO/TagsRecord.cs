@@ -10,7 +10,7 @@ namespace Garlatix.AmcWebService.Models.Sxsmp.DAO
     /// </summary>
     public class TagsRecord
     {
-        [Column("id"), System.ComponentModel.DataAnnotations.Key]
+        [Column("id"), global::System.ComponentModel.DataAnnotations.Key]
         public long Id { get; set; }
 
         [Column("MachineID")]

@@ -1,0 +1,1 @@
+<%@ Application Codebehind="MvcApplication.cs" Inherits="Garlatix.AmcWebService.MvcApplication" Language="C#" %>
