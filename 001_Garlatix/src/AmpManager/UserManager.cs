@@ -5,7 +5,7 @@ using System.Threading.Tasks;
 
 namespace Garlatix.AmpManager
 {
-  using Garlatix.AmpManager.Entity;
+  using Garlatix.AmcWebService.Models.Users;
 
   public partial class UserManager: IDisposable
   { 
@@ -21,6 +21,7 @@ namespace Garlatix.AmpManager
     public UserManager()
     {
       _db= UserContext.Create();
+      _db.CreateTable();
       bool haveChanged= false;
       if (!_db.UserRoleTable.Any(role => role.Name == Admin))
       {

@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Automation;
-using Garlatix.Dialog;
 using System.Windows.Controls;
 using System.Windows.Automation.Peers;
 using System.Windows.Automation.Provider;
@@ -14,11 +13,32 @@ namespace Garlatix.AmpManager.Views
 	{
 		/// <summary>
 		/// Bindings in the XAML expect a MailConfigViewModel as data context; the password box is
-		/// not bound.
+		/// joined in code.
 		/// </summary>
 		public MailConfigView()
 		{
 			InitializeComponent();
+
+			// The password box has no bindable property: it shows the model's LogonPassword and
+			// hands what is typed back to it.
+			DataContextChanged += (s, e) =>
+			{
+				var vm = DataContext as MailConfigViewModel;
+				if (vm == null) return;
+				PasswordBox.Password = vm.LogonPassword;
+				vm.PropertyChanged += (o, a) =>
+				{
+					if (a.PropertyName == nameof(MailConfigViewModel.LogonPassword) && PasswordBox.Password != vm.LogonPassword)
+					{
+						PasswordBox.Password = vm.LogonPassword;
+					}
+				};
+			};
+			PasswordBox.PasswordChanged += (s, e) =>
+			{
+				var vm = DataContext as MailConfigViewModel;
+				if (vm != null) vm.LogonPassword = PasswordBox.Password;
+			};
 		}
 	}
 }

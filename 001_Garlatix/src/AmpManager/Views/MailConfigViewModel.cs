@@ -3,9 +3,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Forms;
 using System.Windows.Input;
-using Garlatix.VisualBasicInterop;
 using Garlatix.Plus.UI;
-using Garlatix.Dialog;
 using Garlatix.AmpManager.Properties;
 
 namespace Garlatix.AmpManager.Views

@@ -3,36 +3,6 @@ using System;
 namespace Garlatix.AmpManager.Views
 {
     /// <summary>
-    /// The numeric values are not the registry slot order, which follows NotifyEventMap. For
-    /// example, TooManyStations is 4 here but comes after ExcessiveCommunication in the blob.
-    /// </summary>
-    public enum NotifyEventType
-    {
-        DeviceNotFound = 0,
-        NoiseFloorOver,
-        CrcErrorOccured,
-        HighCpuUtilization,
-        TooManyStations,
-        ExcessiveCommunication,
-        DetectDfsMove,
-        DetectOpenAp,
-        FirmwareChanged,
-        SettingChanged,
-        SettingDefaulted,
-        DeviceFirstDetected,
-    }
-
-    public enum NotifyEventLevel
-    {
-        Alart,
-        Warn,
-        Info
-    }
-
-    
-
-
-    /// <summary>
     /// One row on the notify page. Type, Level and HasThreshold are fixed when the row is created;
     /// only IsEnabled and Threadhold change.
     /// </summary>

@@ -511,8 +511,10 @@ namespace Garlatix.Landerex.Service
 
                 this.pipe.Write(request.GetBytes(), 0, ServicePipeController.ProtocolHeaderSize + (int)request.DataSize);
                 this.pipe.Flush();
-                // Blocks until the service has read every byte written.
-                this.pipe.WaitForPipeDrain();
+                // Blocks until the service has read every byte written. Windows only: other
+                // platforms' pipes have no drain wait (PlatformNotSupportedException).
+                if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+                    this.pipe.WaitForPipeDrain();
 
                 return true;
             }
