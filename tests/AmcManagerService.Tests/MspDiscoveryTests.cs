@@ -11,11 +11,13 @@ namespace Garlatix.AmcManager.Service.Tests
 {
     /// <summary>
     /// Starts the service as the service host does (OnStart) with an IIS stand-in file naming one
-    /// http binding, and talks MSP to it on 127.0.0.1:60002.
+    /// http binding, and talks MSP to it on 127.0.0.1:60002. One service is started for the whole
+    /// "Service" collection (its sockets stay open after OnStop in one process).
     /// </summary>
-    public class MspDiscoveryTests : IClassFixture<MspDiscoveryTests.RunningService>
+    [Collection("Service")]
+    public class MspDiscoveryTests
     {
-        private const int SitePort = 8931;
+        internal const int SitePort = 8931;
 
         public class RunningService : AmcManagerService, IDisposable
         {

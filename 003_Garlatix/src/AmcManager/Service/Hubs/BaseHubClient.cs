@@ -1,4 +1,5 @@
 using System;
+using System.Runtime.CompilerServices;
 using Microsoft.AspNet.SignalR.Client;
 
 namespace Garlatix.AmcManager.Service.Hubs
@@ -78,6 +79,22 @@ namespace Garlatix.AmcManager.Service.Hubs
         }
 
         protected abstract void SetupCallback(IHubProxy proxy);
+
+        /// <summary>
+        /// Calls the hub method (by default the caller's member name). While the connection is not
+        /// up the proxy throws; that is only logged, so the caller's job goes on.
+        /// </summary>
+        protected void Invoke([CallerMemberName] string method = null, params object[] args)
+        {
+            try
+            {
+                _proxy.Invoke(method, args);
+            }
+            catch(Exception ex)
+            {
+                DebugLog.Output("{0} : {1} not sent: {2}", GetType(), method, ex.Message);
+            }
+        }
 
         private void DisposeConnection()
         {

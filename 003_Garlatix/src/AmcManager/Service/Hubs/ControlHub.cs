@@ -94,19 +94,19 @@ namespace Garlatix.AmcManager.Service.Hubs
 
         public void DeviceUpdateComplete(byte[] hostId)
         {
-            Proxy.Invoke("DeviceUpdateComplete", hostId.ToEthernetString());
+            Invoke("DeviceUpdateComplete", hostId.ToEthernetString());
         }
 
         public void CompleteAllDeviceUpdateRequest()
         {
             // Sends the method name "CompleteAllDeviceUpdateRequest", taken from this member's
             // name.
-            Proxy.Invoke();
+            Invoke();
         }
 
         public void ErrorOccured(byte[] hostId, long evnetId)
         {
-            Proxy.Invoke("ErrorOccured", hostId.ToEthernetString(), evnetId);
+            Invoke("ErrorOccured", hostId.ToEthernetString(), evnetId);
         }
     }
 }

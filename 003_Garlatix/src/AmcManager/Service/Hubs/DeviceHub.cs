@@ -29,7 +29,7 @@ namespace Garlatix.AmcManager.Service.Hubs
         public void DeviceFound(byte[] hostId)
         {
             // Sends the raw byte array, while ControlHub sends the MAC string.
-            Proxy.Invoke("DeviceFound", hostId);
+            Invoke("DeviceFound", hostId);
         }
     }
 }

@@ -29,12 +29,12 @@ namespace Garlatix.AmcManager.Service.Hubs
         public void UpdateErrorStatus(long eventId)
         {
             // Event ids travel as decimal strings, e.g. 42 becomes "42".
-            Proxy.Invoke("UpdateErrorStatus", eventId.ToString());
+            Invoke("UpdateErrorStatus", eventId.ToString());
         }
 
         public void AddErrorItem(long eventId)
         {
-            Proxy.Invoke("AddErrorItem", eventId.ToString());
+            Invoke("AddErrorItem", eventId.ToString());
         }
     }
 }
