@@ -149,5 +149,26 @@ namespace AmcWebService.Tests
             Assert.Null(info.UserId);
             Assert.False(info.CanLogin);
         }
+
+        [Fact]
+        public async Task AuthApiSignsInByPasswordAndByTheUsersStoredTokenWhileItIsFresh()
+        {
+            string Token(int hours) => Convert.ToBase64String(BitConverter.GetBytes(DateTime.UtcNow.AddHours(hours).ToBinary()).Concat(Guid.NewGuid().ToByteArray()).ToArray());
+            string token = Token(-1), stale = Token(-25);
+            using (var db = Open())
+            {
+                db.UserTokenTable.Add(new UserTokenRecord() { Id = "user@example.com", Token = token });
+                db.UserTokenTable.Add(new UserTokenRecord() { Id = "admin@example.com", Token = stale });
+                db.SaveChanges();
+            }
+            var auth = new AuthController() { UserManager = _controller.UserManager, SignInManager = _controller.SignInManager };
+
+            Assert.True(await auth.Post("admin@example.com", "secret1"));
+            Assert.False(await auth.Get("admin@example.com", "secret2"));
+            var info = await auth.Get(token);
+            Assert.Equal((true, true, "user@example.com", "secret2"), (info.IsUseableToken, info.CanLogin, info.UserId, info.Password));
+            info = await auth.Get(stale);
+            Assert.Equal((false, null), (info.IsUseableToken, info.UserId));
+        }
     }
 }

@@ -123,11 +123,11 @@ namespace Garlatix.AmcWebService.Controllers
 			var timeText = ErrorMenuItemViewModel.GetTimeText(record.Date);
 			var link = ErrorMenuItemViewModel.GetLinkList(device);
 
-			var hub = GlobalHost.ConnectionManager.GetHubContext<ErrorHub>() as dynamic;
+			var hub = GlobalHost.ConnectionManager.GetHubContext<ErrorHub>();
 			hub.Clients.All.AddErrorItem(eventId.ToString(),
 				record.Level, record.Status.ToString(), eth, eventText, helpText, name, locationName, pname, timeText, dateText, link.ToArray());
 
-			var devHub = GlobalHost.ConnectionManager.GetHubContext<DeviceHub>() as dynamic;
+			var devHub = GlobalHost.ConnectionManager.GetHubContext<DeviceHub>();
 			devHub.Clients.All.AddErrorMarker(device.HostId.ToEthernetString().Replace(":", ""));
 
 			// メールを発行する
@@ -181,7 +181,7 @@ namespace Garlatix.AmcWebService.Controllers
 			EventDataService ds = new EventDataService();
 			ds.SetCharge(id, userId);
 
-			var hub = GlobalHost.ConnectionManager.GetHubContext<ErrorHub>() as dynamic;
+			var hub = GlobalHost.ConnectionManager.GetHubContext<ErrorHub>();
 			hub.Clients.All.UpdateUserName(id.ToString(), User.Identity.Name);
 
 			// 遷移無し
@@ -196,7 +196,7 @@ namespace Garlatix.AmcWebService.Controllers
 			EventDataService ds = new EventDataService();
 			ds.SetCharge(id, null);
 
-			var hub = GlobalHost.ConnectionManager.GetHubContext<ErrorHub>() as dynamic;
+			var hub = GlobalHost.ConnectionManager.GetHubContext<ErrorHub>();
 			hub.Clients.All.UpdateUserName(id.ToString(), "");
 
 			// 遷移無し
@@ -217,11 +217,11 @@ namespace Garlatix.AmcWebService.Controllers
 			var deviceService = new DeviceStatusService();
 			deviceService.UpdateDeviceStatus(ev.HostId, id);
 
-			var hub = GlobalHost.ConnectionManager.GetHubContext<ErrorHub>() as dynamic;
+			var hub = GlobalHost.ConnectionManager.GetHubContext<ErrorHub>();
 			hub.Clients.All.UpdateErrorInfo(id.ToString());
 
 			// device列更新
-			var deviceHub = GlobalHost.ConnectionManager.GetHubContext<ControlHub>() as dynamic;
+			var deviceHub = GlobalHost.ConnectionManager.GetHubContext<ControlHub>();
 			deviceHub.Clients.All.DeviceUpdate("", id);
 
 			return RedirectToAction("EventList");
@@ -235,7 +235,7 @@ namespace Garlatix.AmcWebService.Controllers
 			EventDataService ds = new EventDataService();
 			ds.CompleteEvent(id);
 
-			var hub = GlobalHost.ConnectionManager.GetHubContext<ErrorHub>() as dynamic;
+			var hub = GlobalHost.ConnectionManager.GetHubContext<ErrorHub>();
 			hub.Clients.All.UpdateErrorInfo(id.ToString());
 
 			// 遷移無し

@@ -51,7 +51,7 @@ namespace Garlatix.AmcWebService.Controllers
 
             SmpDataService dataService = new SmpDataService();
 
-            DeviceInfo device_Image = dataService.GetInterfaceInfo(hostId);
+            DeviceInfo device_Image = dataService.GetProperties(hostId, new List<(int, int)>() { (1053185, 0), (1053188, 0) });
             PropertyIndexViewModel model = new PropertyIndexViewModel()
             {
                 HostId = id,

@@ -286,11 +286,12 @@ namespace Garlatix.AmcWebService.Models
                 return;
             }
 
-            // This is lazy, so the brace removal runs again for every Contains check below.
-            IEnumerable<string> fileList = imageList.Select(img => Mold(img));
+            // This is lazy, so the brace removal runs again for every Contains check below. The
+            // stored images are named by the source's file name (GetImagePath, SaveImageFromBase64).
+            IEnumerable<string> fileList = imageList.Select(img => Mold(Path.GetFileName(img)));
             string directory = GetDirectoryPath();
             string[] dictn = Directory.GetFiles(directory);
-            var dictify = dictn.Where(file => !fileList.Contains(file));
+            var dictify = dictn.Where(file => !fileList.Contains(Path.GetFileName(file)));
             if (dictify != null && dictify.Any())
             {
                 foreach (var file in dictify)

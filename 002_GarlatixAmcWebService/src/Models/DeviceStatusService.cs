@@ -44,6 +44,8 @@ namespace Garlatix.AmcWebService.Models
                     ControlData = null,
                     EventId = eventId,
                 };
+                context.DeviceControlTable.Add(control);
+                context.SaveChanges();
             }
         }
 

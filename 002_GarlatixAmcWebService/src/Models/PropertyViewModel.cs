@@ -203,7 +203,7 @@ namespace Garlatix.AmcWebService.Models
                 StatusList.Add( new StatusItemViewModel( StringResources.Property_LinkSpeed , linkSpeedText ) );
             }
 
-            var linkDown = device.GetProperty( 0x201403, ifIndex, 0x2 )?.ToString();
+            var linkDown = device.GetProperty( 0x201403, ifIndex, 0x0 )?.ToString();
             if( linkDown != null )
             {
                 StatusList.Add( new StatusItemViewModel( StringResources.Property_LinkDown , string.Format( "{0} {1}" , linkDown , StringResources.Property_Count ) ) );

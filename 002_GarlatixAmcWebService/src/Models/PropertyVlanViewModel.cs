@@ -27,7 +27,7 @@ namespace Garlatix.AmcWebService.Models
         StatusList.Add( new StatusItemViewModel( Property_VlanID, name ) );
       }
 
-      var statusNum = device.GetProperty((int)Sxsmp.IF.VLAN.BasicInfo.TagsId, ifIndex, 1)?.GetValue();
+      var statusNum = device.GetProperty((int)Sxsmp.IF.VLAN.BasicInfo.TagsId, ifIndex, 3)?.GetValue();
       if( statusNum != null && statusNum is byte )
       {
         var frequency = ( ( byte )statusNum ).ToEnum<Sxsmp.IF.VLAN.BasicInfo.VLANType>();
