@@ -110,8 +110,9 @@ namespace Garlatix.AmcWebService.Models
         {
             await Task.Run(() =>
             {
-                // ファイルパスの作成
-                string bindir = HostingEnvironment.MapPath(MailerService.BIN_DIRECTORY);
+                // ファイルパスの作成 (~/bin from the application's folder: this runs on the timer's
+                // thread, where there is no request and Mono's HostingEnvironment.MapPath gives null)
+                string bindir = Path.Combine(System.Web.HttpRuntime.AppDomainAppPath, MailerService.BIN_DIRECTORY.TrimStart('~', '/'));
                 string exe = Path.Combine(bindir, MAILER_APP);
                 
                 // The registry key path, the mail file and the encoding name are each quoted so

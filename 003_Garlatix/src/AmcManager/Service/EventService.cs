@@ -28,7 +28,7 @@ namespace Garlatix.AmcManager.Service
                 {
                     Level = (int)EventLevelMap[eventType],
                     EventType = (int)eventType,
-                    Date = DateTime.UtcNow.ToUniversalTime(),
+                    Date = DateTime.Now,
                     HostId = hostId,
                     Status = (int)EventStatus.NoOne
                 };

@@ -1,0 +1,264 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Data.Common;
+using System.Dynamic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Net.Sockets;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Threading;
+using System.Web;
+using System.Web.Hosting;
+using System.Web.Http;
+using Microsoft.AspNet.SignalR.Hubs;
+using Microsoft.Win32;
+using Xunit;
+using Garlatix.AmcManager.Service;
+using Garlatix.AmcWebService;
+using Garlatix.AmcWebService.Models;
+using Garlatix.AmcWebService.Models.Event;
+
+namespace AmcWebService.Tests
+{
+    /// <summary>
+    /// The device image the service posts (its WebApiService) to the site's Web API, and the notification
+    /// mail that ErrorHub.AddErrorItem queues, sent by MailerService through AmcMailer.exe from ~/bin to an
+    /// SMTP sink on 127.0.0.1. A device of the test's own is put in Smpdevdb.db; ~/ is a temporary site folder.
+    /// </summary>
+    public class ImageAndMailJobTests : IDisposable
+    {
+        private static readonly string Folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "garlatix", "Sxsmp Service");
+        private const long MachineId = 9301;
+        private static readonly byte[] Mac = { 0x02, 0x00, 0x00, 0x00, 0x93, 0x01 };
+        private const string MailKey = @"SOFTWARE\garlatix\AMC Manager Service\Mail";
+        // a 16x16 PNG
+        private const string Png = "iVBORw0KGgoAAAANSUhEUgAAABAAAAAQCAIAAACQkWg2AAAAFklEQVR42mNwSFhAEmIY1TCqYfhqAAC/t0AQ7m5RSwAAAABJRU5ErkJggg==";
+        private readonly string _site = Path.Combine(Path.GetTempPath(), "site-" + Guid.NewGuid().ToString("N"));
+
+        public ImageAndMailJobTests()
+        {
+            Directory.CreateDirectory(Path.Combine(_site, "bin"));
+            Directory.CreateDirectory(Folder);
+            const string tags = "(id INTEGER PRIMARY KEY AUTOINCREMENT, MachineID INTEGER, TagsID INTEGER, UniqueID BLOB, Capabilities INTEGER, DataSize INTEGER, Data BLOB, GetTime DATETIME)";
+            Sql("CREATE TABLE IF NOT EXISTS MachineTable (id INTEGER PRIMARY KEY, EthernetAddress BLOB)");
+            Sql("CREATE TABLE IF NOT EXISTS MachineInfoTable (MachineID INTEGER PRIMARY KEY, MonitoringFlag INTEGER, VendorID INTEGER, HostID BLOB, Hash INTEGER, IPAddress INTEGER, LastUpdateTime DATETIME)");
+            Sql("CREATE TABLE IF NOT EXISTS UniqueIDTable (id INTEGER PRIMARY KEY AUTOINCREMENT, MachineID INTEGER, IFIndex INTEGER, UniqueID BLOB)");
+            Sql("CREATE TABLE IF NOT EXISTS LocationInfoTable (MachineID INTEGER PRIMARY KEY, Location TEXT, ImagePath TEXT)");
+            Sql("CREATE TABLE IF NOT EXISTS TagsID101202Table " + tags);
+            using (var db = Garlatix.AmcWebService.Models.Users.UserContext.Create())
+            {
+                db.CreateTable();
+            }
+            Cleanup();
+            Sql("INSERT INTO MachineTable VALUES (@p0, @p1)", MachineId, Mac);
+            Sql("INSERT INTO MachineInfoTable VALUES (@p0, 1, 1, @p1, 0, 0, @p2)", MachineId, Mac, DateTime.Now);
+            Sql("INSERT INTO UniqueIDTable (MachineID, IFIndex, UniqueID) VALUES (@p0, 0, @p1)", MachineId, Mac);
+            Sql("INSERT INTO LocationInfoTable VALUES (@p0, 'Mail room', 'C:\\Images\\dev-9301.png')", MachineId);
+            var data = new byte[] { 0, 0, 0, 1 }.Concat(Encoding.UTF8.GetBytes("SX-MAIL\0MAIL-9301\0")).ToArray();
+            Sql("INSERT INTO TagsID101202Table (MachineID, TagsID, UniqueID, Capabilities, DataSize, Data, GetTime) VALUES (@p0, 1053186, @p1, 19, @p2, @p3, @p4)", MachineId, Mac, data.Length, data, DateTime.Now);
+
+            AppDomain.CurrentDomain.SetData(".appVPath", "/Amc");
+            AppDomain.CurrentDomain.SetData(".appPath", _site + "/");
+            HttpContext.Current = new HttpContext(new SiteRequest(_site));
+        }
+
+        public void Dispose()
+        {
+            HttpContext.Current = null;
+            AppDomain.CurrentDomain.SetData(".appPath", null);
+            Cleanup();
+            Directory.Delete(_site, true);
+        }
+
+        /// <summary>The host's request for the site under /Amc, whose folder is the test's.</summary>
+        private class SiteRequest : SimpleWorkerRequest
+        {
+            private readonly string _root;
+
+            public SiteRequest(string root)
+                : base("/Amc", root, "", "", TextWriter.Null)
+            {
+                _root = root;
+            }
+
+            public override string MapPath(string virtualPath) => Path.Combine(_root, virtualPath.Substring("/Amc".Length).TrimStart('/'));
+        }
+
+        private static void Cleanup()
+        {
+            foreach (var table in new[] { "MachineTable WHERE id", "MachineInfoTable WHERE MachineID", "UniqueIDTable WHERE MachineID", "LocationInfoTable WHERE MachineID", "TagsID101202Table WHERE MachineID" })
+                Sql($"DELETE FROM {table} = @p0", MachineId);
+            using (var db = EventContext.Craete())
+            {
+                db.Database.ExecuteSqlCommand("DELETE FROM NotificationTable WHERE EventId IN (SELECT Id FROM EventTable WHERE HostId = @p0)", Mac);
+                db.Database.ExecuteSqlCommand("DELETE FROM EventTable WHERE HostId = @p0", Mac);
+            }
+        }
+
+        private static void Sql(string sql, params object[] values)
+        {
+            using (var conn = DbProviderFactories.GetFactory("System.Data.SQLite").CreateConnection())
+            {
+                conn.ConnectionString = $"Data Source={Path.Combine(Folder, "Smpdevdb.db")}";
+                conn.Open();
+                using (var cmd = conn.CreateCommand())
+                {
+                    cmd.CommandText = sql;
+                    for (int i = 0; i < values.Length; i++)
+                    {
+                        var p = cmd.CreateParameter();
+                        p.ParameterName = "@p" + i;
+                        p.Value = values[i];
+                        cmd.Parameters.Add(p);
+                    }
+                    cmd.ExecuteNonQuery();
+                }
+            }
+        }
+
+        [Fact]
+        public void ServicesImagePostIsSavedByTheSitesDeviceApiUnderTheRegisteredName()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            using (var http = new HttpListener())
+            {
+                http.Prefixes.Add($"http://127.0.0.1:{port}/Amc/");
+                http.Start();
+                var posted = new WebApiService(port).PostDeviceImageAsync(new DeviceImagePostData { FileName = "dev-9301.png", ImageData = Png });
+
+                // the request goes through the site's Web API routes (under /Amc) on this thread, which holds ~/
+                var context = http.GetContextAsync();
+                Assert.True(context.Wait(15000), "no post");
+                var request = new HttpRequestMessage(new HttpMethod(context.Result.Request.HttpMethod), context.Result.Request.Url) { Content = new StreamContent(context.Result.Request.InputStream) };
+                request.Content.Headers.TryAddWithoutValidation("Content-Type", context.Result.Request.ContentType);
+                var config = new HttpConfiguration(new HttpRouteCollection("/Amc"));
+                WebApiConfig.Register(config);
+                using (var server = new HttpMessageInvoker(new HttpServer(config)))
+                {
+                    var response = server.SendAsync(request, CancellationToken.None).Result;
+                    Assert.Equal("\"SUCCESS\"", response.Content.ReadAsStringAsync().Result);
+                    context.Result.Response.StatusCode = (int)response.StatusCode;
+                    context.Result.Response.Close();
+                }
+                Assert.True(posted.Result);
+            }
+            Assert.Equal(new[] { "dev-9301.png" }, Directory.GetFiles(Path.Combine(_site, "Image", "Devices")).Select(Path.GetFileName));
+        }
+
+        /// <summary>Hub clients that take every call.</summary>
+        private class AnyClients : DynamicObject, IHubCallerConnectionContext<object>
+        {
+            public override bool TryInvokeMember(InvokeMemberBinder binder, object[] args, out object result) { result = null; return true; }
+            public object All => this;
+            public object Caller => this;
+            public object CallerState => this;
+            public object Others => this;
+            public object AllExcept(params string[] ids) => this;
+            public object Client(string id) => this;
+            public object Clients(IList<string> ids) => this;
+            public object Group(string name, params string[] ids) => this;
+            public object Groups(IList<string> names, params string[] ids) => this;
+            public object OthersInGroup(string name) => this;
+            public object OthersInGroups(IList<string> names) => this;
+            public object User(string id) => this;
+            public object Users(IList<string> ids) => this;
+        }
+
+        /// <summary>A minimal SMTP server on 127.0.0.1: each message's envelope and data, as received.</summary>
+        private static BlockingCollection<string> SmtpSink(TcpListener listener)
+        {
+            var messages = new BlockingCollection<string>();
+            new Thread(() =>
+            {
+                while (true)
+                {
+                    using (var client = listener.AcceptTcpClient())
+                    {
+                        var reader = new StreamReader(client.GetStream(), Encoding.ASCII);
+                        var writer = new StreamWriter(client.GetStream(), Encoding.ASCII) { AutoFlush = true, NewLine = "\r\n" };
+                        var message = new StringBuilder();
+                        writer.WriteLine("220 sink");
+                        for (string line; (line = reader.ReadLine()) != null && !line.StartsWith("QUIT");)
+                        {
+                            message.Append(line).Append('\n');
+                            if (line.StartsWith("DATA"))
+                            {
+                                writer.WriteLine("354 go on");
+                                while ((line = reader.ReadLine()) != null && line != ".")
+                                    message.Append(line).Append('\n');
+                            }
+                            writer.WriteLine("250 ok");
+                        }
+                        writer.WriteLine("221 bye");
+                        messages.Add(message.ToString());
+                    }
+                }
+            }) { IsBackground = true }.Start();
+            return messages;
+        }
+
+        [Fact]
+        public void EventAddedOverTheErrorHubIsMailedAfterTheMailersTimerThroughAmcMailer()
+        {
+            var smtp = new TcpListener(IPAddress.Loopback, 0);
+            smtp.Start();
+            var messages = SmtpSink(smtp);
+            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "AmcMailer.exe"), Path.Combine(_site, "bin", "AmcMailer.exe"));
+            bool keyExisted;
+            using (var root = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64))
+            {
+                keyExisted = root.OpenSubKey(MailKey) != null;
+                using (var key = root.CreateSubKey(MailKey))
+                {
+                    // as the utility's mail and users pages write them
+                    key.SetValue("SmtpServer", "127.0.0.1");
+                    key.SetValue("SmtpPort", BitConverter.GetBytes((ushort)((IPEndPoint)smtp.LocalEndpoint).Port), RegistryValueKind.Binary);
+                    key.SetValue("SmtpEncrypt", new byte[2], RegistryValueKind.Binary);
+                    key.SetValue("SmtpTimeout", 10, RegistryValueKind.DWord);
+                    key.SetValue("MailFromAddress", "amc@example.com");
+                    key.SetValue("MailFromName", "AMC");
+                    key.SetValue("MailEachToAddress", "one@example.com;two@example.com");
+                }
+            }
+            try
+            {
+                long id = new EventDataService().RegistNewEvent(EventDefines.EventType.DeviceNotFound, Mac);
+                new ErrorHub() { Clients = new AnyClients() }.AddErrorItem(id.ToString());
+
+                // the mailer's 60-second timer; a batch queued by another test may come first
+                string mail = null, text = null;
+                while (text == null && messages.TryTake(out mail, 120000))
+                {
+                    // the subject (Q-encoded) and the Base64 body after the headers' blank line
+                    var subject = Uri.UnescapeDataString(Regex.Match(mail, @"^Subject: =\?utf-8\?Q\?(.*)\?=\r?$", RegexOptions.Multiline | RegexOptions.IgnoreCase).Groups[1].Value.Replace('_', ' ').Replace('=', '%'));
+                    var body = Encoding.UTF8.GetString(Convert.FromBase64String(Regex.Replace(mail.Substring(mail.IndexOf("\n\n") + 2), @"\s", "")));
+                    text = body.Contains($"url=Error/Main/{id}") ? subject + "\n" + body : null;
+                }
+                Assert.NotNull(text);
+                Assert.Contains("RCPT TO:<one@example.com>", mail);
+                Assert.Contains("RCPT TO:<two@example.com>", mail);
+                // the file's first line is the subject, the rest the body
+                Assert.StartsWith("[AMC-SUITE通知]管理対象機器・装置の不具合通知\n", text);
+                Assert.Contains("発生装置へのリンク : 装置未検出", text);
+                Assert.Contains("設置場所 : Mail room", text);
+                Assert.True(SpinWait.SpinUntil(() => !Directory.GetFiles(Folder, "mail_*.txt").Any(), 10000), "mail file left");
+            }
+            finally
+            {
+                smtp.Stop();
+                using (var root = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64))
+                {
+                    if (!keyExisted)
+                        root.DeleteSubKeyTree(MailKey, false);
+                }
+            }
+        }
+    }
+}
