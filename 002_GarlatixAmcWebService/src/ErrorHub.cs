@@ -44,7 +44,7 @@ namespace Garlatix.AmcWebService
 
             // デバイス一覧の更新（該当する場合）
             var ethernet = GarlatixLinq.ToEthernetString(deviceInfo.HostId);
-            var errorList = new EventDataService().GetCurrentErrorEvents(ethernet);
+            var errorList = new EventDataService().GetCurrentErrorEvents(ethernet.Replace(":", ""));
             var context = GlobalHost.ConnectionManager.GetHubContext<DeviceHub>();
             if (errorList != null && errorList.Count() > 0)
             {

@@ -18,7 +18,7 @@ using Xunit;
 namespace Garlatix.AmcManager.Service.Tests
 {
     [CollectionDefinition("Service")]
-    public class ServiceCollection : ICollectionFixture<MspDiscoveryTests.RunningService> { }
+    public class ServiceCollection : ICollectionFixture<MspDiscoveryTests.RunningService>, ICollectionFixture<DeviceJobTests.SmpPipes> { }
 
     /// <summary>
     /// The service's device jobs, from a notice sent to its listener (UDP 127.0.0.1:60010) or a
@@ -26,7 +26,7 @@ namespace Garlatix.AmcManager.Service.Tests
     /// post that result. SmpPipes answers the Getdev02 and Setdev pipes in SmpService's place.
     /// </summary>
     [Collection("Service")]
-    public class DeviceJobTests : IClassFixture<DeviceJobTests.SmpPipes>
+    public class DeviceJobTests
     {
         private const byte GetDeviceInfo = 4, Update = 5;
         private const byte Found = 2, Error = 4, Location = 8, Event = 9;
@@ -73,15 +73,18 @@ namespace Garlatix.AmcManager.Service.Tests
             }
 
             /// <summary>
-            /// The next instance waits as soon as a client is connected: a pipe closed between one
-            /// client and the next resets a client that connected meanwhile.
+            /// The next instance is made as soon as a client is connected, before that client's
+            /// pipe can be closed: closing the last instance removes the name, and a client that
+            /// connects meanwhile is reset.
             /// </summary>
             private void Serve(string name)
             {
+                var next = new NamedPipeServerStream(name, PipeDirection.InOut, NamedPipeServerStream.MaxAllowedServerInstances);
                 while(true)
                 {
-                    var pipe = new NamedPipeServerStream(name, PipeDirection.InOut, NamedPipeServerStream.MaxAllowedServerInstances);
+                    var pipe = next;
                     pipe.WaitForConnection();
+                    next = new NamedPipeServerStream(name, PipeDirection.InOut, NamedPipeServerStream.MaxAllowedServerInstances);
                     new Thread(() =>
                     {
                         try

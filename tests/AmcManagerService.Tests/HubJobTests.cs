@@ -1,0 +1,286 @@
+using System;
+using System.Collections.Generic;
+using System.Data.Common;
+using System.IO;
+using System.Linq;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Threading;
+using Garlatix.AmcManager.Service.Hubs;
+using Microsoft.AspNet.SignalR.Client;
+using Microsoft.Owin.Hosting;
+using Newtonsoft.Json.Linq;
+using Owin;
+using Xunit;
+
+namespace Garlatix.AmcManager.Service.Tests
+{
+    /// <summary>
+    /// The service's three hub clients (as its OnStart makes them) against the web application's
+    /// Control, Device and Error hubs, hosted here as the site maps them (/Amc/signalr on the
+    /// IIS stand-in file's port), and a page stand-in: a SignalR client on the three hubs that keeps
+    /// every message the hubs push to the pages.
+    /// </summary>
+    [Collection("Service")]
+    public class HubJobTests : IClassFixture<HubJobTests.Site>, IDisposable
+    {
+        private const byte GetDeviceInfo = 4, Update = 5, Found = 2, Error = 4, Event = 9;
+        // SmpPipes answers 02:00:00:00:00:00-09; DeviceJobTests sends this one only a location notice.
+        private const string Mac = "02:00:00:00:00:04", Mac12 = "020000000004";
+        private static readonly byte[] HostId = Mac.ToEthernetBytes();
+        private static readonly string Folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "garlatix", "Sxsmp Service");
+
+        private readonly MspDiscoveryTests.RunningService _service;
+        private readonly DeviceJobTests.SmpPipes _pipes;
+        private readonly Site _site;
+
+        /// <summary>
+        /// Starts the hubs once the service's clients have failed to connect (nothing listens on the
+        /// port before), so they come up only through their reconnect.
+        /// </summary>
+        public class Site : IDisposable
+        {
+            public readonly bool DownBeforeStart;
+            private readonly IDisposable _host;
+            public readonly HubConnection Page;
+            public readonly IHubProxy Device, Error, Control;
+            public readonly List<JObject> Pushed = new List<JObject>();
+
+            public Site(MspDiscoveryTests.RunningService service)
+            {
+                DownBeforeStart = SpinWait.SpinUntil(() => Hubs(service).All(c => c.State == ConnectionState.Disconnected), 15000);
+                // SignalR finds the hubs in the loaded assemblies.
+                typeof(Garlatix.AmcWebService.ErrorHub).Assembly.GetTypes();
+                _host = WebApp.Start($"http://+:{MspDiscoveryTests.SitePort}/", app => app.Map("/Amc", amc => amc.MapSignalR()));
+                Page = new HubConnection($"http://localhost:{MspDiscoveryTests.SitePort}/Amc");
+                Device = Page.CreateHubProxy("Device");
+                Error = Page.CreateHubProxy("Error");
+                Control = Page.CreateHubProxy("Control");
+                Page.Received += data =>
+                {
+                    lock(Pushed)
+                    {
+                        Pushed.Add(JObject.Parse(data));
+                    }
+                };
+                Page.Start().Wait();
+            }
+
+            public void Dispose()
+            {
+                Page.Stop();
+                _host.Dispose();
+                // ErrorHub.AddErrorItem queued mail: its 60-second timer is not left to write a mail file.
+                var mailer = Garlatix.AmcWebService.Models.MailerService.Instanse;
+                ((System.Timers.Timer)typeof(Garlatix.AmcWebService.Models.MailerService).GetField("_timer", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(mailer))?.Stop();
+            }
+        }
+
+        public HubJobTests(MspDiscoveryTests.RunningService service, DeviceJobTests.SmpPipes pipes, Site site)
+        {
+            _service = service;
+            _pipes = pipes;
+            _site = site;
+            Sql("Smpdevdb.db", "CREATE TABLE IF NOT EXISTS MachineTable (id INTEGER PRIMARY KEY, EthernetAddress BLOB)");
+            Sql("Smpdevdb.db", "CREATE TABLE IF NOT EXISTS MachineInfoTable (MachineID INTEGER PRIMARY KEY, MonitoringFlag INTEGER, VendorID INTEGER, HostID BLOB, Hash INTEGER, IPAddress INTEGER, LastUpdateTime DATETIME)");
+            Sql("Smpdevdb.db", "CREATE TABLE IF NOT EXISTS LocationInfoTable (MachineID INTEGER PRIMARY KEY, Location TEXT, ImagePath TEXT)");
+            Sql("Smpdevdb.db", "CREATE TABLE IF NOT EXISTS UniqueIDTable (id INTEGER PRIMARY KEY AUTOINCREMENT, MachineID INTEGER, IFIndex INTEGER, UniqueID BLOB)");
+            Sql("Smpdevdb.db", "INSERT OR REPLACE INTO MachineTable VALUES (9104, @p0)", HostId);
+            Sql("Smpdevdb.db", "INSERT OR REPLACE INTO MachineInfoTable VALUES (9104, 1, 1, @p0, 0, 0, @p1)", HostId, DateTime.Now);
+            using(Entity.EventContext.Craete()) { }
+            Sql("device.db", "DELETE FROM DeviceStatusTable WHERE HostId=@p0", HostId);
+            Sql("event.db", "DELETE FROM NotificationTable WHERE EventId IN (SELECT Id FROM EventTable WHERE HostId=@p0)", HostId);
+            Sql("event.db", "DELETE FROM EventTable WHERE HostId=@p0", HostId);
+            using(var root = Microsoft.Win32.RegistryKey.OpenBaseKey(Microsoft.Win32.RegistryHive.LocalMachine, Microsoft.Win32.RegistryView.Registry64))
+            using(var key = root.OpenSubKey(@"Software\garlatix\AMC Manager Service", true))
+            {
+                key?.DeleteValue("NotifyNotFound", false);
+            }
+        }
+
+        public void Dispose()
+        {
+            Sql("Smpdevdb.db", "DELETE FROM MachineTable WHERE id=9104");
+            Sql("Smpdevdb.db", "DELETE FROM MachineInfoTable WHERE MachineID=9104");
+        }
+
+        private static IEnumerable<HubConnection> Hubs(AmcManagerService service)
+        {
+            return new[] { "_controlHub", "_errorHub", "_deviceHub" }
+                .Select(name => typeof(AmcManagerService).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(service))
+                .Select(hub => (HubConnection)typeof(BaseHubClient).GetField("_connection", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(hub));
+        }
+
+        private void Connected()
+        {
+            Assert.True(SpinWait.SpinUntil(() => Hubs(_service).All(c => c.State == ConnectionState.Connected), 20000), "service hubs not connected");
+        }
+
+        private int Mark()
+        {
+            lock(_site.Pushed)
+            {
+                return _site.Pushed.Count;
+            }
+        }
+
+        /// <summary>The first message after <paramref name="from"/> of one of the hub's methods whose first argument is given.</summary>
+        private JObject Pushed(int from, string hub, string first, params string[] methods)
+        {
+            JObject found = null;
+            SpinWait.SpinUntil(() =>
+            {
+                lock(_site.Pushed)
+                {
+                    found = _site.Pushed.Skip(from).FirstOrDefault(m => (string)m["H"] == hub && methods.Contains((string)m["M"]) && (first == null || (string)m["A"][0] == first));
+                }
+                return found != null;
+            }, 20000);
+            Assert.True(found != null, $"{hub}.{string.Join("/", methods)}({first}) not pushed");
+            return found;
+        }
+
+        private static void Notice(byte id, params byte[] rest)
+        {
+            var payload = HostId.Concat(rest).ToArray();
+            var frame = new byte[12 + payload.Length];
+            BitConverter.GetBytes((ushort)0x4D53).CopyTo(frame, 0);
+            frame[2] = 1;
+            frame[4] = id;
+            BitConverter.GetBytes(payload.Length).CopyTo(frame, 8);
+            payload.CopyTo(frame, 12);
+            using(var udp = new UdpClient())
+            {
+                udp.Send(frame, frame.Length, "127.0.0.1", 60010);
+            }
+        }
+
+        private static List<object[]> Sql(string file, string sql, params object[] args)
+        {
+            using(var connection = DbProviderFactories.GetFactory("System.Data.SQLite").CreateConnection())
+            {
+                connection.ConnectionString = "Data Source=" + Path.Combine(Folder, file);
+                connection.Open();
+                using(var command = connection.CreateCommand())
+                {
+                    command.CommandText = sql;
+                    for(int i = 0; i < args.Length; i++)
+                    {
+                        var parameter = command.CreateParameter();
+                        parameter.ParameterName = "@p" + i;
+                        parameter.Value = args[i];
+                        command.Parameters.Add(parameter);
+                    }
+                    var rows = new List<object[]>();
+                    using(var reader = command.ExecuteReader())
+                    {
+                        while(reader.Read())
+                        {
+                            var row = new object[reader.FieldCount];
+                            reader.GetValues(row);
+                            rows.Add(row);
+                        }
+                    }
+                    return rows;
+                }
+            }
+        }
+
+        private static long OpenEvent(long type)
+        {
+            return (long)Sql("event.db", "SELECT Id FROM EventTable WHERE HostId=@p0 AND EventType=@p1 AND Status=0", HostId, type).Single()[0];
+        }
+
+        [Fact]
+        public void Service_hubs_connect_to_the_sites_Amc_by_reconnecting_while_it_was_down()
+        {
+            Assert.True(_site.DownBeforeStart, "service hubs were not down before the site started");
+            Connected();
+            Assert.All(Hubs(_service), c => Assert.Equal($"http://localhost:{MspDiscoveryTests.SitePort}/Amc/signalr/", c.Url));
+        }
+
+        /// <summary>
+        /// Found, lost and a device event reach the pages; the device keeps its error marker while one
+        /// of its errors is still open (the Error hub looks the open errors up by the MAC's hex digits).
+        /// </summary>
+        [Fact]
+        public void Found_lost_and_event_notices_reach_the_pages_and_the_marker_goes_with_the_last_open_error()
+        {
+            Connected();
+            var start = Mark();
+            Notice(Found, 0);
+            Pushed(start, "Device", Mac12, "DeviceFound");
+
+            start = Mark();
+            Notice(Event, BitConverter.GetBytes(9).Concat(new byte[] { 1 }).ToArray());
+            Pushed(start, "Device", Mac12, "AddErrorMarker");
+            var crc = OpenEvent(9);
+            Pushed(start, "Error", crc.ToString(), "AddErrorItem");
+
+            start = Mark();
+            Notice(Error, BitConverter.GetBytes(1));
+            Pushed(start, "Device", Mac12, "AddErrorMarker");
+            Pushed(start, "Error", OpenEvent(1).ToString(), "AddErrorItem");
+
+            start = Mark();
+            Notice(Event, BitConverter.GetBytes(9).Concat(new byte[] { 0 }).ToArray());
+            Assert.Equal(3L, (long)Pushed(start, "Error", crc.ToString(), "UpdateErrorStatus")["A"][1]);
+            Assert.Equal("AddErrorMarker", (string)Pushed(start, "Device", Mac12, "AddErrorMarker", "RemoveErrorMarker")["M"]);
+
+            start = Mark();
+            Notice(Found, 0);
+            Pushed(start, "Error", null, "UpdateErrorStatus");
+            Assert.Equal("RemoveErrorMarker", (string)Pushed(start, "Device", Mac12, "AddErrorMarker", "RemoveErrorMarker")["M"]);
+        }
+
+        [Fact]
+        public void Update_all_and_one_events_update_from_the_pages_go_over_Setdev_and_come_back_complete()
+        {
+            Connected();
+            Notice(Found, 0);
+            Assert.True(SpinWait.SpinUntil(() => Sql("device.db", "SELECT Id FROM DeviceStatusTable WHERE HostId=@p0", HostId).Count == 1, 15000));
+            Sql("event.db", "INSERT INTO EventTable (Level, EventType, HostId, Status, Date) VALUES (2, 3, @p0, 0, @p1)", HostId, DateTime.Now);
+            var before = _pipes.Count(Update, Mac);
+            var broadcast = _pipes.Count(Update, "FF:FF:FF:FF:FF:FF");
+
+            var start = Mark();
+            _site.Control.Invoke("AllDeviceUpdate").Wait();
+            Pushed(start, "Control", null, "CompleteAllDeviceUpdateRequest");
+            Assert.Equal(before + 1, _pipes.Count(Update, Mac));
+            Assert.Equal(broadcast + 1, _pipes.Count(Update, "FF:FF:FF:FF:FF:FF"));
+
+            _site.Error.Invoke("DeviceUpdate", OpenEvent(3).ToString()).Wait();
+            Assert.True(SpinWait.SpinUntil(() => _pipes.Count(Update, Mac) == before + 2, 15000), "no Update on Setdev");
+            start = Mark();
+            Notice(Found, 0);
+            Pushed(start, "Control", Mac, "DeviceUpdateComplete");
+        }
+
+        [Fact]
+        public void Administrators_delete_completes_the_event_and_removes_it_from_the_pages_a_users_is_refused()
+        {
+            Connected();
+            Sql("userinfo.db", "CREATE TABLE IF NOT EXISTS 'UserInfoTable' ('Id' TEXT NOT NULL PRIMARY KEY, 'UserName' TEXT NOT NULL, 'Password' TEXT, 'RoleId' TEXT)");
+            Sql("userinfo.db", "CREATE TABLE IF NOT EXISTS 'UserRoleTable' ('Id' TEXT NOT NULL PRIMARY KEY, 'Name' TEXT NOT NULL)");
+            Sql("userinfo.db", "INSERT OR REPLACE INTO UserRoleTable VALUES ('hub-job-admin', 'Administrator'), ('hub-job-user', 'User')");
+            Sql("userinfo.db", "INSERT OR REPLACE INTO UserInfoTable VALUES ('hub-admin@example.com', 'admin', 'secret1', 'hub-job-admin'), ('hub-user@example.com', 'user', 'secret2', 'hub-job-user')");
+            Sql("event.db", "INSERT INTO EventTable (Level, EventType, HostId, Status, Date) VALUES (1, 9, @p0, 0, @p1)", HostId, DateTime.Now);
+            var id = OpenEvent(9).ToString();
+            try
+            {
+                var start = Mark();
+                _site.Error.Invoke("RemoveErrorItem", id, Garlatix.AmcWebService.Utilities.GetTokenString("hub-user@example.com", "secret2")).Wait();
+                Assert.Equal(0L, Sql("event.db", "SELECT Status FROM EventTable WHERE Id=@p0", id).Single()[0]);
+
+                _site.Error.Invoke("RemoveErrorItem", id, Garlatix.AmcWebService.Utilities.GetTokenString("hub-admin@example.com", "secret1")).Wait();
+                Assert.Equal("hub-admin@example.com", (string)Pushed(start, "Error", id, "RemoveErrorItem")["A"][1]);
+                Assert.Equal(4L, Sql("event.db", "SELECT Status FROM EventTable WHERE Id=@p0", id).Single()[0]);
+            }
+            finally
+            {
+                Sql("userinfo.db", "DELETE FROM UserInfoTable WHERE Id IN ('hub-admin@example.com', 'hub-user@example.com')");
+                Sql("userinfo.db", "DELETE FROM UserRoleTable WHERE Id IN ('hub-job-admin', 'hub-job-user')");
+            }
+        }
+    }
+}
