@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Data.Common;
 using System.IO;
 using System.IO.Pipes;
 using System.Linq;
@@ -14,6 +13,7 @@ using Microsoft.AspNet.SignalR.Client.Hubs;
 using Microsoft.Win32;
 using Newtonsoft.Json.Linq;
 using Xunit;
+using static Garlatix.AmcManager.Service.Tests.TestDatabase;
 
 namespace Garlatix.AmcManager.Service.Tests
 {
@@ -31,7 +31,6 @@ namespace Garlatix.AmcManager.Service.Tests
         private const byte GetDeviceInfo = 4, Update = 5;
         private const byte Found = 2, Error = 4, Location = 8, Event = 9;
         private const string Marker = "02:00:00:00:00:00", Unknown = "02:00:00:00:00:0F", Svl = "02:00:00:00:00:0E";
-        private static readonly string Folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "garlatix", "Sxsmp Service");
 
         private readonly MspDiscoveryTests.RunningService _service;
         private readonly SmpPipes _pipes;
@@ -147,7 +146,7 @@ namespace Garlatix.AmcManager.Service.Tests
             return mac.ToEthernetBytes();
         }
 
-        private static void Notice(byte id, string mac, params byte[] rest)
+        internal static void Notice(byte id, string mac, params byte[] rest)
         {
             var payload = Mac(mac).Concat(rest).ToArray();
             var frame = new byte[12 + payload.Length];
@@ -182,48 +181,6 @@ namespace Garlatix.AmcManager.Service.Tests
         {
             Notice(Found, mac, 0);
             Wait(() => Sql("device.db", "SELECT FoundFlag FROM DeviceStatusTable WHERE HostId=@p0", Mac(mac)).Select(r => (long)r[0]).SequenceEqual(new[] { 1L }));
-        }
-
-        private static List<object[]> Sql(string file, string sql, params object[] args)
-        {
-            using(var connection = DbProviderFactories.GetFactory("System.Data.SQLite").CreateConnection())
-            {
-                connection.ConnectionString = "Data Source=" + Path.Combine(Folder, file);
-                connection.Open();
-                using(var command = connection.CreateCommand())
-                {
-                    command.CommandText = sql;
-                    for(int i = 0; i < args.Length; i++)
-                    {
-                        var parameter = command.CreateParameter();
-                        parameter.ParameterName = "@p" + i;
-                        parameter.Value = args[i];
-                        command.Parameters.Add(parameter);
-                    }
-                    var rows = new List<object[]>();
-                    using(var reader = command.ExecuteReader())
-                    {
-                        while(reader.Read())
-                        {
-                            var row = new object[reader.FieldCount];
-                            reader.GetValues(row);
-                            rows.Add(row);
-                        }
-                    }
-                    return rows;
-                }
-            }
-        }
-
-        /// <summary>
-        /// Drops the device's status row and its events, so each test starts from nothing known.
-        /// </summary>
-        private static void Forget(string mac)
-        {
-            using(Entity.EventContext.Craete()) { }
-            Sql("device.db", "DELETE FROM DeviceStatusTable WHERE HostId=@p0", Mac(mac));
-            Sql("event.db", "DELETE FROM NotificationTable WHERE EventId IN (SELECT Id FROM EventTable WHERE HostId=@p0)", Mac(mac));
-            Sql("event.db", "DELETE FROM EventTable WHERE HostId=@p0", Mac(mac));
         }
 
         private static List<object[]> Events(string mac)

@@ -1,9 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.Data.Common;
-using System.IO;
 using System.Linq;
-using System.Net.Sockets;
 using System.Reflection;
 using System.Threading;
 using Garlatix.AmcManager.Service.Hubs;
@@ -12,6 +9,7 @@ using Microsoft.Owin.Hosting;
 using Newtonsoft.Json.Linq;
 using Owin;
 using Xunit;
+using static Garlatix.AmcManager.Service.Tests.TestDatabase;
 
 namespace Garlatix.AmcManager.Service.Tests
 {
@@ -28,7 +26,6 @@ namespace Garlatix.AmcManager.Service.Tests
         // SmpPipes answers 02:00:00:00:00:00-09; DeviceJobTests sends this one only a location notice.
         private const string Mac = "02:00:00:00:00:04", Mac12 = "020000000004";
         private static readonly byte[] HostId = Mac.ToEthernetBytes();
-        private static readonly string Folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "garlatix", "Sxsmp Service");
 
         private readonly MspDiscoveryTests.RunningService _service;
         private readonly DeviceJobTests.SmpPipes _pipes;
@@ -87,10 +84,7 @@ namespace Garlatix.AmcManager.Service.Tests
             Sql("Smpdevdb.db", "CREATE TABLE IF NOT EXISTS UniqueIDTable (id INTEGER PRIMARY KEY AUTOINCREMENT, MachineID INTEGER, IFIndex INTEGER, UniqueID BLOB)");
             Sql("Smpdevdb.db", "INSERT OR REPLACE INTO MachineTable VALUES (9104, @p0)", HostId);
             Sql("Smpdevdb.db", "INSERT OR REPLACE INTO MachineInfoTable VALUES (9104, 1, 1, @p0, 0, 0, @p1)", HostId, DateTime.Now);
-            using(Entity.EventContext.Craete()) { }
-            Sql("device.db", "DELETE FROM DeviceStatusTable WHERE HostId=@p0", HostId);
-            Sql("event.db", "DELETE FROM NotificationTable WHERE EventId IN (SELECT Id FROM EventTable WHERE HostId=@p0)", HostId);
-            Sql("event.db", "DELETE FROM EventTable WHERE HostId=@p0", HostId);
+            Forget(Mac);
             using(var root = Microsoft.Win32.RegistryKey.OpenBaseKey(Microsoft.Win32.RegistryHive.LocalMachine, Microsoft.Win32.RegistryView.Registry64))
             using(var key = root.OpenSubKey(@"Software\garlatix\AMC Manager Service", true))
             {
@@ -142,48 +136,7 @@ namespace Garlatix.AmcManager.Service.Tests
 
         private static void Notice(byte id, params byte[] rest)
         {
-            var payload = HostId.Concat(rest).ToArray();
-            var frame = new byte[12 + payload.Length];
-            BitConverter.GetBytes((ushort)0x4D53).CopyTo(frame, 0);
-            frame[2] = 1;
-            frame[4] = id;
-            BitConverter.GetBytes(payload.Length).CopyTo(frame, 8);
-            payload.CopyTo(frame, 12);
-            using(var udp = new UdpClient())
-            {
-                udp.Send(frame, frame.Length, "127.0.0.1", 60010);
-            }
-        }
-
-        private static List<object[]> Sql(string file, string sql, params object[] args)
-        {
-            using(var connection = DbProviderFactories.GetFactory("System.Data.SQLite").CreateConnection())
-            {
-                connection.ConnectionString = "Data Source=" + Path.Combine(Folder, file);
-                connection.Open();
-                using(var command = connection.CreateCommand())
-                {
-                    command.CommandText = sql;
-                    for(int i = 0; i < args.Length; i++)
-                    {
-                        var parameter = command.CreateParameter();
-                        parameter.ParameterName = "@p" + i;
-                        parameter.Value = args[i];
-                        command.Parameters.Add(parameter);
-                    }
-                    var rows = new List<object[]>();
-                    using(var reader = command.ExecuteReader())
-                    {
-                        while(reader.Read())
-                        {
-                            var row = new object[reader.FieldCount];
-                            reader.GetValues(row);
-                            rows.Add(row);
-                        }
-                    }
-                    return rows;
-                }
-            }
+            DeviceJobTests.Notice(id, Mac, rest);
         }
 
         private static long OpenEvent(long type)

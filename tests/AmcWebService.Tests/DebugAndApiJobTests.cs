@@ -1,13 +1,11 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Data.Common;
 using System.IO;
 using System.Linq;
 using System.Security.Claims;
 using System.Security.Principal;
 using System.Web;
-using System.Web.Hosting;
 using System.Web.Mvc;
 using System.Web.Routing;
 using Microsoft.AspNet.Identity.Owin;
@@ -19,6 +17,7 @@ using Garlatix.AmcWebService.Models;
 using Garlatix.AmcWebService.Models.Event;
 using Garlatix.AmcWebService.Models.Users;
 using ImageApi = Garlatix.AmcWebService.ApiControllers.DeviceController;
+using static AmcWebService.Tests.TestDatabase;
 
 namespace AmcWebService.Tests
 {
@@ -29,7 +28,6 @@ namespace AmcWebService.Tests
     /// </summary>
     public class DebugAndApiJobTests : IDisposable
     {
-        private static readonly string Folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "garlatix", "Sxsmp Service");
         private const long MachineId = 9101;
         private const string MacHex = "020000009101";
         private static readonly byte[] Mac = { 0x02, 0x00, 0x00, 0x00, 0x91, 0x01 };
@@ -44,26 +42,16 @@ namespace AmcWebService.Tests
             Directory.CreateDirectory(Folder);
             // Smpdevdb.db as the SmpService stand-in writes it: the machine, its interface 0 and MachineInfo
             // (category, product name, host name), its location and image.
-            const string tags = "(id INTEGER PRIMARY KEY AUTOINCREMENT, MachineID INTEGER, TagsID INTEGER, UniqueID BLOB, Capabilities INTEGER, DataSize INTEGER, Data BLOB, GetTime DATETIME)";
-            Sql("Smpdevdb.db", "CREATE TABLE IF NOT EXISTS MachineTable (id INTEGER PRIMARY KEY, EthernetAddress BLOB)");
-            Sql("Smpdevdb.db", "CREATE TABLE IF NOT EXISTS MachineInfoTable (MachineID INTEGER PRIMARY KEY, MonitoringFlag INTEGER, VendorID INTEGER, HostID BLOB, Hash INTEGER, IPAddress INTEGER, LastUpdateTime DATETIME)");
-            Sql("Smpdevdb.db", "CREATE TABLE IF NOT EXISTS UniqueIDTable (id INTEGER PRIMARY KEY AUTOINCREMENT, MachineID INTEGER, IFIndex INTEGER, UniqueID BLOB)");
-            Sql("Smpdevdb.db", "CREATE TABLE IF NOT EXISTS LocationInfoTable (MachineID INTEGER PRIMARY KEY, Location TEXT, ImagePath TEXT)");
-            Sql("Smpdevdb.db", "CREATE TABLE IF NOT EXISTS TagsID101202Table " + tags);
+            CreateMachineTables();
             using (var db = UserContext.Create())
             {
                 db.CreateTable();
             }
             Cleanup();
-            Sql("Smpdevdb.db", "INSERT INTO MachineTable VALUES (@p0, @p1)", MachineId, Mac);
-            Sql("Smpdevdb.db", "INSERT INTO MachineInfoTable VALUES (@p0, 1, 1, @p1, 0, 0, @p2)", MachineId, Mac, DateTime.Now);
-            Sql("Smpdevdb.db", "INSERT INTO UniqueIDTable (MachineID, IFIndex, UniqueID) VALUES (@p0, 0, @p1)", MachineId, Mac);
-            Sql("Smpdevdb.db", "INSERT INTO LocationInfoTable VALUES (@p0, 'Test room', '/images/dev-9101.png')", MachineId);
-            var data = new byte[] { 0, 0, 0, 1 }.Concat(System.Text.Encoding.UTF8.GetBytes("SX-TEST\0TEST-9101\0")).ToArray();
-            Sql("Smpdevdb.db", "INSERT INTO TagsID101202Table (MachineID, TagsID, UniqueID, Capabilities, DataSize, Data, GetTime) VALUES (@p0, 1053186, @p1, 19, @p2, @p3, @p4)", MachineId, Mac, data.Length, data, DateTime.Now);
+            AddMachine(MachineId, Mac, "SX-TEST", "TEST-9101", "Test room", "/images/dev-9101.png");
             // device.db: the service has found it; userinfo.db: two users to be notified
             DeviceStatus("INSERT INTO DeviceStatusTable (HostId, FoundFlag, ReadFlag) VALUES (@p0, 1, 0)", Mac);
-            Sql("userinfo.db", "INSERT INTO UserInfoTable VALUES (@p0, 'Debug A', 'pw', 'role-admin'), (@p1, 'Debug B', 'pw', 'role-user')", UserA, UserB);
+            Execute("userinfo.db", "INSERT INTO UserInfoTable VALUES (@p0, 'Debug A', 'pw', 'role-admin'), (@p1, 'Debug B', 'pw', 'role-user')", UserA, UserB);
 
             AppDomain.CurrentDomain.SetData(".appVPath", "/Amc");
             HttpContext.Current = new HttpContext(new SiteRequest(_site));
@@ -78,8 +66,7 @@ namespace AmcWebService.Tests
 
         private void Cleanup()
         {
-            foreach (var table in new[] { "MachineTable WHERE id", "MachineInfoTable WHERE MachineID", "UniqueIDTable WHERE MachineID", "LocationInfoTable WHERE MachineID", "TagsID101202Table WHERE MachineID" })
-                Sql("Smpdevdb.db", $"DELETE FROM {table} = @p0", MachineId);
+            RemoveMachine(MachineId);
             DeviceStatus("DELETE FROM DeviceStatusTable WHERE HostId = @p0", Mac);
             DeviceStatus("DELETE FROM DeviceControlTable WHERE HostId = @p0", Mac);
             using (var db = EventContext.Craete())
@@ -87,7 +74,7 @@ namespace AmcWebService.Tests
                 db.Database.ExecuteSqlCommand("DELETE FROM NotificationTable WHERE UserId IN (@p0, @p1) OR EventId IN (SELECT Id FROM EventTable WHERE HostId = @p2)", UserA, UserB, Mac);
                 db.Database.ExecuteSqlCommand("DELETE FROM EventTable WHERE HostId = @p0", Mac);
             }
-            Sql("userinfo.db", "DELETE FROM UserInfoTable WHERE Id IN (@p0, @p1)", UserA, UserB);
+            Execute("userinfo.db", "DELETE FROM UserInfoTable WHERE Id IN (@p0, @p1)", UserA, UserB);
         }
 
         private static void DeviceStatus(string sql, params object[] values)
@@ -96,41 +83,6 @@ namespace AmcWebService.Tests
             {
                 db.Database.ExecuteSqlCommand(sql, values);
             }
-        }
-
-        private static void Sql(string file, string sql, params object[] values)
-        {
-            using (var conn = DbProviderFactories.GetFactory("System.Data.SQLite").CreateConnection())
-            {
-                conn.ConnectionString = $"Data Source={Path.Combine(Folder, file)}";
-                conn.Open();
-                using (var cmd = conn.CreateCommand())
-                {
-                    cmd.CommandText = sql;
-                    for (int i = 0; i < values.Length; i++)
-                    {
-                        var p = cmd.CreateParameter();
-                        p.ParameterName = "@p" + i;
-                        p.Value = values[i];
-                        cmd.Parameters.Add(p);
-                    }
-                    cmd.ExecuteNonQuery();
-                }
-            }
-        }
-
-        /// <summary>The host's request for the site under /Amc, whose folder is the test's.</summary>
-        private class SiteRequest : SimpleWorkerRequest
-        {
-            private readonly string _root;
-
-            public SiteRequest(string root)
-                : base("/Amc", root, "", "", TextWriter.Null)
-            {
-                _root = root;
-            }
-
-            public override string MapPath(string virtualPath) => Path.Combine(_root, virtualPath.Substring("/Amc".Length).TrimStart('/'));
         }
 
         /// <summary>A signed-in user's request, carrying the OWIN environment with the user manager.</summary>

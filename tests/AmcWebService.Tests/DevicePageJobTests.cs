@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Data.Common;
 using System.IO;
 using System.Linq;
 using System.Security.Claims;
@@ -15,6 +14,7 @@ using Xunit;
 using Garlatix.AmcWebService.Controllers;
 using Garlatix.AmcWebService.Models;
 using Garlatix.AmcWebService.Models.Users;
+using static AmcWebService.Tests.TestDatabase;
 
 namespace AmcWebService.Tests
 {
@@ -25,7 +25,6 @@ namespace AmcWebService.Tests
     /// </summary>
     public class DevicePageJobTests : IDisposable
     {
-        private static readonly string Folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "garlatix", "Sxsmp Service");
         private static readonly string[] Files = { "Smpdevdb.db", "device.db", "event.db" };
         private readonly string _userDb = Path.Combine(Path.GetTempPath(), "userinfo-" + Guid.NewGuid().ToString("N") + ".db");
 
@@ -41,10 +40,7 @@ namespace AmcWebService.Tests
                 File.Move(file, file + ".aside");
             }
 
-            Execute("Smpdevdb.db", "CREATE TABLE MachineTable (id INTEGER PRIMARY KEY, EthernetAddress BLOB)");
-            Execute("Smpdevdb.db", "CREATE TABLE MachineInfoTable (MachineID INTEGER PRIMARY KEY, MonitoringFlag INTEGER, VendorID INTEGER, HostID BLOB, Hash INTEGER, IPAddress INTEGER, LastUpdateTime DATETIME)");
-            Execute("Smpdevdb.db", "CREATE TABLE UniqueIDTable (id INTEGER PRIMARY KEY AUTOINCREMENT, MachineID INTEGER, IFIndex INTEGER, UniqueID BLOB)");
-            Execute("Smpdevdb.db", "CREATE TABLE LocationInfoTable (MachineID INTEGER PRIMARY KEY, Location TEXT, ImagePath TEXT)");
+            CreateMachineTables();
             Machine(1, MacB, "SX-B", "host-b", DateTime.Now.AddHours(-1), "Room 1");
             Machine(2, MacA, "SX-A", "host-a", DateTime.Now, null);
             Machine(3, MacC, "SX-C", "host-c", DateTime.Now.AddHours(-2), null);
@@ -68,7 +64,7 @@ namespace AmcWebService.Tests
             Execute("device.db", "INSERT INTO DeviceStatusTable (HostId, FoundFlag, ReadFlag) VALUES (@p0, 1, 0), (@p1, 0, 0)", Mac(MacB), Mac(MacA));
             Execute("event.db", "CREATE TABLE EventTable (Id INTEGER NOT NULL PRIMARY KEY, Level INTEGER NOT NULL, EventType INTEGER NOT NULL, HostId BLOB, Status INTEGER NOT NULL, ResponderId TEXT, Date TIMESTAMP NOT NULL)");
 
-            using (var db = Users())
+            using (var db = OpenUsers(_userDb))
             {
                 db.CreateTable();
                 db.UserRoleTable.Add(new UserRoleRecord() { Id = "role-admin", Name = "Administrator" });
@@ -91,35 +87,7 @@ namespace AmcWebService.Tests
             File.Delete(_userDb);
         }
 
-        private UserContext Users()
-        {
-            var conn = DbProviderFactories.GetFactory("System.Data.SQLite").CreateConnection();
-            conn.ConnectionString = $"Data Source={_userDb}";
-            return new UserContext(conn);
-        }
-
         private static byte[] Mac(string hex) => Enumerable.Range(0, 6).Select(i => Convert.ToByte(hex.Substring(i * 2, 2), 16)).ToArray();
-
-        private static void Execute(string file, string sql, params object[] values)
-        {
-            using (var conn = DbProviderFactories.GetFactory("System.Data.SQLite").CreateConnection())
-            {
-                conn.ConnectionString = $"Data Source={Path.Combine(Folder, file)}";
-                conn.Open();
-                using (var cmd = conn.CreateCommand())
-                {
-                    cmd.CommandText = sql;
-                    for (int i = 0; i < values.Length; i++)
-                    {
-                        var p = cmd.CreateParameter();
-                        p.ParameterName = "@p" + i;
-                        p.Value = values[i] ?? DBNull.Value;
-                        cmd.Parameters.Add(p);
-                    }
-                    cmd.ExecuteNonQuery();
-                }
-            }
-        }
 
         /// <summary>A machine with its MachineInfo tag (product name, host name) on interface 0.</summary>
         private static void Machine(long id, string mac, string product, string host, DateTime updated, string location)
@@ -170,7 +138,7 @@ namespace AmcWebService.Tests
         private T Signed<T>(T controller, string userId, string role) where T : Controller
         {
             var owin = new OwinContext();
-            owin.Set(new ApplicationUserManager(new UserStore(Users())));
+            owin.Set(new ApplicationUserManager(new UserStore(OpenUsers(_userDb))));
             var identity = new ClaimsIdentity(new[] { new Claim(ClaimTypes.NameIdentifier, userId), new Claim(ClaimTypes.Role, role) }, "test");
             controller.ControllerContext = new ControllerContext(new SignedHttpContext(owin, new ClaimsPrincipal(identity)), new RouteData(), controller);
             return controller;

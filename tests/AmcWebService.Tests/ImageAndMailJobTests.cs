@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
-using System.Data.Common;
 using System.Dynamic;
 using System.IO;
 using System.Linq;
@@ -12,7 +11,6 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
 using System.Web;
-using System.Web.Hosting;
 using System.Web.Http;
 using Microsoft.AspNet.SignalR.Hubs;
 using Microsoft.Win32;
@@ -21,6 +19,7 @@ using Garlatix.AmcManager.Service;
 using Garlatix.AmcWebService;
 using Garlatix.AmcWebService.Models;
 using Garlatix.AmcWebService.Models.Event;
+using static AmcWebService.Tests.TestDatabase;
 
 namespace AmcWebService.Tests
 {
@@ -31,7 +30,6 @@ namespace AmcWebService.Tests
     /// </summary>
     public class ImageAndMailJobTests : IDisposable
     {
-        private static readonly string Folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "garlatix", "Sxsmp Service");
         private const long MachineId = 9301;
         private static readonly byte[] Mac = { 0x02, 0x00, 0x00, 0x00, 0x93, 0x01 };
         private const string MailKey = @"SOFTWARE\garlatix\AMC Manager Service\Mail";
@@ -43,23 +41,13 @@ namespace AmcWebService.Tests
         {
             Directory.CreateDirectory(Path.Combine(_site, "bin"));
             Directory.CreateDirectory(Folder);
-            const string tags = "(id INTEGER PRIMARY KEY AUTOINCREMENT, MachineID INTEGER, TagsID INTEGER, UniqueID BLOB, Capabilities INTEGER, DataSize INTEGER, Data BLOB, GetTime DATETIME)";
-            Sql("CREATE TABLE IF NOT EXISTS MachineTable (id INTEGER PRIMARY KEY, EthernetAddress BLOB)");
-            Sql("CREATE TABLE IF NOT EXISTS MachineInfoTable (MachineID INTEGER PRIMARY KEY, MonitoringFlag INTEGER, VendorID INTEGER, HostID BLOB, Hash INTEGER, IPAddress INTEGER, LastUpdateTime DATETIME)");
-            Sql("CREATE TABLE IF NOT EXISTS UniqueIDTable (id INTEGER PRIMARY KEY AUTOINCREMENT, MachineID INTEGER, IFIndex INTEGER, UniqueID BLOB)");
-            Sql("CREATE TABLE IF NOT EXISTS LocationInfoTable (MachineID INTEGER PRIMARY KEY, Location TEXT, ImagePath TEXT)");
-            Sql("CREATE TABLE IF NOT EXISTS TagsID101202Table " + tags);
+            CreateMachineTables();
             using (var db = Garlatix.AmcWebService.Models.Users.UserContext.Create())
             {
                 db.CreateTable();
             }
             Cleanup();
-            Sql("INSERT INTO MachineTable VALUES (@p0, @p1)", MachineId, Mac);
-            Sql("INSERT INTO MachineInfoTable VALUES (@p0, 1, 1, @p1, 0, 0, @p2)", MachineId, Mac, DateTime.Now);
-            Sql("INSERT INTO UniqueIDTable (MachineID, IFIndex, UniqueID) VALUES (@p0, 0, @p1)", MachineId, Mac);
-            Sql("INSERT INTO LocationInfoTable VALUES (@p0, 'Mail room', 'C:\\Images\\dev-9301.png')", MachineId);
-            var data = new byte[] { 0, 0, 0, 1 }.Concat(Encoding.UTF8.GetBytes("SX-MAIL\0MAIL-9301\0")).ToArray();
-            Sql("INSERT INTO TagsID101202Table (MachineID, TagsID, UniqueID, Capabilities, DataSize, Data, GetTime) VALUES (@p0, 1053186, @p1, 19, @p2, @p3, @p4)", MachineId, Mac, data.Length, data, DateTime.Now);
+            AddMachine(MachineId, Mac, "SX-MAIL", "MAIL-9301", "Mail room", "/srv/images/dev-9301.png");
 
             AppDomain.CurrentDomain.SetData(".appVPath", "/Amc");
             AppDomain.CurrentDomain.SetData(".appPath", _site + "/");
@@ -74,49 +62,13 @@ namespace AmcWebService.Tests
             Directory.Delete(_site, true);
         }
 
-        /// <summary>The host's request for the site under /Amc, whose folder is the test's.</summary>
-        private class SiteRequest : SimpleWorkerRequest
-        {
-            private readonly string _root;
-
-            public SiteRequest(string root)
-                : base("/Amc", root, "", "", TextWriter.Null)
-            {
-                _root = root;
-            }
-
-            public override string MapPath(string virtualPath) => Path.Combine(_root, virtualPath.Substring("/Amc".Length).TrimStart('/'));
-        }
-
         private static void Cleanup()
         {
-            foreach (var table in new[] { "MachineTable WHERE id", "MachineInfoTable WHERE MachineID", "UniqueIDTable WHERE MachineID", "LocationInfoTable WHERE MachineID", "TagsID101202Table WHERE MachineID" })
-                Sql($"DELETE FROM {table} = @p0", MachineId);
+            RemoveMachine(MachineId);
             using (var db = EventContext.Craete())
             {
                 db.Database.ExecuteSqlCommand("DELETE FROM NotificationTable WHERE EventId IN (SELECT Id FROM EventTable WHERE HostId = @p0)", Mac);
                 db.Database.ExecuteSqlCommand("DELETE FROM EventTable WHERE HostId = @p0", Mac);
-            }
-        }
-
-        private static void Sql(string sql, params object[] values)
-        {
-            using (var conn = DbProviderFactories.GetFactory("System.Data.SQLite").CreateConnection())
-            {
-                conn.ConnectionString = $"Data Source={Path.Combine(Folder, "Smpdevdb.db")}";
-                conn.Open();
-                using (var cmd = conn.CreateCommand())
-                {
-                    cmd.CommandText = sql;
-                    for (int i = 0; i < values.Length; i++)
-                    {
-                        var p = cmd.CreateParameter();
-                        p.ParameterName = "@p" + i;
-                        p.Value = values[i];
-                        cmd.Parameters.Add(p);
-                    }
-                    cmd.ExecuteNonQuery();
-                }
             }
         }
 

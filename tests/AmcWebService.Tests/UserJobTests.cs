@@ -15,6 +15,7 @@ using Garlatix.AmcWebService.ApiControllers;
 using Garlatix.AmcWebService.Controllers;
 using Garlatix.AmcWebService.Models;
 using Garlatix.AmcWebService.Models.Users;
+using static AmcWebService.Tests.TestDatabase;
 
 namespace AmcWebService.Tests
 {
@@ -30,7 +31,7 @@ namespace AmcWebService.Tests
 
         public UserJobTests()
         {
-            using (var db = Open())
+            using (var db = OpenUsers(_dbFile))
             {
                 db.CreateTable();
                 db.UserRoleTable.Add(new UserRoleRecord() { Id = "role-admin", Name = "Administrator" });
@@ -40,8 +41,8 @@ namespace AmcWebService.Tests
                 db.SaveChanges();
             }
 
-            var userManager = new ApplicationUserManager(new UserStore(Open()));
-            _controller = new UserController(userManager, new ApplicationRoleManager(new UserStore(Open())), new ApplicationSignInManager(userManager, _owin.Authentication));
+            var userManager = new ApplicationUserManager(new UserStore(OpenUsers(_dbFile)));
+            _controller = new UserController(userManager, new ApplicationRoleManager(new UserStore(OpenUsers(_dbFile))), new ApplicationSignInManager(userManager, _owin.Authentication));
             _controller.ControllerContext = new ControllerContext(new OwinHttpContext(_owin), new RouteData(), _controller);
         }
 
@@ -49,13 +50,6 @@ namespace AmcWebService.Tests
         {
             _controller.Dispose();
             File.Delete(_dbFile);
-        }
-
-        private UserContext Open()
-        {
-            var conn = System.Data.Common.DbProviderFactories.GetFactory("System.Data.SQLite").CreateConnection();
-            conn.ConnectionString = $"Data Source={_dbFile}";
-            return new UserContext(conn);
         }
 
         /// <summary>Carries the OWIN environment as the ASP.NET host hands it to the controllers.</summary>
@@ -130,7 +124,7 @@ namespace AmcWebService.Tests
             var result = await _controller.Register(new UserRegisterViewModel() { UserName = "Other", UserId = "user@example.com", Password = "other99", ConfirmPassword = "other99", RoleId = "role-admin" });
 
             Assert.IsType<ViewResult>(result);
-            using (var db = Open())
+            using (var db = OpenUsers(_dbFile))
             {
                 var user = db.UserInfoTable.Single(u => u.Id == "user@example.com");
                 Assert.Equal(("User", "secret2", "role-user"), (user.UserName, user.Password, user.RoleId));
@@ -155,7 +149,7 @@ namespace AmcWebService.Tests
         {
             string Token(int hours) => Convert.ToBase64String(BitConverter.GetBytes(DateTime.UtcNow.AddHours(hours).ToBinary()).Concat(Guid.NewGuid().ToByteArray()).ToArray());
             string token = Token(-1), stale = Token(-25);
-            using (var db = Open())
+            using (var db = OpenUsers(_dbFile))
             {
                 db.UserTokenTable.Add(new UserTokenRecord() { Id = "user@example.com", Token = token });
                 db.UserTokenTable.Add(new UserTokenRecord() { Id = "admin@example.com", Token = stale });
