@@ -6,7 +6,8 @@ namespace NetFwTypeLib
 {
     /// <summary>
     /// Partial declaration of the firewall rule interface with only the name, protocol and local
-    /// ports members; the Guid and each DispId must match the Windows interface.
+    /// ports members; the Guid and each DispId must match the Windows interface. The gap placeholder
+    /// stands for Description, ApplicationName and serviceName between Name and Protocol.
     /// </summary>
     [ComImport]
     [TypeIdentifier]
@@ -26,6 +27,9 @@ namespace NetFwTypeLib
             [param: MarshalAs(UnmanagedType.BStr)]
             set;
         }
+
+        void _VtblGap1_6();
+
         /// <summary>
         /// The protocol is the numeric IP protocol number, for example 6 for TCP.
         /// </summary>

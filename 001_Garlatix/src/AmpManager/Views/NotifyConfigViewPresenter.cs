@@ -210,7 +210,14 @@ namespace Garlatix.AmpManager.Views
         {
             var enabled = false;
             var days = 30;
-           
+
+            using (var baseKey = Microsoft.Win32.RegistryKey.OpenBaseKey(Microsoft.Win32.RegistryHive.LocalMachine, Microsoft.Win32.RegistryView.Registry64))
+            using (var subKey = baseKey.OpenSubKey(RegistryPath))
+            {
+                // A missing value keeps its default.
+                enabled = ((int)(subKey?.GetValue(RegistrySaveLog) ?? 0) != 0);
+                days = (int)(subKey?.GetValue(RegistrySaveDays) ?? days);
+            }
 
             return new Tuple<bool, int>(enabled, days);
         }
@@ -292,6 +299,16 @@ namespace Garlatix.AmpManager.Views
 
         private bool SaveLogSettings(bool doSaveDay, int days)
         {
+            using (var baseKey = Microsoft.Win32.RegistryKey.OpenBaseKey(Microsoft.Win32.RegistryHive.LocalMachine, Microsoft.Win32.RegistryView.Registry64))
+            using (var subKey = baseKey?.CreateSubKey(RegistryPath))
+            {
+                if (subKey == null)
+                {
+                    return false;
+                }
+                subKey.SetValue(RegistrySaveLog, doSaveDay ? 1 : 0, Microsoft.Win32.RegistryValueKind.DWord);
+                subKey.SetValue(RegistrySaveDays, days, Microsoft.Win32.RegistryValueKind.DWord);
+            }
             return true;
         }
 
@@ -312,13 +329,18 @@ namespace Garlatix.AmpManager.Views
                 SaveDays = saveDays,
             };
 
+            viewModel.SetValidator(nameof(viewModel.SaveDays), ValidateSaveDays);
             viewModel.PropertyChanged += OnPropertyChanged;
 
             return viewModel;
         }
         private void ValidateSaveDays(object value)
         {
-            return;
+            var days = (int)value;
+            if (days < 5 || days > 365)
+            {
+                throw new ArgumentException(string.Format("SaveDays {0} is out of 5 to 365", days));
+            }
         }
 
 
