@@ -29,14 +29,53 @@ namespace Garlatix.Stubs.SmpService
         public ushort KernelPanics { get; set; }
         public ushort OutOfMemory { get; set; }
         public byte ModuleError { get; set; }
-        public bool WiredEnabled { get; set; }
-        public ushort LinkSpeed { get; set; }
-        public ushort LinkDowns { get; set; }
-        // rx packets, rx bytes, tx packets, tx bytes
-        public ulong[] Traffic { get; set; }
-        public ulong[] TrafficErrors { get; set; }
+        public List<Interface> Interfaces { get; set; }
 
         public byte[] MacBytes { get { return ParseMac(Mac); } }
+
+        // Interface kinds in the order of the interface count and index tags (0x101201, 0x101204);
+        // VAP and VSP are the access points of a Wireless radio and the ports of a Serial interface.
+        private static readonly string[] Kinds = { "Wired", "Wireless", "VAP", "Bridge", "VLAN", "USB", "PushSwitch", "DipSwitch", "Serial", "VSP", "Printer" };
+
+        /// <summary>
+        /// Each interface with its index (1, 2, ... in list order, a radio's access points and a serial
+        /// interface's ports right after it) and the index of the interface it belongs to (0: none).
+        /// </summary>
+        public List<(Interface iface, string kind, int index, int parent)> Numbered()
+        {
+            var list = new List<(Interface, string, int, int)>();
+            foreach (var iface in Interfaces ?? new List<Interface>())
+            {
+                int parent = list.Count + 1;
+                list.Add((iface, iface.Type, parent, 0));
+                foreach (var vap in iface.Vaps ?? new List<Interface>())
+                    list.Add((vap, "VAP", list.Count + 1, parent));
+                foreach (var port in iface.Ports ?? new List<Interface>())
+                    list.Add((port, "VSP", list.Count + 1, parent));
+            }
+            return list;
+        }
+
+        /// <summary>One count byte per interface kind.</summary>
+        public byte[] InterfaceCounts()
+        {
+            var numbered = Numbered();
+            return Kinds.Select(k => (byte)numbered.Count(n => n.kind == k)).ToArray();
+        }
+
+        /// <summary>
+        /// Per interface kind a count byte and the indexes; a VAP or VSP as its own index and its parent's.
+        /// </summary>
+        public byte[] InterfaceIndexes()
+        {
+            var numbered = Numbered();
+            return Kinds.SelectMany(k =>
+            {
+                var ofKind = numbered.Where(n => n.kind == k).ToList();
+                var entries = ofKind.SelectMany(n => k == "VAP" || k == "VSP" ? new[] { (byte)n.index, (byte)n.parent } : new[] { (byte)n.index });
+                return new[] { (byte)ofKind.Count }.Concat(entries);
+            }).ToArray();
+        }
 
         public static List<Device> Load(string path)
         {
@@ -91,5 +130,68 @@ namespace Garlatix.Stubs.SmpService
         {
             return string.IsNullOrEmpty(Image) ? null : Path.Combine(AppDomain.CurrentDomain.BaseDirectory, Image);
         }
+    }
+
+    /// <summary>
+    /// One interface of a device. Type says which fields it has; a field left out of the list is not
+    /// reported (its capability bit stays clear).
+    /// </summary>
+    public class Interface
+    {
+        // Wired, Wireless, VLAN, USB, Serial or Printer
+        public string Type { get; set; }
+        public bool Enabled { get; set; }
+        // Wired: link speed code; VAP: kbps
+        public uint LinkSpeed { get; set; }
+        public ushort LinkDowns { get; set; }
+        // Wired: rx packets, rx bytes, tx packets, tx bytes, and their errors
+        public ulong[] Traffic { get; set; }
+        public ulong[] TrafficErrors { get; set; }
+        // Wireless radio (and VAP: the BSSID); a radio's access points
+        public string Mac { get; set; }
+        public ushort? IeeeModes { get; set; }
+        public byte? Channel { get; set; }
+        public ushort? ChannelWidth { get; set; }
+        public sbyte? NoiseFloor { get; set; }
+        public List<Interface> Vaps { get; set; }
+        // VAP
+        public string Ssid { get; set; }
+        public byte? Mode { get; set; }
+        public ushort? Auth { get; set; }
+        public ushort? Encrypt { get; set; }
+        public List<Station> Stations { get; set; }
+        // VLAN
+        public ushort? VlanId { get; set; }
+        public byte? VlanType { get; set; }
+        // USB
+        public List<UsbDevice> UsbDevices { get; set; }
+        // Printer
+        public string PrinterName { get; set; }
+        public ushort? RawPort { get; set; }
+        public string QueueName { get; set; }
+        // Serial, and its virtual serial ports (VSP)
+        public string MasterPort { get; set; }
+        public List<Interface> Ports { get; set; }
+        public string PortName { get; set; }
+        public uint? BaudRate { get; set; }
+        public byte? CharBits { get; set; }
+        public byte? Parity { get; set; }
+        public byte? StopBits { get; set; }
+        public byte? FlowControl { get; set; }
+    }
+
+    public class Station
+    {
+        public string Mac { get; set; }
+        public sbyte Rssi { get; set; }
+    }
+
+    public class UsbDevice
+    {
+        public string Name { get; set; }
+        public string Vendor { get; set; }
+        public byte Speed { get; set; }
+        public string ConnectedPc { get; set; }
+        public uint Duration { get; set; }
     }
 }

@@ -13,8 +13,11 @@ namespace Garlatix.Stubs.SmpService
 {
     public static class DeviceDatabase
     {
-        // The tags written: system info and status on interface 0, the wired port on interface 1.
-        private static readonly int[] TagIds = { 0x101201, 0x101202, 0x101204, 0x101205, 0x102401, 0x102402, 0x201201, 0x201403, 0x302201, 0x301402, 0x301403 };
+        // The tags written: system info and status on interface 0; wired ports (the first one also with
+        // the IP address); wireless radios and their access points (VAP); VLAN; USB; printer; serial
+        // interfaces and their virtual ports (VSP).
+        private static readonly int[] TagIds = { 0x101201, 0x101202, 0x101204, 0x101205, 0x102401, 0x102402, 0x201201, 0x201403, 0x302201, 0x301402, 0x301403,
+            0x202201, 0x202402, 0x203201, 0x203404, 0x205201, 0x206201, 0x206402, 0x20b201, 0x209201, 0x20a201 };
 
         public static string Fill(List<Device> devices)
         {
@@ -55,38 +58,87 @@ namespace Garlatix.Stubs.SmpService
                             Execute(conn, "INSERT INTO LocationInfoTable (MachineID, Location, ImagePath) VALUES (@p0, @p1, @p2)", id, d.Location, d.ImagePath());
 
                         // An interface's UniqueID: the MAC and the interface index, unique over all machines.
-                        var unique = new[] { mac.Concat(new byte[] { 0, 0 }).ToArray(), mac.Concat(new byte[] { 0, 1 }).ToArray() };
+                        var interfaces = d.Numbered();
+                        var unique = Enumerable.Range(0, interfaces.Count + 1).Select(i => mac.Concat(new[] { (byte)(i >> 8), (byte)i }).ToArray()).ToArray();
                         for (int ifIndex = 0; ifIndex < unique.Length; ifIndex++)
                             Execute(conn, "INSERT INTO UniqueIDTable (MachineID, IFIndex, UniqueID) VALUES (@p0, @p1, @p2)", id, ifIndex, unique[ifIndex]);
 
-                        var ifCounts = new byte[11];
-                        ifCounts[0] = 1;
                         var cpu = d.CpuLoadBytes();
-                        var traffic = (d.Traffic ?? new ulong[4]).Cast<object>().ToArray();
-                        var trafficErrors = (d.TrafficErrors ?? new ulong[4]).Cast<object>().ToArray();
                         var rows = new List<(int tag, int ifIndex, int caps, byte[] data)>
                         {
-                            // interface counts, one byte each: one wired port, nothing else
-                            (0x101201, 0, 0x7ff, ifCounts),
+                            // interface counts, one byte per kind
+                            (0x101201, 0, 0x7ff, d.InterfaceCounts()),
                             // category, product name, firmware (4 code bytes + text), company, host name, country code, status info
                             (0x101202, 0, 0x7f, Data(d.Category, d.ProductName, d.FirmwareCode(), d.Firmware, d.Company, d.HostName, d.CountryCode, d.StatusInfo)),
-                            // per interface kind a count byte and the indexes: the wired port is interface 1
-                            (0x101204, 0, 0x7ff, new byte[] { 1, 1, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0 }),
+                            // per interface kind a count byte and the indexes
+                            (0x101204, 0, 0x7ff, d.InterfaceIndexes()),
                             // special functions: none
                             (0x101205, 0, 0x1, Data(0u)),
                             // CPU count and loads, tick count (seconds)
                             (0x102401, 0, 0x3, Data((byte)(cpu.Length / 2), cpu, d.Uptime)),
                             // kernel panics, out of memory, module error
                             (0x102402, 0, 0x7, Data(d.KernelPanics, d.OutOfMemory, d.ModuleError)),
-                            // enabled, MAC address, link speed
-                            (0x201201, 1, 0x7, Data(d.WiredEnabled, mac, d.LinkSpeed)),
-                            // link-down count
-                            (0x201403, 1, 0x1, Data(d.LinkDowns)),
-                            // IP address, netmask
-                            (0x302201, 1, 0x3, Data(Device.IpNumber(d.Ip), Device.IpNumber(d.Netmask ?? "255.255.255.0"))),
-                            (0x301402, 1, 0xf, Data(traffic)),
-                            (0x301403, 1, 0xf, Data(trafficErrors)),
                         };
+                        void Add(int tag, int ifIndex, params object[] fieldsByBit)
+                        {
+                            var (caps, data) = Fields(fieldsByBit);
+                            rows.Add((tag, ifIndex, caps, data));
+                        }
+                        bool addressed = false;
+                        foreach (var (f, kind, ifIndex, parent) in interfaces)
+                        {
+                            var ifMac = f.Mac != null ? Device.ParseMac(f.Mac) : null;
+                            switch (kind)
+                            {
+                                case "Wired":
+                                    // enabled, MAC address, link speed; link-down count; the first port
+                                    // has the device's IP address and netmask; traffic and its errors
+                                    Add(0x201201, ifIndex, f.Enabled, ifMac ?? mac, (ushort)f.LinkSpeed);
+                                    Add(0x201403, ifIndex, f.LinkDowns);
+                                    if (!addressed)
+                                        Add(0x302201, ifIndex, Device.IpNumber(d.Ip), Device.IpNumber(d.Netmask ?? "255.255.255.0"));
+                                    addressed = true;
+                                    Add(0x301402, ifIndex, (f.Traffic ?? new ulong[4]).Cast<object>().ToArray());
+                                    Add(0x301403, ifIndex, (f.TrafficErrors ?? new ulong[4]).Cast<object>().ToArray());
+                                    break;
+                                case "Wireless":
+                                    // enabled, MAC, IEEE modes, channel, (extension channel), channel width;
+                                    // (beacon and data RSSI), noise floor
+                                    Add(0x202201, ifIndex, f.Enabled, ifMac, f.IeeeModes, f.Channel, null, f.ChannelWidth);
+                                    Add(0x202402, ifIndex, null, null, f.NoiseFloor);
+                                    break;
+                                case "VAP":
+                                    // enabled, BSSID, link speed (kbps), mode, (WDS), SSID, (stealth), authentication, encryption
+                                    Add(0x203201, ifIndex, f.Enabled, ifMac, f.LinkSpeed, f.Mode, null, f.Ssid, null, f.Auth, f.Encrypt);
+                                    if (f.Stations != null)
+                                        Add(0x203404, ifIndex, (ushort)f.Stations.Count,
+                                            f.Stations.SelectMany(st => Device.ParseMac(st.Mac)).ToArray(), f.Stations.Select(st => (byte)st.Rssi).ToArray());
+                                    break;
+                                case "VLAN":
+                                    // enabled, VLAN id, (VAP index), type
+                                    Add(0x205201, ifIndex, f.Enabled, f.VlanId, null, f.VlanType);
+                                    break;
+                                case "USB":
+                                    // enabled; the connected devices: count, names, makers, speeds, PC addresses, seconds connected
+                                    var usb = f.UsbDevices ?? new List<UsbDevice>();
+                                    Add(0x206201, ifIndex, f.Enabled);
+                                    Add(0x206402, ifIndex, (byte)usb.Count, Data(usb.Select(u => u.Name).ToArray()), Data(usb.Select(u => u.Vendor).ToArray()),
+                                        usb.Select(u => u.Speed).ToArray(), Data(usb.Select(u => (object)Device.IpNumber(u.ConnectedPc)).ToArray()), Data(usb.Select(u => (object)u.Duration).ToArray()));
+                                    break;
+                                case "Printer":
+                                    // enabled, printer name, raw port number, queue name
+                                    Add(0x20b201, ifIndex, f.Enabled, f.PrinterName, f.RawPort, f.QueueName);
+                                    break;
+                                case "Serial":
+                                    // enabled, master port
+                                    Add(0x209201, ifIndex, f.Enabled, f.MasterPort);
+                                    break;
+                                case "VSP":
+                                    // enabled, its serial interface, port name, baud rate, character bits, parity, stop bits, flow control
+                                    Add(0x20a201, ifIndex, f.Enabled, (byte)parent, f.PortName, f.BaudRate, f.CharBits, f.Parity, f.StopBits, f.FlowControl);
+                                    break;
+                            }
+                        }
                         foreach (var row in rows)
                             Execute(conn, string.Format("INSERT INTO TagsID{0:x6}Table (MachineID, TagsID, UniqueID, Capabilities, DataSize, Data, GetTime) VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6)", row.tag),
                                 id, row.tag, unique[row.ifIndex], row.caps, row.data.Length, row.data, now);
@@ -114,6 +166,15 @@ namespace Garlatix.Stubs.SmpService
         }
 
         /// <summary>
+        /// A tag's capability bits and Data: bit i is set for each field i given (not null).
+        /// </summary>
+        private static (int caps, byte[] data) Fields(object[] fieldsByBit)
+        {
+            var caps = Enumerable.Range(0, fieldsByBit.Length).Where(i => fieldsByBit[i] != null).Sum(i => 1 << i);
+            return (caps, Data(fieldsByBit.Where(field => field != null).ToArray()));
+        }
+
+        /// <summary>
         /// A tag's Data as TagsDataHelper reads it: fields back to back, numbers most significant
         /// byte first, text in UTF-8 ending in a NUL, byte arrays as they are.
         /// </summary>
@@ -126,6 +187,7 @@ namespace Garlatix.Stubs.SmpService
                 {
                     case bool b: bytes.Add((byte)(b ? 1 : 0)); break;
                     case byte b: bytes.Add(b); break;
+                    case sbyte v: bytes.Add((byte)v); break;
                     case ushort v: bytes.AddRange(BigEndian(v, 2)); break;
                     case uint v: bytes.AddRange(BigEndian(v, 4)); break;
                     case int v: bytes.AddRange(BigEndian((uint)v, 4)); break;

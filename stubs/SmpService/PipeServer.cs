@@ -162,9 +162,9 @@ namespace Garlatix.Stubs.SmpService
                 Text(w, d.CountryCode, 3);
                 Text(w, d.StatusInfo, 129);
 
-                w.Write(0x101201u);                 // SysInfoIf: one wired port, no other interface
-                for (int i = 0; i < 11; i++)
-                    Value(w, new[] { (byte)(i == 0 ? 1 : 0) });
+                w.Write(0x101201u);                 // SysInfoIf: the interface counts
+                foreach (var count in d.InterfaceCounts())
+                    Value(w, new[] { count });
 
                 w.Write(0x102401u);                 // StBasic: CPU count, a 64-byte load area, tick count
                 var loads = d.CpuLoadBytes();

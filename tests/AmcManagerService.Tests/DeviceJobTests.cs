@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.IO.Pipes;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
@@ -10,6 +9,7 @@ using System.Threading;
 using Garlatix.AmcManager.Service.Hubs;
 using Microsoft.AspNet.SignalR.Client;
 using Microsoft.AspNet.SignalR.Client.Hubs;
+using Garlatix.Stubs.SmpService;
 using Microsoft.Win32;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -18,126 +18,80 @@ using static Garlatix.AmcManager.Service.Tests.TestDatabase;
 namespace Garlatix.AmcManager.Service.Tests
 {
     [CollectionDefinition("Service")]
-    public class ServiceCollection : ICollectionFixture<MspDiscoveryTests.RunningService>, ICollectionFixture<DeviceJobTests.SmpPipes> { }
+    public class ServiceCollection : ICollectionFixture<MspDiscoveryTests.RunningService>, ICollectionFixture<DeviceJobTests.DeviceMonitor> { }
 
     /// <summary>
     /// The service's device jobs, from a notice sent to its listener (UDP 127.0.0.1:60010) or a
     /// Control hub message to the rows in device.db / event.db, the pipe requests and the web API
-    /// post that result. SmpPipes answers the Getdev02 and Setdev pipes in SmpService's place.
+    /// post that result. The SmpService stand-in answers the pipes in SmpService's place.
     /// </summary>
     [Collection("Service")]
     public class DeviceJobTests
     {
-        private const byte GetDeviceInfo = 4, Update = 5;
         private const byte Found = 2, Error = 4, Location = 8, Event = 9;
         private const string Marker = "02:00:00:00:00:00", Unknown = "02:00:00:00:00:0F", Svl = "02:00:00:00:00:0E";
 
         private readonly MspDiscoveryTests.RunningService _service;
-        private readonly SmpPipes _pipes;
+        private readonly DeviceMonitor _monitor;
 
-        public DeviceJobTests(MspDiscoveryTests.RunningService service, SmpPipes pipes)
+        public DeviceJobTests(MspDiscoveryTests.RunningService service, DeviceMonitor monitor)
         {
             _service = service;
-            _pipes = pipes;
+            _monitor = monitor;
         }
 
         /// <summary>
-        /// Getdev02 and Setdev: each connection carries one request and the client's Disconnect.
-        /// GetDeviceInfo answers a level-6 record (vendor id 1, the listed category) for a listed MAC
-        /// and Failed otherwise; Update answers Success. Every request is kept.
+        /// The SmpService stand-in over the tests' devices (02:00:00:00:00:00-09 print servers, 0E an SVL
+        /// device; 04 with a location and image): their Smpdevdb.db (the file found there is put aside)
+        /// and its pipes. Its console lines, one per pipe request, are kept to count the requests.
         /// </summary>
-        public class SmpPipes
+        public class DeviceMonitor : IDisposable
         {
-            private readonly Dictionary<string, uint> _categories = new Dictionary<string, uint> { { Svl, 0x40000000 } };
-            public readonly List<Tuple<byte, string>> Requests = new List<Tuple<byte, string>>();
+            public static readonly string Image = Path.Combine(Folder, "device-job-test.png");
+            private readonly StringWriter _lines = new StringWriter();
+            private readonly TextWriter _console;
 
-            public SmpPipes()
+            public DeviceMonitor()
             {
-                for(int i = 0; i <= 9; i++)
-                {
-                    _categories["02:00:00:00:00:0" + i] = 1; // PrintServer
-                }
-                foreach(var name in new[] { @"Garlatix\SmpService\Getdev02", @"Garlatix\SmpService\Setdev" })
-                {
-                    new Thread(() => Serve(name)) { IsBackground = true }.Start();
-                }
+                var devices = Enumerable.Range(0, 10).Select(i => TestDevice("02:00:00:00:00:0" + i, 1)).Append(TestDevice(Svl, 0x40000000)).ToList();
+                devices[4].Location = "Room 4";
+                devices[4].Image = Image;
+                Directory.CreateDirectory(Folder);
+                PutAside("Smpdevdb.db");
+                DeviceDatabase.Fill(devices);
+                _console = TextWriter.Synchronized(_lines);
+                Console.SetOut(_console);
+                new PipeServer(devices, new Notices("127.0.0.1", devices)).Start();
             }
 
-            public int Count(byte command, string mac)
+            private static Device TestDevice(string mac, uint category)
             {
-                lock(Requests)
+                return new Device { Mac = mac, Ip = "192.0.2.1", VendorId = 1, Category = category, Firmware = "1.0.0", ProductName = "Test device", HostName = "test-" + mac.Substring(15) };
+            }
+
+            /// <summary>How many pipe requests the stand-in has printed that contain the text.</summary>
+            public int Count(string request)
+            {
+                lock(_console)
                 {
-                    return Requests.Count(r => r.Item1 == command && r.Item2.EndsWith(mac));
+                    return _lines.ToString().Split('\n').Count(line => line.StartsWith("pipe ") && line.Contains(request));
                 }
             }
 
             /// <summary>
-            /// The next instance is made as soon as a client is connected, before that client's
-            /// pipe can be closed: closing the last instance removes the name, and a client that
-            /// connects meanwhile is reset.
+            /// Notices are handled one after another, so once the marker's found notice reaches the
+            /// pipe every notice sent before it has been handled.
             /// </summary>
-            private void Serve(string name)
+            public void Settle()
             {
-                var next = new NamedPipeServerStream(name, PipeDirection.InOut, NamedPipeServerStream.MaxAllowedServerInstances);
-                while(true)
-                {
-                    var pipe = next;
-                    pipe.WaitForConnection();
-                    next = new NamedPipeServerStream(name, PipeDirection.InOut, NamedPipeServerStream.MaxAllowedServerInstances);
-                    new Thread(() =>
-                    {
-                        try
-                        {
-                            var header = Read(pipe, 12);
-                            var payload = Read(pipe, BitConverter.ToInt32(header, 8));
-                            lock(Requests)
-                            {
-                                Requests.Add(Tuple.Create(header[4], payload.ToEthernetString()));
-                            }
-                            var body = header[4] == GetDeviceInfo ? Info(payload.Skip(2).ToArray()) : new byte[0];
-                            var reply = new byte[12 + (body?.Length ?? 0)];
-                            Array.Copy(header, reply, 5);
-                            reply[5] = (byte)(body != null ? 1 : 0);
-                            BitConverter.GetBytes(reply.Length - 12).CopyTo(reply, 8);
-                            body?.CopyTo(reply, 12);
-                            pipe.Write(reply, 0, reply.Length);
-                            Read(pipe, 12); // Disconnect
-                        }
-                        catch(IOException)
-                        {
-                        }
-                        finally
-                        {
-                            pipe.Dispose();
-                        }
-                    }) { IsBackground = true }.Start();
-                }
+                var before = Count("GetDeviceInfo level 6 " + Marker);
+                Notice(Found, Marker, 0);
+                Wait(() => Count("GetDeviceInfo level 6 " + Marker) > before);
             }
 
-            private byte[] Info(byte[] mac)
+            public void Dispose()
             {
-                if(!_categories.TryGetValue(mac.ToEthernetString(), out var category))
-                {
-                    return null;
-                }
-                // Host id, address, vendor id at 10, ...; the SysInfoMac tag's category at 34
-                // (present: byte 38); every other field zero.
-                var info = new byte[965];
-                mac.CopyTo(info, 0);
-                info[10] = 1;
-                BitConverter.GetBytes(category).CopyTo(info, 34);
-                info[38] = 1;
-                return info;
-            }
-
-            private static byte[] Read(Stream pipe, int size)
-            {
-                var buffer = new byte[size];
-                for(int read = 0, n; read < size; read += n)
-                {
-                    if((n = pipe.Read(buffer, read, size - read)) == 0) break;
-                }
-                return buffer;
+                PutBack("Smpdevdb.db");
             }
         }
 
@@ -161,20 +115,9 @@ namespace Garlatix.AmcManager.Service.Tests
             }
         }
 
-        private static void Wait(Func<bool> condition)
+        internal static void Wait(Func<bool> condition)
         {
             Assert.True(SpinWait.SpinUntil(condition, 15000), "timed out");
-        }
-
-        /// <summary>
-        /// Notices are handled one after another, so once the marker's found notice reaches the
-        /// pipe every notice sent before it has been handled.
-        /// </summary>
-        private void Settle()
-        {
-            var before = _pipes.Count(GetDeviceInfo, Marker);
-            Notice(Found, Marker, 0);
-            Wait(() => _pipes.Count(GetDeviceInfo, Marker) > before);
         }
 
         private void FoundRow(string mac)
@@ -212,12 +155,12 @@ namespace Garlatix.AmcManager.Service.Tests
             const string mac = "02:00:00:00:00:01";
             Forget(mac);
             Sql("event.db", "INSERT INTO EventTable (Level, EventType, HostId, Status) VALUES (1, 1, @p0, 0)", Mac(mac));
-            var before = _pipes.Count(GetDeviceInfo, "06:01:" + mac);
+            var before = _monitor.Count("GetDeviceInfo level 6 " + mac);
 
             Notice(Found, mac, 0);
 
             Wait(() => Events(mac).Select(r => (long)r[3]).SequenceEqual(new[] { 3L }));
-            Assert.Equal(before + 1, _pipes.Count(GetDeviceInfo, "06:01:" + mac));
+            Assert.Equal(before + 1, _monitor.Count("GetDeviceInfo level 6 " + mac));
             Assert.Equal(new[] { 1L, 0L }, Sql("device.db", "SELECT FoundFlag, ReadFlag FROM DeviceStatusTable WHERE HostId=@p0", Mac(mac)).Single().Cast<long>());
         }
 
@@ -231,14 +174,17 @@ namespace Garlatix.AmcManager.Service.Tests
             {
                 key?.DeleteValue("NotifyNotFound", false);
             }
-            Sql("userinfo.db", "CREATE TABLE IF NOT EXISTS 'UserInfoTable' ('Id' TEXT NOT NULL PRIMARY KEY, 'UserName' TEXT NOT NULL, 'Password' TEXT, 'RoleId' TEXT)");
+            using(var users = Garlatix.AmcWebService.Models.Users.UserContext.Create())
+            {
+                users.CreateTable();
+            }
             Sql("userinfo.db", "INSERT OR REPLACE INTO UserInfoTable (Id, UserName) VALUES ('device-job-user', 'device-job-user')");
             try
             {
                 FoundRow(mac);
 
                 Notice(Error, mac, BitConverter.GetBytes(1));
-                Settle();
+                _monitor.Settle();
 
                 Assert.Equal(new[] { 1L, 1L, 0L }, Events(mac).Single().Skip(1).Cast<long>());
                 Assert.Equal(0L, Sql("device.db", "SELECT FoundFlag FROM DeviceStatusTable WHERE HostId=@p0", Mac(mac)).Single()[0]);
@@ -273,14 +219,7 @@ namespace Garlatix.AmcManager.Service.Tests
         public void Location_update_posts_the_device_image_to_the_web_api(bool registered)
         {
             const string mac = "02:00:00:00:00:04";
-            var image = Path.Combine(Folder, "device-job-test.png");
-            // Smpdevdb.db is SmpService's: a file made here is removed after, else only the rows.
-            var made = !File.Exists(Path.Combine(Folder, "Smpdevdb.db"));
-            File.WriteAllBytes(image, new byte[] { 1, 2, 3 });
-            Sql("Smpdevdb.db", "CREATE TABLE IF NOT EXISTS MachineTable (id INTEGER PRIMARY KEY, EthernetAddress BLOB)");
-            Sql("Smpdevdb.db", "CREATE TABLE IF NOT EXISTS LocationInfoTable (MachineID INTEGER PRIMARY KEY, Location TEXT, ImagePath TEXT)");
-            Sql("Smpdevdb.db", "INSERT OR REPLACE INTO MachineTable (id, EthernetAddress) VALUES (9004, @p0)", Mac(mac));
-            Sql("Smpdevdb.db", "INSERT OR REPLACE INTO LocationInfoTable (MachineID, Location, ImagePath) VALUES (9004, 'Room 4', @p0)", image);
+            File.WriteAllBytes(DeviceMonitor.Image, new byte[] { 1, 2, 3 });
             try
             {
                 using(var listener = new HttpListener())
@@ -303,16 +242,7 @@ namespace Garlatix.AmcManager.Service.Tests
             }
             finally
             {
-                File.Delete(image);
-                if(made)
-                {
-                    File.Delete(Path.Combine(Folder, "Smpdevdb.db"));
-                }
-                else
-                {
-                    Sql("Smpdevdb.db", "DELETE FROM MachineTable WHERE id=9004");
-                    Sql("Smpdevdb.db", "DELETE FROM LocationInfoTable WHERE MachineID=9004");
-                }
+                File.Delete(DeviceMonitor.Image);
             }
         }
 
@@ -324,16 +254,15 @@ namespace Garlatix.AmcManager.Service.Tests
             FoundRow(mac);
             Sql("event.db", "INSERT INTO EventTable (Level, EventType, HostId, Status) VALUES (2, 3, @p0, 0)", Mac(mac));
             var eventId = (long)Events(mac).Single()[0];
-            var before = _pipes.Count(Update, mac);
+            var before = _monitor.Count("Update " + mac);
 
             // What the web application's ErrorHub.DeviceUpdate sends: no MAC, the event id.
             ControlHubMessage("DeviceUpdate", "", eventId.ToString());
 
-            Assert.Equal(before + 1, _pipes.Count(Update, mac));
+            Assert.Equal(before + 1, _monitor.Count("Update " + mac));
             Assert.Contains(mac, UpdatingList());
-            Notice(Found, mac, 0);
-            Settle();
-            Assert.DoesNotContain(mac, UpdatingList());
+            // the stand-in reports the updated device found again a second later
+            Wait(() => !UpdatingList().Contains(mac));
         }
 
         [Fact]
@@ -344,16 +273,14 @@ namespace Garlatix.AmcManager.Service.Tests
             Forget(second);
             FoundRow(first);
             FoundRow(second);
-            var before = new[] { first, second, "FF:FF:FF:FF:FF:FF" }.Select(m => _pipes.Count(Update, m)).ToArray();
+            var before = new[] { first, second, "all" }.Select(m => _monitor.Count("Update " + m)).ToArray();
 
             ControlHubMessage("AllDeviceUpdate");
 
-            Assert.Equal(before.Select(n => n + 1), new[] { first, second, "FF:FF:FF:FF:FF:FF" }.Select(m => _pipes.Count(Update, m)));
-            Notice(Found, first, 0);
-            Notice(Found, second, 0);
-            Settle();
-            Assert.DoesNotContain(first, UpdatingList());
-            Assert.DoesNotContain(second, UpdatingList());
+            Assert.Equal(before.Select(n => n + 1), new[] { first, second, "all" }.Select(m => _monitor.Count("Update " + m)));
+            // the stand-in reports every device found again a second later
+            Wait(() => !UpdatingList().Contains(first) && !UpdatingList().Contains(second));
+            _monitor.Settle();
         }
 
         [Theory]
@@ -362,13 +289,13 @@ namespace Garlatix.AmcManager.Service.Tests
         public void Unknown_or_SVL_device_is_dropped(string mac)
         {
             Forget(mac);
-            var before = _pipes.Count(GetDeviceInfo, mac);
+            var before = _monitor.Count("GetDeviceInfo level 6 " + mac);
 
             Notice(Found, mac, 0);
             Notice(Event, mac, BitConverter.GetBytes(2).Concat(new byte[] { 1 }).ToArray());
-            Settle();
+            _monitor.Settle();
 
-            Assert.Equal(before + 2, _pipes.Count(GetDeviceInfo, mac));
+            Assert.Equal(before + 2, _monitor.Count("GetDeviceInfo level 6 " + mac));
             Assert.Empty(Sql("device.db", "SELECT Id FROM DeviceStatusTable WHERE HostId=@p0", Mac(mac)));
             Assert.Empty(Events(mac));
         }
@@ -382,7 +309,7 @@ namespace Garlatix.AmcManager.Service.Tests
             Forget(mac);
 
             Notice(Event, mac, BitConverter.GetBytes(type).Concat(new byte[] { 1 }).ToArray());
-            Settle();
+            _monitor.Settle();
 
             Assert.Equal(rows, Events(mac).Count);
         }
@@ -395,7 +322,7 @@ namespace Garlatix.AmcManager.Service.Tests
             FoundRow(mac);
 
             Notice(Error, mac, BitConverter.GetBytes(2));
-            Settle();
+            _monitor.Settle();
 
             Assert.Equal(1L, Sql("device.db", "SELECT FoundFlag FROM DeviceStatusTable WHERE HostId=@p0", Mac(mac)).Single()[0]);
             Assert.Empty(Events(mac));

@@ -6,8 +6,8 @@ using System.Threading;
 using Garlatix.AmcManager.Service.Hubs;
 using Microsoft.AspNet.SignalR.Client;
 using Microsoft.Owin.Hosting;
+using Microsoft.Owin.Security.DataProtection;
 using Newtonsoft.Json.Linq;
-using Owin;
 using Xunit;
 using static Garlatix.AmcManager.Service.Tests.TestDatabase;
 
@@ -15,20 +15,20 @@ namespace Garlatix.AmcManager.Service.Tests
 {
     /// <summary>
     /// The service's three hub clients (as its OnStart makes them) against the web application's
-    /// Control, Device and Error hubs, hosted here as the site maps them (/Amc/signalr on the
-    /// IIS stand-in file's port), and a page stand-in: a SignalR client on the three hubs that keeps
+    /// Control, Device and Error hubs, hosted here through the site's own Startup under /Amc on the
+    /// IIS stand-in file's port, and a page stand-in: a SignalR client on the three hubs that keeps
     /// every message the hubs push to the pages.
     /// </summary>
     [Collection("Service")]
-    public class HubJobTests : IClassFixture<HubJobTests.Site>, IDisposable
+    public class HubJobTests : IClassFixture<HubJobTests.Site>
     {
-        private const byte GetDeviceInfo = 4, Update = 5, Found = 2, Error = 4, Event = 9;
-        // SmpPipes answers 02:00:00:00:00:00-09; DeviceJobTests sends this one only a location notice.
+        private const byte Found = 2, Error = 4, Event = 9;
+        // One of DeviceMonitor's devices; DeviceJobTests sends this one only a location notice.
         private const string Mac = "02:00:00:00:00:04", Mac12 = "020000000004";
         private static readonly byte[] HostId = Mac.ToEthernetBytes();
 
         private readonly MspDiscoveryTests.RunningService _service;
-        private readonly DeviceJobTests.SmpPipes _pipes;
+        private readonly DeviceJobTests.DeviceMonitor _monitor;
         private readonly Site _site;
 
         /// <summary>
@@ -46,9 +46,11 @@ namespace Garlatix.AmcManager.Service.Tests
             public Site(MspDiscoveryTests.RunningService service)
             {
                 DownBeforeStart = SpinWait.SpinUntil(() => Hubs(service).All(c => c.State == ConnectionState.Disconnected), 15000);
-                // SignalR finds the hubs in the loaded assemblies.
-                typeof(Garlatix.AmcWebService.ErrorHub).Assembly.GetTypes();
-                _host = WebApp.Start($"http://+:{MspDiscoveryTests.SitePort}/", app => app.Map("/Amc", amc => amc.MapSignalR()));
+                _host = WebApp.Start($"http://localhost:{MspDiscoveryTests.SitePort}/Amc", app =>
+                {
+                    app.SetDataProtectionProvider(new PlainProtector());
+                    new Garlatix.AmcWebService.Startup().Configuration(app);
+                });
                 Page = new HubConnection($"http://localhost:{MspDiscoveryTests.SitePort}/Amc");
                 Device = Page.CreateHubProxy("Device");
                 Error = Page.CreateHubProxy("Error");
@@ -63,6 +65,17 @@ namespace Garlatix.AmcManager.Service.Tests
                 Page.Start().Wait();
             }
 
+            /// <summary>
+            /// Off System.Web the sign-in cookie would be protected with DPAPI, which Mono lacks; this
+            /// host's cookies are not kept secret.
+            /// </summary>
+            private class PlainProtector : IDataProtectionProvider, IDataProtector
+            {
+                public IDataProtector Create(params string[] purposes) => this;
+                public byte[] Protect(byte[] userData) => userData;
+                public byte[] Unprotect(byte[] protectedData) => protectedData;
+            }
+
             public void Dispose()
             {
                 Page.Stop();
@@ -73,29 +86,17 @@ namespace Garlatix.AmcManager.Service.Tests
             }
         }
 
-        public HubJobTests(MspDiscoveryTests.RunningService service, DeviceJobTests.SmpPipes pipes, Site site)
+        public HubJobTests(MspDiscoveryTests.RunningService service, DeviceJobTests.DeviceMonitor monitor, Site site)
         {
             _service = service;
-            _pipes = pipes;
+            _monitor = monitor;
             _site = site;
-            Sql("Smpdevdb.db", "CREATE TABLE IF NOT EXISTS MachineTable (id INTEGER PRIMARY KEY, EthernetAddress BLOB)");
-            Sql("Smpdevdb.db", "CREATE TABLE IF NOT EXISTS MachineInfoTable (MachineID INTEGER PRIMARY KEY, MonitoringFlag INTEGER, VendorID INTEGER, HostID BLOB, Hash INTEGER, IPAddress INTEGER, LastUpdateTime DATETIME)");
-            Sql("Smpdevdb.db", "CREATE TABLE IF NOT EXISTS LocationInfoTable (MachineID INTEGER PRIMARY KEY, Location TEXT, ImagePath TEXT)");
-            Sql("Smpdevdb.db", "CREATE TABLE IF NOT EXISTS UniqueIDTable (id INTEGER PRIMARY KEY AUTOINCREMENT, MachineID INTEGER, IFIndex INTEGER, UniqueID BLOB)");
-            Sql("Smpdevdb.db", "INSERT OR REPLACE INTO MachineTable VALUES (9104, @p0)", HostId);
-            Sql("Smpdevdb.db", "INSERT OR REPLACE INTO MachineInfoTable VALUES (9104, 1, 1, @p0, 0, 0, @p1)", HostId, DateTime.Now);
             Forget(Mac);
             using(var root = Microsoft.Win32.RegistryKey.OpenBaseKey(Microsoft.Win32.RegistryHive.LocalMachine, Microsoft.Win32.RegistryView.Registry64))
             using(var key = root.OpenSubKey(@"Software\garlatix\AMC Manager Service", true))
             {
                 key?.DeleteValue("NotifyNotFound", false);
             }
-        }
-
-        public void Dispose()
-        {
-            Sql("Smpdevdb.db", "DELETE FROM MachineTable WHERE id=9104");
-            Sql("Smpdevdb.db", "DELETE FROM MachineInfoTable WHERE MachineID=9104");
         }
 
         private static IEnumerable<HubConnection> Hubs(AmcManagerService service)
@@ -193,19 +194,21 @@ namespace Garlatix.AmcManager.Service.Tests
             Notice(Found, 0);
             Assert.True(SpinWait.SpinUntil(() => Sql("device.db", "SELECT Id FROM DeviceStatusTable WHERE HostId=@p0", HostId).Count == 1, 15000));
             Sql("event.db", "INSERT INTO EventTable (Level, EventType, HostId, Status, Date) VALUES (2, 3, @p0, 0, @p1)", HostId, DateTime.Now);
-            var before = _pipes.Count(Update, Mac);
-            var broadcast = _pipes.Count(Update, "FF:FF:FF:FF:FF:FF");
+            var before = _monitor.Count("Update " + Mac);
+            var broadcast = _monitor.Count("Update all");
 
+            // the stand-in reports each updated device found again a second later
             var start = Mark();
             _site.Control.Invoke("AllDeviceUpdate").Wait();
             Pushed(start, "Control", null, "CompleteAllDeviceUpdateRequest");
-            Assert.Equal(before + 1, _pipes.Count(Update, Mac));
-            Assert.Equal(broadcast + 1, _pipes.Count(Update, "FF:FF:FF:FF:FF:FF"));
+            Assert.Equal(before + 1, _monitor.Count("Update " + Mac));
+            Assert.Equal(broadcast + 1, _monitor.Count("Update all"));
+            Pushed(start, "Control", Mac, "DeviceUpdateComplete");
+            _monitor.Settle();
 
-            _site.Error.Invoke("DeviceUpdate", OpenEvent(3).ToString()).Wait();
-            Assert.True(SpinWait.SpinUntil(() => _pipes.Count(Update, Mac) == before + 2, 15000), "no Update on Setdev");
             start = Mark();
-            Notice(Found, 0);
+            _site.Error.Invoke("DeviceUpdate", OpenEvent(3).ToString()).Wait();
+            Assert.True(SpinWait.SpinUntil(() => _monitor.Count("Update " + Mac) == before + 2, 15000), "no Update on Setdev");
             Pushed(start, "Control", Mac, "DeviceUpdateComplete");
         }
 
@@ -213,8 +216,10 @@ namespace Garlatix.AmcManager.Service.Tests
         public void Administrators_delete_completes_the_event_and_removes_it_from_the_pages_a_users_is_refused()
         {
             Connected();
-            Sql("userinfo.db", "CREATE TABLE IF NOT EXISTS 'UserInfoTable' ('Id' TEXT NOT NULL PRIMARY KEY, 'UserName' TEXT NOT NULL, 'Password' TEXT, 'RoleId' TEXT)");
-            Sql("userinfo.db", "CREATE TABLE IF NOT EXISTS 'UserRoleTable' ('Id' TEXT NOT NULL PRIMARY KEY, 'Name' TEXT NOT NULL)");
+            using(var users = Garlatix.AmcWebService.Models.Users.UserContext.Create())
+            {
+                users.CreateTable();
+            }
             Sql("userinfo.db", "INSERT OR REPLACE INTO UserRoleTable VALUES ('hub-job-admin', 'Administrator'), ('hub-job-user', 'User')");
             Sql("userinfo.db", "INSERT OR REPLACE INTO UserInfoTable VALUES ('hub-admin@example.com', 'admin', 'secret1', 'hub-job-admin'), ('hub-user@example.com', 'user', 'secret2', 'hub-job-user')");
             Sql("event.db", "INSERT INTO EventTable (Level, EventType, HostId, Status, Date) VALUES (1, 9, @p0, 0, @p1)", HostId, DateTime.Now);

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data.Common;
 using System.IO;
+using System.Linq;
 
 namespace Garlatix.AmcManager.Service.Tests
 {
@@ -40,6 +41,28 @@ namespace Garlatix.AmcManager.Service.Tests
                         }
                     }
                     return rows;
+                }
+            }
+        }
+
+        /// <summary>Moves the files found in the database folder aside, so that a test's own take their place.</summary>
+        public static void PutAside(params string[] files)
+        {
+            foreach(var file in files.Select(f => Path.Combine(Folder, f)).Where(File.Exists))
+            {
+                File.Move(file, file + ".aside");
+            }
+        }
+
+        /// <summary>Deletes the test's files and puts back those <see cref="PutAside"/> moved.</summary>
+        public static void PutBack(params string[] files)
+        {
+            foreach(var file in files.Select(f => Path.Combine(Folder, f)))
+            {
+                File.Delete(file);
+                if(File.Exists(file + ".aside"))
+                {
+                    File.Move(file + ".aside", file);
                 }
             }
         }

@@ -16,6 +16,7 @@ using Garlatix.AmcWebService.Controllers;
 using Garlatix.AmcWebService.Models;
 using Garlatix.AmcWebService.Models.Event;
 using Garlatix.AmcWebService.Models.Users;
+using Garlatix.Stubs.SmpService;
 using ImageApi = Garlatix.AmcWebService.ApiControllers.DeviceController;
 using static AmcWebService.Tests.TestDatabase;
 
@@ -23,12 +24,12 @@ namespace AmcWebService.Tests
 {
     /// <summary>
     /// The debug pages and the client application's Web API through their controllers. Their services open
-    /// Smpdevdb.db, device.db, event.db and userinfo.db in the real database folder, so the test adds a device
-    /// and two users of its own there and removes them and their events again. ~/ is a temporary site folder.
+    /// Smpdevdb.db, device.db, event.db and userinfo.db in the real database folder: the SmpService stand-in
+    /// writes the test's device into a Smpdevdb.db of its own there (the file found is put aside), and the test
+    /// adds two users and removes them and their events again. ~/ is a temporary site folder.
     /// </summary>
     public class DebugAndApiJobTests : IDisposable
     {
-        private const long MachineId = 9101;
         private const string MacHex = "020000009101";
         private static readonly byte[] Mac = { 0x02, 0x00, 0x00, 0x00, 0x91, 0x01 };
         private const string UserA = "debug-a@example.com", UserB = "debug-b@example.com";
@@ -39,16 +40,14 @@ namespace AmcWebService.Tests
         public DebugAndApiJobTests()
         {
             Directory.CreateDirectory(Path.Combine(_site, "Image", "Devices"));
-            Directory.CreateDirectory(Folder);
-            // Smpdevdb.db as the SmpService stand-in writes it: the machine, its interface 0 and MachineInfo
-            // (category, product name, host name), its location and image.
-            CreateMachineTables();
+            PutAside("Smpdevdb.db");
+            DeviceDatabase.Fill(new List<Device> { new Device { Mac = "02:00:00:00:91:01", Ip = "192.0.2.1", VendorId = 1, Category = 1, Firmware = "1.0.0",
+                ProductName = "TEST-BOX", HostName = "TEST-9101", Location = "Test room", Image = "/images/dev-9101.png" } });
             using (var db = UserContext.Create())
             {
                 db.CreateTable();
             }
             Cleanup();
-            AddMachine(MachineId, Mac, "SX-TEST", "TEST-9101", "Test room", "/images/dev-9101.png");
             // device.db: the service has found it; userinfo.db: two users to be notified
             DeviceStatus("INSERT INTO DeviceStatusTable (HostId, FoundFlag, ReadFlag) VALUES (@p0, 1, 0)", Mac);
             Execute("userinfo.db", "INSERT INTO UserInfoTable VALUES (@p0, 'Debug A', 'pw', 'role-admin'), (@p1, 'Debug B', 'pw', 'role-user')", UserA, UserB);
@@ -61,12 +60,12 @@ namespace AmcWebService.Tests
         {
             HttpContext.Current = null;
             Cleanup();
+            PutBack("Smpdevdb.db");
             Directory.Delete(_site, true);
         }
 
         private void Cleanup()
         {
-            RemoveMachine(MachineId);
             DeviceStatus("DELETE FROM DeviceStatusTable WHERE HostId = @p0", Mac);
             DeviceStatus("DELETE FROM DeviceControlTable WHERE HostId = @p0", Mac);
             using (var db = EventContext.Craete())
@@ -118,7 +117,7 @@ namespace AmcWebService.Tests
 
             var page = Assert.IsType<DebugIndexViewModel>(Assert.IsType<ViewResult>(controller.Index()).Model);
             var device = Assert.Single(page.DeviceList, d => d.HostId == MacHex);
-            Assert.Equal(("SX-TEST", "TEST-9101", "Test room"), (device.DeviceName, device.HostName, device.Location));
+            Assert.Equal(("TEST-BOX", "TEST-9101", "Test room"), (device.DeviceName, device.HostName, device.Location));
             Assert.Contains(new KeyValuePair<EventDefines.EventType, string>(EventDefines.EventType.HighCpuUtilization, "CPU使用率"), page.EventList);
 
             // raising pushes to the hubs with no client connected and shows the page again
@@ -128,7 +127,7 @@ namespace AmcWebService.Tests
             Assert.Equal(new[] { UserA, UserB }, Notifications(raised.Id).Where(n => n.Status == (int)EventDefines.NotificationStatus.NotRead).Select(n => n.UserId).Where(u => u.StartsWith("debug-")).OrderBy(u => u));
 
             DebugEventItemViewModel Listed() => ((DebugEventListViewModel)((ViewResult)controller.EventList()).Model).EventList.SingleOrDefault(e => e.Id == raised.Id);
-            Assert.Equal(("CPU 使用率が異常です", "TEST-9101 (SX-TEST)", "未割当"), (Listed().EventType, Listed().DeviceName, Listed().Charge));
+            Assert.Equal(("CPU 使用率が異常です", "TEST-9101 (TEST-BOX)", "未割当"), (Listed().EventType, Listed().DeviceName, Listed().Charge));
             controller.EventCharge(raised.Id);
             Assert.Equal((EventDefines.EventStatus.InTask, "対応中 (Debug A)"), (Listed().Status, Listed().Charge));
             controller.EventConfirm(raised.Id);
@@ -153,7 +152,7 @@ namespace AmcWebService.Tests
             var api = new EventsController();
 
             var notice = Assert.Single(api.Get(UserA));
-            Assert.Equal(("Error/Index", $"eventId={id}", "通信途絶している装置です。"), (notice.Url, notice.PostParameter, notice.Message));
+            Assert.Equal(("Error/Index", $"eventId={id}", "TEST-BOX は通信途絶している装置です。"), (notice.Url, notice.PostParameter, notice.Message));
             Assert.Null(api.Get(UserA));
             Assert.Equal(new[] { (UserA, 1), (UserB, 0) }, Notifications(id).Where(n => n.UserId.StartsWith("debug-")).OrderBy(n => n.UserId).Select(n => (n.UserId, n.Status)));
         }

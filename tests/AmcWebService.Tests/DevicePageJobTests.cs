@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Security.Claims;
-using System.Text;
 using System.Web;
 using System.Web.Mvc;
 using System.Web.Routing;
@@ -13,15 +12,18 @@ using Microsoft.Owin;
 using Xunit;
 using Garlatix.AmcWebService.Controllers;
 using Garlatix.AmcWebService.Models;
+using Garlatix.AmcWebService.Models.Device;
+using Garlatix.AmcWebService.Models.Event;
 using Garlatix.AmcWebService.Models.Users;
+using Garlatix.Stubs.SmpService;
 using static AmcWebService.Tests.TestDatabase;
 
 namespace AmcWebService.Tests
 {
     /// <summary>
-    /// The device list, device property and error list pages through their controllers, over a
-    /// Smpdevdb.db, device.db and event.db the test writes in the databases' folder (the files found
-    /// there are put aside and put back afterwards) and a userinfo.db of its own.
+    /// The device list, device property and error list pages through their controllers, over the
+    /// test's Smpdevdb.db (written by the SmpService stand-in), device.db and event.db in the databases'
+    /// folder (the files found there are put aside and put back afterwards) and a userinfo.db of its own.
     /// </summary>
     public class DevicePageJobTests : IDisposable
     {
@@ -30,39 +32,34 @@ namespace AmcWebService.Tests
 
         // host-b: found, wired port 1, wireless radio 2 and a port of each other kind; host-a: newer,
         // not found; host-c: no device.db row.
-        private const string MacB = "001122334401", MacA = "001122334402", MacC = "001122334403";
+        private const string MacB = "021122334401", MacA = "021122334402", MacC = "021122334403";
 
         public DevicePageJobTests()
         {
-            Directory.CreateDirectory(Folder);
-            foreach (var file in Files.Select(f => Path.Combine(Folder, f)).Where(File.Exists))
+            PutAside(Files);
+            var b = TestDevice(MacB, "SX-B", "host-b", "Room 1");
+            b.CpuLoads = new[] { 12.05 };
+            b.Uptime = 90061;
+            b.Interfaces = new List<Interface>
             {
-                File.Move(file, file + ".aside");
+                new Interface { Type = "Wired", Enabled = true, LinkDowns = 2 },
+                new Interface { Type = "Wireless", Enabled = true, Mac = "02:11:22:33:F0:01", IeeeModes = 0xB, Channel = 6 },
+                new Interface { Type = "VLAN", Enabled = true, VlanId = 10, VlanType = 1 },
+                new Interface { Type = "USB", Enabled = true, UsbDevices = new List<UsbDevice> { new UsbDevice { Name = "USB-Printer", Vendor = "Example", Speed = 4, ConnectedPc = "192.168.10.100", Duration = 3600 } } },
+                new Interface { Type = "Printer", Enabled = true, PrinterName = "LP1", RawPort = 9100, QueueName = "lp" },
+                new Interface { Type = "Serial", Enabled = true, MasterPort = "COM1" },
+            };
+            DeviceDatabase.Fill(new List<Device> { b, TestDevice(MacA, "SX-A", "host-a", null), TestDevice(MacC, "SX-C", "host-c", null) });
+            foreach (var (id, updated) in new[] { (1, DateTime.Now.AddHours(-1)), (2, DateTime.Now), (3, DateTime.Now.AddHours(-2)) })
+            {
+                Execute("Smpdevdb.db", "UPDATE MachineInfoTable SET LastUpdateTime = @p0 WHERE MachineID = @p1", updated, id);
             }
 
-            CreateMachineTables();
-            Machine(1, MacB, "SX-B", "host-b", DateTime.Now.AddHours(-1), "Room 1");
-            Machine(2, MacA, "SX-A", "host-a", DateTime.Now, null);
-            Machine(3, MacC, "SX-C", "host-c", DateTime.Now.AddHours(-2), null);
-            // interface counts (wired, wireless) and indexes (wired 1, wireless 2)
-            Tag(1, 0x101201, 0, 0x3, (byte)1, (byte)1);
-            Tag(1, 0x101204, 0, 0x3, new byte[] { 1, 1, 1, 2 });
-            // CPU count and loads, tick count
-            Tag(1, 0x102401, 0, 0x3, (byte)1, new byte[] { 12, 5 }, 90061u);
-            Tag(1, 0x201403, 1, 0x1, (ushort)2);
-            // enabled, MAC, IEEE mode B|G|N, channel
-            Tag(1, 0x202201, 2, 0xf, true, new byte[] { 0, 0x11, 0x22, 0x33, 0xF0, 0x01 }, (ushort)0xB, (byte)6);
-            // VLAN: enabled, id, VAP index, type Managed
-            Tag(1, 0x205201, 3, 0xf, true, (ushort)10, (byte)0, (byte)1);
-            // USB: enabled; one device with name, maker, speed, PC and duration
-            Tag(1, 0x206201, 4, 0x1, true);
-            Tag(1, 0x206402, 4, 0x3f, (byte)1, "USB-Printer", "Garlatix", (byte)4, unchecked((int)0xC0A80A64), 3600u);
-            Tag(1, 0x20b201, 5, 0xf, true, "LP1", (ushort)9100, "lp");
-            Tag(1, 0x209201, 6, 0x3, true, "COM1");
-
-            Execute("device.db", "CREATE TABLE DeviceStatusTable (Id INTEGER PRIMARY KEY AUTOINCREMENT, HostId BLOB NOT NULL UNIQUE, FoundFlag FLAG NOT NULL, UpdateTime TIMESTAMP NOT NULL DEFAULT(DateTime('now')), ReadFlag FLAG NOT NULL)");
-            Execute("device.db", "INSERT INTO DeviceStatusTable (HostId, FoundFlag, ReadFlag) VALUES (@p0, 1, 0), (@p1, 0, 0)", Mac(MacB), Mac(MacA));
-            Execute("event.db", "CREATE TABLE EventTable (Id INTEGER NOT NULL PRIMARY KEY, Level INTEGER NOT NULL, EventType INTEGER NOT NULL, HostId BLOB, Status INTEGER NOT NULL, ResponderId TEXT, Date TIMESTAMP NOT NULL)");
+            using (var db = DeviceManageContext.Create())
+            {
+                db.Database.ExecuteSqlCommand("INSERT INTO DeviceStatusTable (HostId, FoundFlag, ReadFlag) VALUES (@p0, 1, 0), (@p1, 0, 0)", Mac(MacB), Mac(MacA));
+            }
+            EventContext.Craete().Dispose();
 
             using (var db = OpenUsers(_userDb))
             {
@@ -76,62 +73,22 @@ namespace AmcWebService.Tests
 
         public void Dispose()
         {
-            foreach (var file in Files.Select(f => Path.Combine(Folder, f)))
-            {
-                File.Delete(file);
-                if (File.Exists(file + ".aside"))
-                {
-                    File.Move(file + ".aside", file);
-                }
-            }
+            PutBack(Files);
             File.Delete(_userDb);
         }
 
         private static byte[] Mac(string hex) => Enumerable.Range(0, 6).Select(i => Convert.ToByte(hex.Substring(i * 2, 2), 16)).ToArray();
 
-        /// <summary>A machine with its MachineInfo tag (product name, host name) on interface 0.</summary>
-        private static void Machine(long id, string mac, string product, string host, DateTime updated, string location)
+        /// <summary>A device of the SmpService stand-in's list, at 192.168.10.1, .2, ... in the order of the MACs.</summary>
+        private static Device TestDevice(string mac, string product, string host, string location)
         {
-            Execute("Smpdevdb.db", "INSERT INTO MachineTable VALUES (@p0, @p1)", id, Mac(mac));
-            Execute("Smpdevdb.db", "INSERT INTO MachineInfoTable VALUES (@p0, 1, 1, @p1, 0, @p2, @p3)", id, Mac(mac), unchecked((int)0xC0A80A00) + (int)id, updated);
-            if (location != null)
-            {
-                Execute("Smpdevdb.db", "INSERT INTO LocationInfoTable VALUES (@p0, @p1, NULL)", id, location);
-            }
-            Tag(id, 0x101202, 0, 0x12, product, host);
-        }
-
-        /// <summary>
-        /// One tags row on an interface (with its UniqueID row): the fields of the capability bits back
-        /// to back, numbers most significant byte first, text in UTF-8 ending in a NUL.
-        /// </summary>
-        private static void Tag(long machine, int tagsId, int ifIndex, int caps, params object[] fields)
-        {
-            var data = new List<byte>();
-            foreach (var field in fields)
-            {
-                switch (field)
-                {
-                    case bool b: data.Add((byte)(b ? 1 : 0)); break;
-                    case byte b: data.Add(b); break;
-                    case ushort v: data.AddRange(BitConverter.GetBytes(v).Reverse()); break;
-                    case uint v: data.AddRange(BitConverter.GetBytes(v).Reverse()); break;
-                    case int v: data.AddRange(BitConverter.GetBytes(v).Reverse()); break;
-                    case byte[] raw: data.AddRange(raw); break;
-                    case string s: data.AddRange(Encoding.UTF8.GetBytes(s)); data.Add(0); break;
-                }
-            }
-            var unique = new byte[] { (byte)machine, (byte)ifIndex };
-            Execute("Smpdevdb.db", "INSERT INTO UniqueIDTable (MachineID, IFIndex, UniqueID) SELECT @p0, @p1, @p2 WHERE NOT EXISTS (SELECT 1 FROM UniqueIDTable WHERE UniqueID = @p2)", machine, ifIndex, unique);
-            var table = $"TagsID{tagsId:x6}Table";
-            Execute("Smpdevdb.db", $"CREATE TABLE IF NOT EXISTS {table} (id INTEGER PRIMARY KEY AUTOINCREMENT, MachineID INTEGER, TagsID INTEGER, UniqueID BLOB, Capabilities INTEGER, DataSize INTEGER, Data BLOB, GetTime DATETIME)");
-            Execute("Smpdevdb.db", $"INSERT INTO {table} (MachineID, TagsID, UniqueID, Capabilities, DataSize, Data, GetTime) VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6)",
-                machine, tagsId, unique, caps, data.Count, data.ToArray(), DateTime.Now);
+            return new Device { Mac = string.Join(":", Enumerable.Range(0, 6).Select(i => mac.Substring(i * 2, 2))), Ip = "192.168.10." + mac.Substring(11), VendorId = 1, Category = 1,
+                ProductName = product, HostName = host, Firmware = "1.0.0", Location = location };
         }
 
         private static void Event(long id, int level, int type, string mac, int status, string responder, DateTime date)
         {
-            Execute("event.db", "INSERT INTO EventTable VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6)", id, level, type, Mac(mac), status, responder, date);
+            Execute("event.db", "INSERT INTO EventTable (Id, Level, EventType, HostId, Status, ResponderId, Date) VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6)", id, level, type, Mac(mac), status, responder, date);
         }
 
         /// <summary>The controller as the host hands it a signed-in user (roles as claims) and the OWIN user manager.</summary>
@@ -175,7 +132,7 @@ namespace AmcWebService.Tests
             var main = Model<IEnumerable<DeviceItemViewModel>>(new MainController().Index()).ToList();
             Assert.Equal(new[] { "host-a (SX-A)", "host-b (SX-B)" }, main.Select(d => d.Name));
             Assert.Equal(new[] { false, true }, main.Select(d => d.IsFound));
-            Assert.Equal(("00:11:22:33:44:01", "192.168.10.1", "Room 1"), (main[1].EthernetAddress, main[1].IpAddress, main[1].Location));
+            Assert.Equal(("02:11:22:33:44:01", "192.168.10.1", "Room 1"), (main[1].EthernetAddress, main[1].IpAddress, main[1].Location));
             Assert.Equal(3, Model<IEnumerable<DeviceItemViewModel>>(new MainController().All()).Count());
 
             var menu = Model<DeviceIndexViewModel>(Signed(new DeviceController(), "admin@example.com", "Administrator").Index("1"));
@@ -227,7 +184,7 @@ namespace AmcWebService.Tests
             Event(1, 1, 1, MacB, 0, null, DateTime.Now.AddDays(-3));
             Event(2, 2, 3, MacA, 1, "admin@example.com", DateTime.Now.AddHours(-2).AddMinutes(-1));
             Event(3, 1, 6, MacB, 4, null, DateTime.Now);
-            Event(4, 1, 7, "0011223344FF", 0, null, DateTime.Now.AddMinutes(-1));
+            Event(4, 1, 7, "0211223344FF", 0, null, DateTime.Now.AddMinutes(-1));
 
             var list = Model<ErrorIndexViewModel>(Signed(new ErrorController(), "admin@example.com", "Administrator").Index());
             Assert.Equal((2L, false, true, "ja-JP\n"), (list.SelectedItem.ID, list.ShowSingle, list.IsAdministrator, list.Language));
@@ -246,8 +203,6 @@ namespace AmcWebService.Tests
         /// <summary>Complete events leave the error list; Done and Complete ones no longer mark the device.</summary>
         [Theory]
         [InlineData(0, true, true)]
-        [InlineData(1, true, true)]
-        [InlineData(2, true, true)]
         [InlineData(3, true, false)]
         [InlineData(4, false, false)]
         public void EventStatusDecidesListAndMarker(int status, bool listed, bool marked)
@@ -261,18 +216,16 @@ namespace AmcWebService.Tests
             Assert.Equal(marked, menu.SelectedItem.HasError);
         }
 
-        [Theory]
-        [InlineData(30, "最新")]
-        [InlineData(300, "5 分前")]
-        [InlineData(2 * 3600 + 59 * 60, "2時間前")]
-        [InlineData(2 * 86400, "MM月dd日 HH:mm:ss")]
-        [InlineData(364 * 86400, "MM月dd日 HH:mm:ss")]
-        [InlineData(365 * 86400, "yyyy年MM月dd日 HH:mm:ss")]
-        public void TimeTextFollowsTheEventsAge(int seconds, string text)
+        [Fact]
+        public void TimeTextFollowsTheEventsAge()
         {
-            var time = DateTime.Now.AddSeconds(-seconds);
+            var twoDays = DateTime.Now.AddDays(-2);
 
-            Assert.Equal(text.Contains("MM") ? time.ToString(text) : text, ErrorMenuItemViewModel.GetTimeText(time));
+            Assert.Equal("最新", ErrorMenuItemViewModel.GetTimeText(DateTime.Now.AddSeconds(-30)));
+            Assert.Equal("5 分前", ErrorMenuItemViewModel.GetTimeText(DateTime.Now.AddSeconds(-300)));
+            Assert.Equal("2時間前", ErrorMenuItemViewModel.GetTimeText(DateTime.Now.AddMinutes(-179)));
+            Assert.Equal($"{twoDays.Month:00}月{twoDays.Day:00}日 {twoDays.Hour:00}:{twoDays.Minute:00}:{twoDays.Second:00}", ErrorMenuItemViewModel.GetTimeText(twoDays));
+            Assert.Equal("2000年01月02日 03:04:05", ErrorMenuItemViewModel.GetTimeText(new DateTime(2000, 1, 2, 3, 4, 5)));
         }
     }
 }

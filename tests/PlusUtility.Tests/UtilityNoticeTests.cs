@@ -55,7 +55,7 @@ namespace PlusUtility.Tests
         }
 
         [Fact]
-        public async Task FailedAnswerIsReportedSoThePageRollsBack()
+        public async Task FailedAnswerOfTheServiceIsReportedAsFalse()
         {
             using (var server = new NamedPipeServerStream(PipeName, PipeDirection.InOut, 1))
             {

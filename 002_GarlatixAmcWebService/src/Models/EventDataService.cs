@@ -121,7 +121,7 @@ namespace Garlatix.AmcWebService.Models
                 if (records.Count() > 0)
                 {
                     // The list is loaded before CheckReadFlag runs, so it holds the records found
-                    // with Created status.
+                    // with NotRead status.
                     List<NotificationRecord> list = records.ToList();
                     context.CheckReadFlag(userId);
                     return list;

@@ -4,7 +4,7 @@ using static Resources.StringResources;
 namespace Garlatix.AmcWebService.Models
 {
   /// <summary>
-  /// Status rows for an LPR printer interface. Every field is a sub-index of the Enable tag of
+  /// Status rows for an LPR printer interface. Every field is a sub-index of the printer port's BasicInfo tag of
   /// ifIndex.
   /// </summary>
   public class PropertyPrinterViewModel : PropertyStatusCommonViewModel

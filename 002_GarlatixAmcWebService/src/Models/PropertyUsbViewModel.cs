@@ -20,7 +20,7 @@ namespace Garlatix.AmcWebService.Models
         StatusList.Add( new StatusItemViewModel( Property_Func, ( bool )status ? Property_Enable : Property_Disable ) );
       }
 
-      // Stays 0 when DeviceStatus is absent or not a byte, so no device sections are added.
+      // Stays 0 when the BasicStatus tag is absent or not a byte, so no device sections are added.
       var typeNum = 0;
       var type = device.GetProperty( (int)Sxsmp.IF.USB.BasicStatus.TagsId, ifIndex, 0)?.GetValue();
       if( type != null && type is byte )
@@ -36,7 +36,7 @@ namespace Garlatix.AmcWebService.Models
       var connectedPCs = device.GetProperty( (int)Sxsmp.IF.USB.BasicStatus.TagsId, ifIndex, (int)Sxsmp.IF.USB.BasicStatus.BitIndex.ConnectedPCList )?.ToArray();
       var times = device.GetProperty( (int)Sxsmp.IF.USB.BasicStatus.TagsId, ifIndex, (int)Sxsmp.IF.USB.BasicStatus.BitIndex.DurationList )?.ToArray();
 
-      // typeNum is the device count reported at sub-index 0 of DeviceStatus.
+      // typeNum is the device count reported at sub-index 0 of BasicStatus.
       for( int i = 0; i < typeNum; i++ )
       {
         // Section headers are 1-based, so the first device shows as [1].
@@ -100,7 +100,7 @@ namespace Garlatix.AmcWebService.Models
     }
 
     /// <summary>
-    /// Both tags the constructor reads must be fetched: Enable for the flag and DeviceStatus for
+    /// Both tags the constructor reads must be fetched: BasicInfo for the flag and BasicStatus for
     /// the device table.
     /// </summary>
     public static List<(int, int)> GetDisplayTagsList(int ifIndex)

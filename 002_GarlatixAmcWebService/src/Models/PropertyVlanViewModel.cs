@@ -4,7 +4,7 @@ using static Resources.StringResources;
 namespace Garlatix.AmcWebService.Models
 {
   /// <summary>
-  /// Status rows for one VLAN interface. Every row is read from the Enable tag of ifIndex, and the
+  /// Status rows for one VLAN interface. Every row is read from the VLAN BasicInfo tag of ifIndex, and the
   /// sub-index chooses the field.
   /// </summary>
   public class PropertyVlanViewModel : PropertyStatusCommonViewModel
@@ -51,7 +51,7 @@ namespace Garlatix.AmcWebService.Models
     }
 
     /// <summary>
-    /// The single Enable tag is enough, because the constructor reads every field from it.
+    /// The single BasicInfo tag is enough, because the constructor reads every field from it.
     /// </summary>
     public static List<(int, int)> GetDisplayTagsList(int ifIndex)
     {

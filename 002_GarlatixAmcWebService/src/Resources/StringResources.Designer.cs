@@ -505,7 +505,7 @@ namespace Resources {
         }
         
         /// <summary>
-        /// 項目 &apos;無線機端末のレーダー検知＋自動発射中止＝チャンネル保護機能によってチャンネル移動（状態がOFFになる）によってWi-Fiの通信が遮断されます&apos; のローカライズされた文字列を検索します。
+        /// 項目 &apos;{0} で、無線機端末のレーダー検知＋自動発射中止＝チャンネル保護機能によってチャンネル移動（状態がOFFになる）によってWi-Fiの通信が遮断されます&apos; のローカライズされた文字列を検索します。
         /// </summary>
         internal static string Notify_ChannelMovedByDfsRader {
             get {
@@ -514,7 +514,7 @@ namespace Resources {
         }
         
         /// <summary>
-        /// 項目 &apos;装置もしくは無変換インタフェースの動作に関する設定が変更されています。&apos; のローカライズされた文字列を検索します。
+        /// 項目 &apos;装置 {0} もしくは無変換インタフェースの動作に関する設定が変更されています。&apos; のローカライズされた文字列を検索します。
         /// </summary>
         internal static string Notify_ConfigurationChanged {
             get {
@@ -523,7 +523,7 @@ namespace Resources {
         }
         
         /// <summary>
-        /// 項目 &apos;装置もしくは無変換インタフェースの動作設定が初期状態に戻りました。&apos; のローカライズされた文字列を検索します。
+        /// 項目 &apos;装置 {0} もしくは無変換インタフェースの動作設定が初期状態に戻りました。&apos; のローカライズされた文字列を検索します。
         /// </summary>
         internal static string Notify_ConfigurationInitialized {
             get {
@@ -532,7 +532,7 @@ namespace Resources {
         }
         
         /// <summary>
-        /// 項目 &apos;装置ドメイン内で、スパイ端末の可能性を示すオープン認証端末情報を検知しました。&apos; のローカライズされた文字列を検索します。
+        /// 項目 &apos;装置 {0} のドメイン内で、スパイ端末の可能性を示すオープン認証端末情報を検知しました。&apos; のローカライズされた文字列を検索します。
         /// </summary>
         internal static string Notify_DetectOpenAuth {
             get {
@@ -541,7 +541,7 @@ namespace Resources {
         }
         
         /// <summary>
-        /// 項目 &apos;新規装置を検知しました。&apos; のローカライズされた文字列を検索します。
+        /// 項目 &apos;新規装置 {0} を検知しました。&apos; のローカライズされた文字列を検索します。
         /// </summary>
         internal static string Notify_DeviceFirstDetected {
             get {
@@ -550,7 +550,7 @@ namespace Resources {
         }
         
         /// <summary>
-        /// 項目 &apos;通信途絶している装置です。&apos; のローカライズされた文字列を検索します。
+        /// 項目 &apos;{0} は通信途絶している装置です。&apos; のローカライズされた文字列を検索します。
         /// </summary>
         internal static string Notify_DeviceNotFound {
             get {
@@ -559,7 +559,7 @@ namespace Resources {
         }
         
         /// <summary>
-        /// 項目 &apos;接続局数が装置登録数を越過しました。&apos; のローカライズされた文字列を検索します。
+        /// 項目 &apos;{0} の接続局数が装置登録数を越過しました。&apos; のローカライズされた文字列を検索します。
         /// </summary>
         internal static string Notify_ExcessiveStation {
             get {
@@ -568,7 +568,7 @@ namespace Resources {
         }
         
         /// <summary>
-        /// 項目 &apos;装置のファームウェアが変更されています。&apos; のローカライズされた文字列を検索します。
+        /// 項目 &apos;装置 {0} のファームウェアが変更されています。&apos; のローカライズされた文字列を検索します。
         /// </summary>
         internal static string Notify_FirmwareChanged {
             get {
@@ -577,7 +577,7 @@ namespace Resources {
         }
         
         /// <summary>
-        /// 項目 &apos;装置エラーカウントに通知先に至らなかった通信経路品質の低下が記録されています。必要に応じて装置の通信回線を見直して下さい。&apos; のローカライズされた文字列を検索します。
+        /// 項目 &apos;装置 {0} のエラーカウントに通知先に至らなかった通信経路品質の低下が記録されています。必要に応じて装置の通信回線を見直して下さい。&apos; のローカライズされた文字列を検索します。
         /// </summary>
         internal static string Notify_FrequentlyCrcError {
             get {
@@ -586,7 +586,7 @@ namespace Resources {
         }
         
         /// <summary>
-        /// 項目 &apos;装置のCPU使用率が上限を超えました。&apos; のローカライズされた文字列を検索します。
+        /// 項目 &apos;装置 {0} のCPU使用率が上限を超えました。&apos; のローカライズされた文字列を検索します。
         /// </summary>
         internal static string Notify_HighCpuUtilization {
             get {
@@ -595,7 +595,7 @@ namespace Resources {
         }
         
         /// <summary>
-        /// 項目 &apos;設置ロケーションの無線ノイズの存在を示しています。&apos; のローカライズされた文字列を検索します。
+        /// 項目 &apos;{0} の設置ロケーションの無線ノイズの存在を示しています。&apos; のローカライズされた文字列を検索します。
         /// </summary>
         internal static string Notify_HighNoiseLevel {
             get {
@@ -604,7 +604,7 @@ namespace Resources {
         }
         
         /// <summary>
-        /// 項目 &apos;装置の能力を超える接続量と推定されます。代替の装置を選択するなどの対処が必要になることがあります。&apos; のローカライズされた文字列を検索します。
+        /// 項目 &apos;装置 {0} の能力を超える接続量と推定されます。代替の装置を選択するなどの対処が必要になることがあります。&apos; のローカライズされた文字列を検索します。
         /// </summary>
         internal static string Notify_HighTransferLoad {
             get {

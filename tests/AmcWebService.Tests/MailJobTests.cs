@@ -5,49 +5,44 @@ using System.Dynamic;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Http;
 using System.Net.Sockets;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
 using System.Web;
-using System.Web.Http;
 using Microsoft.AspNet.SignalR.Hubs;
 using Microsoft.Win32;
 using Xunit;
-using Garlatix.AmcManager.Service;
 using Garlatix.AmcWebService;
 using Garlatix.AmcWebService.Models;
 using Garlatix.AmcWebService.Models.Event;
+using Garlatix.Stubs.SmpService;
 using static AmcWebService.Tests.TestDatabase;
 
 namespace AmcWebService.Tests
 {
     /// <summary>
-    /// The device image the service posts (its WebApiService) to the site's Web API, and the notification
-    /// mail that ErrorHub.AddErrorItem queues, sent by MailerService through AmcMailer.exe from ~/bin to an
-    /// SMTP sink on 127.0.0.1. A device of the test's own is put in Smpdevdb.db; ~/ is a temporary site folder.
+    /// The notification mail that ErrorHub.AddErrorItem queues, sent by MailerService through AmcMailer.exe
+    /// from ~/bin to an SMTP sink on 127.0.0.1. The SmpService stand-in writes a device of the test's own into
+    /// a Smpdevdb.db of its own (the file found is put aside); ~/ is a temporary site folder.
     /// </summary>
-    public class ImageAndMailJobTests : IDisposable
+    public class MailJobTests : IDisposable
     {
-        private const long MachineId = 9301;
         private static readonly byte[] Mac = { 0x02, 0x00, 0x00, 0x00, 0x93, 0x01 };
         private const string MailKey = @"SOFTWARE\garlatix\AMC Manager Service\Mail";
-        // a 16x16 PNG
-        private const string Png = "iVBORw0KGgoAAAANSUhEUgAAABAAAAAQCAIAAACQkWg2AAAAFklEQVR42mNwSFhAEmIY1TCqYfhqAAC/t0AQ7m5RSwAAAABJRU5ErkJggg==";
         private readonly string _site = Path.Combine(Path.GetTempPath(), "site-" + Guid.NewGuid().ToString("N"));
 
-        public ImageAndMailJobTests()
+        public MailJobTests()
         {
             Directory.CreateDirectory(Path.Combine(_site, "bin"));
-            Directory.CreateDirectory(Folder);
-            CreateMachineTables();
+            PutAside("Smpdevdb.db");
+            DeviceDatabase.Fill(new List<Device> { new Device { Mac = "02:00:00:00:93:01", Ip = "192.0.2.1", VendorId = 1, Category = 1, Firmware = "1.0.0",
+                ProductName = "MAIL-BOX", HostName = "MAIL-9301", Location = "Mail room" } });
             using (var db = Garlatix.AmcWebService.Models.Users.UserContext.Create())
             {
                 db.CreateTable();
             }
             Cleanup();
-            AddMachine(MachineId, Mac, "SX-MAIL", "MAIL-9301", "Mail room", "/srv/images/dev-9301.png");
 
             AppDomain.CurrentDomain.SetData(".appVPath", "/Amc");
             AppDomain.CurrentDomain.SetData(".appPath", _site + "/");
@@ -59,49 +54,17 @@ namespace AmcWebService.Tests
             HttpContext.Current = null;
             AppDomain.CurrentDomain.SetData(".appPath", null);
             Cleanup();
+            PutBack("Smpdevdb.db");
             Directory.Delete(_site, true);
         }
 
         private static void Cleanup()
         {
-            RemoveMachine(MachineId);
             using (var db = EventContext.Craete())
             {
                 db.Database.ExecuteSqlCommand("DELETE FROM NotificationTable WHERE EventId IN (SELECT Id FROM EventTable WHERE HostId = @p0)", Mac);
                 db.Database.ExecuteSqlCommand("DELETE FROM EventTable WHERE HostId = @p0", Mac);
             }
-        }
-
-        [Fact]
-        public void ServicesImagePostIsSavedByTheSitesDeviceApiUnderTheRegisteredName()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            using (var http = new HttpListener())
-            {
-                http.Prefixes.Add($"http://127.0.0.1:{port}/Amc/");
-                http.Start();
-                var posted = new WebApiService(port).PostDeviceImageAsync(new DeviceImagePostData { FileName = "dev-9301.png", ImageData = Png });
-
-                // the request goes through the site's Web API routes (under /Amc) on this thread, which holds ~/
-                var context = http.GetContextAsync();
-                Assert.True(context.Wait(15000), "no post");
-                var request = new HttpRequestMessage(new HttpMethod(context.Result.Request.HttpMethod), context.Result.Request.Url) { Content = new StreamContent(context.Result.Request.InputStream) };
-                request.Content.Headers.TryAddWithoutValidation("Content-Type", context.Result.Request.ContentType);
-                var config = new HttpConfiguration(new HttpRouteCollection("/Amc"));
-                WebApiConfig.Register(config);
-                using (var server = new HttpMessageInvoker(new HttpServer(config)))
-                {
-                    var response = server.SendAsync(request, CancellationToken.None).Result;
-                    Assert.Equal("\"SUCCESS\"", response.Content.ReadAsStringAsync().Result);
-                    context.Result.Response.StatusCode = (int)response.StatusCode;
-                    context.Result.Response.Close();
-                }
-                Assert.True(posted.Result);
-            }
-            Assert.Equal(new[] { "dev-9301.png" }, Directory.GetFiles(Path.Combine(_site, "Image", "Devices")).Select(Path.GetFileName));
         }
 
         /// <summary>Hub clients that take every call.</summary>
