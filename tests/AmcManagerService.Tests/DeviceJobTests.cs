@@ -14,6 +14,7 @@ using Microsoft.Win32;
 using Newtonsoft.Json.Linq;
 using Xunit;
 using static Garlatix.AmcManager.Service.Tests.TestDatabase;
+using static Garlatix.Tests.DatabaseFiles;
 
 namespace Garlatix.AmcManager.Service.Tests
 {
@@ -56,7 +57,6 @@ namespace Garlatix.AmcManager.Service.Tests
                 var devices = Enumerable.Range(0, 10).Select(i => TestDevice("02:00:00:00:00:0" + i, 1)).Append(TestDevice(Svl, 0x40000000)).ToList();
                 devices[4].Location = "Room 4";
                 devices[4].Image = Image;
-                Directory.CreateDirectory(Folder);
                 PutAside("Smpdevdb.db");
                 DeviceDatabase.Fill(devices);
                 _console = TextWriter.Synchronized(_lines);

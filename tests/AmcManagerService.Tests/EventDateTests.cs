@@ -1,8 +1,8 @@
 using System;
-using System.Data.Common;
 using System.Globalization;
-using System.IO;
+using System.Linq;
 using Xunit;
+using static Garlatix.AmcManager.Service.Tests.TestDatabase;
 
 namespace Garlatix.AmcManager.Service.Tests
 {
@@ -10,24 +10,6 @@ namespace Garlatix.AmcManager.Service.Tests
     public class EventDateTests
     {
         private static readonly byte[] Mac = { 0x02, 0x00, 0x00, 0x00, 0x93, 0x02 };
-
-        private static object Sql(string sql)
-        {
-            using(var connection = DbProviderFactories.GetFactory("System.Data.SQLite").CreateConnection())
-            {
-                connection.ConnectionString = "Data Source=" + Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "garlatix", "Sxsmp Service", "event.db");
-                connection.Open();
-                using(var command = connection.CreateCommand())
-                {
-                    command.CommandText = sql;
-                    var parameter = command.CreateParameter();
-                    parameter.ParameterName = "@p0";
-                    parameter.Value = Mac;
-                    command.Parameters.Add(parameter);
-                    return command.ExecuteScalar();
-                }
-            }
-        }
 
         /// <summary>
         /// The web application writes EventTable.Date as local time and reads it against DateTime.Now
@@ -40,12 +22,13 @@ namespace Garlatix.AmcManager.Service.Tests
             try
             {
                 new EventService().RegistNewEvent(Entity.EventDefines.EventType.DeviceNotFound, Mac);
-                var stored = (string)Sql("SELECT CAST(Date AS TEXT) FROM EventTable WHERE HostId=@p0");
+                var stored = (string)Sql("event.db", "SELECT CAST(Date AS TEXT) FROM EventTable WHERE HostId=@p0", Mac).Single()[0];
                 Assert.InRange(DateTime.ParseExact(stored, "yyyy-MM-dd HH:mm:ss.FFFFFFF", CultureInfo.InvariantCulture), before.AddSeconds(-1), DateTime.Now);
             }
             finally
             {
-                Sql("DELETE FROM NotificationTable WHERE EventId IN (SELECT Id FROM EventTable WHERE HostId=@p0); DELETE FROM EventTable WHERE HostId=@p0");
+                Sql("event.db", "DELETE FROM NotificationTable WHERE EventId IN (SELECT Id FROM EventTable WHERE HostId=@p0)", Mac);
+                Sql("event.db", "DELETE FROM EventTable WHERE HostId=@p0", Mac);
             }
         }
     }

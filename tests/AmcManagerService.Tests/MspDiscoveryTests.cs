@@ -37,7 +37,7 @@ namespace Garlatix.AmcManager.Service.Tests
                 {
                     key?.DeleteValue("AMC Manager Name", false);
                 }
-                Directory.CreateDirectory(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "garlatix", "Sxsmp Service"));
+                Directory.CreateDirectory(Garlatix.Tests.DatabaseFiles.Folder);
                 OnStart(new string[0]);
             }
 

@@ -2,17 +2,15 @@ using System;
 using System.Collections.Generic;
 using System.Data.Common;
 using System.IO;
-using System.Linq;
+using static Garlatix.Tests.DatabaseFiles;
 
 namespace Garlatix.AmcManager.Service.Tests
 {
     /// <summary>
-    /// The real database folder the service opens and the tests' own rows in its SQLite files.
+    /// The tests' own rows in the SQLite files of the database folder the service opens.
     /// </summary>
     internal static class TestDatabase
     {
-        public static readonly string Folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "garlatix", "Sxsmp Service");
-
         /// <summary>Runs the SQL on the file in the database folder with the arguments as @p0, @p1, ...; the rows it gives.</summary>
         public static List<object[]> Sql(string file, string sql, params object[] args)
         {
@@ -41,28 +39,6 @@ namespace Garlatix.AmcManager.Service.Tests
                         }
                     }
                     return rows;
-                }
-            }
-        }
-
-        /// <summary>Moves the files found in the database folder aside, so that a test's own take their place.</summary>
-        public static void PutAside(params string[] files)
-        {
-            foreach(var file in files.Select(f => Path.Combine(Folder, f)).Where(File.Exists))
-            {
-                File.Move(file, file + ".aside");
-            }
-        }
-
-        /// <summary>Deletes the test's files and puts back those <see cref="PutAside"/> moved.</summary>
-        public static void PutBack(params string[] files)
-        {
-            foreach(var file in files.Select(f => Path.Combine(Folder, f)))
-            {
-                File.Delete(file);
-                if(File.Exists(file + ".aside"))
-                {
-                    File.Move(file + ".aside", file);
                 }
             }
         }

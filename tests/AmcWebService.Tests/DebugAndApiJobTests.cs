@@ -19,6 +19,7 @@ using Garlatix.AmcWebService.Models.Users;
 using Garlatix.Stubs.SmpService;
 using ImageApi = Garlatix.AmcWebService.ApiControllers.DeviceController;
 using static AmcWebService.Tests.TestDatabase;
+using static Garlatix.Tests.DatabaseFiles;
 
 namespace AmcWebService.Tests
 {

@@ -17,6 +17,7 @@ using Garlatix.AmcWebService.Models.Event;
 using Garlatix.AmcWebService.Models.Users;
 using Garlatix.Stubs.SmpService;
 using static AmcWebService.Tests.TestDatabase;
+using static Garlatix.Tests.DatabaseFiles;
 
 namespace AmcWebService.Tests
 {

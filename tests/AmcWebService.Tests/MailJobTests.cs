@@ -18,6 +18,7 @@ using Garlatix.AmcWebService.Models;
 using Garlatix.AmcWebService.Models.Event;
 using Garlatix.Stubs.SmpService;
 using static AmcWebService.Tests.TestDatabase;
+using static Garlatix.Tests.DatabaseFiles;
 
 namespace AmcWebService.Tests
 {
