@@ -38,16 +38,18 @@ namespace Garlatix.Stubs.SmpService
         }
 
         /// <summary>
-        /// A new instance waits as soon as a client is connected, so the pipe stays open between
-        /// one client's Disconnect and the next client's connect.
+        /// A new instance waits as soon as a client is connected, before that client's pipe can be
+        /// closed: closing the last instance removes the name, and a client connecting then fails.
         /// </summary>
         private void Listen(string name)
         {
             var shortName = name.Substring(name.LastIndexOf('\\') + 1);
+            var next = new NamedPipeServerStream(name, PipeDirection.InOut, NamedPipeServerStream.MaxAllowedServerInstances);
             while (true)
             {
-                var pipe = new NamedPipeServerStream(name, PipeDirection.InOut, NamedPipeServerStream.MaxAllowedServerInstances);
+                var pipe = next;
                 pipe.WaitForConnection();
+                next = new NamedPipeServerStream(name, PipeDirection.InOut, NamedPipeServerStream.MaxAllowedServerInstances);
                 Task.Run(() =>
                 {
                     try
