@@ -1,5 +1,6 @@
 using System;
 using System.IO.Pipes;
+using System.Threading;
 using System.Threading.Tasks;
 using Xunit;
 using Garlatix.Landerex.Service;
@@ -14,13 +15,18 @@ namespace PlusUtility.Tests
     {
         private const string PipeName = @"Garlatix\SmpService\Utility";
 
-        private static Task<byte[]> Serve(NamedPipeServerStream server, byte result)
+        /// <summary>The answer goes out in two writes, the first of firstPiece bytes, as a byte-mode pipe may deliver it.</summary>
+        private static Task<byte[]> Serve(NamedPipeServerStream server, byte result, int firstPiece = 12)
         {
             return Task.Run(() =>
             {
                 server.WaitForConnection();
                 var request = Read(server, 20);
-                server.Write(new byte[] { 0x53, 0x4d, 1, 0, 0x0C, result, 0, 0, 0, 0, 0, 0 }, 0, 12);
+                var answer = new byte[] { 0x53, 0x4d, 1, 0, 0x0C, result, 0, 0, 0, 0, 0, 0 };
+                server.Write(answer, 0, firstPiece);
+                server.Flush();
+                Thread.Sleep(200);
+                server.Write(answer, firstPiece, 12 - firstPiece);
                 server.Flush();
                 Read(server, 12); // Disconnect
                 return request;
@@ -39,12 +45,14 @@ namespace PlusUtility.Tests
             return buffer;
         }
 
-        [Fact]
-        public async Task PlusSettingChangedNoticeIsSentAndSuccessIsReported()
+        [Theory]
+        [InlineData(12)]
+        [InlineData(5)] // the result byte comes in the second piece
+        public async Task PlusSettingChangedNoticeIsSentAndSuccessIsReported(int firstPiece)
         {
             using (var server = new NamedPipeServerStream(PipeName, PipeDirection.InOut, 1))
             {
-                var service = Serve(server, 1);
+                var service = Serve(server, 1, firstPiece);
 
                 Assert.True(new ServicePipeController().NotifyChangePlusSettings());
 

@@ -157,8 +157,8 @@ namespace Garlatix.AmpManager
 
         /// <summary>
         /// Returns true only when a -S argument is present. The first two characters select the
-        /// switch, case-insensitively, and the rest is its value. Unknown switches are ignored, and
-        /// a later -S replaces an earlier one.
+        /// switch, case-insensitively, and the rest is its value. Unknown switches, shorter ones too,
+        /// are ignored, and a later -S replaces an earlier one.
         /// </summary>
         private bool AnalyzeArgs(string[] args)
         {
@@ -169,7 +169,7 @@ namespace Garlatix.AmpManager
 
             foreach (var arg in args)
             {
-                switch (arg.Substring(0, 2).ToUpper())
+                switch ((arg.Length < 2 ? arg : arg.Substring(0, 2)).ToUpper())
                 {
                     case "-S":
                         callFrom = arg.Substring(2);

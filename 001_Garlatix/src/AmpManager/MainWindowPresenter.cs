@@ -24,7 +24,13 @@ namespace Garlatix.AmpManager
         {
             get
             {
-                return _aboutDialog ?? new AboutDialog(this._window) { Owner = this._window };
+                // One dialog is kept and shown again (OK hides it); closed by its title bar, it is made anew.
+                if (_aboutDialog == null)
+                {
+                    _aboutDialog = new AboutDialog(this._window) { Owner = this._window };
+                    _aboutDialog.Closed += (s, e) => _aboutDialog = null;
+                }
+                return _aboutDialog;
             }
         }
         #endregion
@@ -187,7 +193,7 @@ namespace Garlatix.AmpManager
 
         private bool CanClickApplyButton(object param)
         {
-            return this._viewModel.SelectedContent.Modified;
+            return this._viewModel.SelectedContent?.Modified ?? false;
         }
 
         private MainWindowModel CreateViewModel()

@@ -153,17 +153,18 @@ namespace Garlatix.AmpManager.Views
                 // before the process starts and may be removed only after the process has exited.
                 SaveSetting(_viewModel, regPath, RegistryHive.CurrentUser);
 
-                var proc = Process.Start(exeTool, "-u \"" + regPath + "\" "
+                using (var proc = Process.Start(exeTool, "-u \"" + regPath + "\" "
                                                 + "-f \"" + filePath + "\" "
                                                 + "-e \"" + Resources.Mail_Encode + "\""
-                 );
+                 ))
+                {
+                    proc.WaitForExit();
 
-                proc.WaitForExit();
-                
-                // Passing false means a key that is already gone does not throw.
-                DeleteSetting(regPath, RegistryHive.CurrentUser);
+                    // Passing false means a key that is already gone does not throw.
+                    DeleteSetting(regPath, RegistryHive.CurrentUser);
 
-                return proc.ExitCode;
+                    return proc.ExitCode;
+                }
             });
         }
 
@@ -177,13 +178,14 @@ namespace Garlatix.AmpManager.Views
             };
 
             // The continuation runs off the UI thread, so closing the dialog and showing the
-            // result go through the dispatcher. task.Result rethrows if the send faulted.
+            // result go through the dispatcher. A send that faulted, such as a mailer that cannot
+            // be started, shows the failure message.
             SendTestMailAsync().ContinueWith(task => {
                 _view.Dispatcher.Invoke(() =>
                 {
                     progress.Close();
                     
-                    if (task.Result == 0) {
+                    if (!task.IsFaulted && task.Result == 0) {
                         ShowInfoMessage(Resources.Mail_Test_Success);
                     } else {
                         ShowErrorMessage(Resources.Mail_Test_Fail);

@@ -165,14 +165,12 @@ namespace Garlatix.AmpManager.Views
                     // pick them up.
                     SaveNotifySettings(null);
                     _smpController.NotifyChangePlusSettings();
-                    _modified = false;
-                    return list;
                 }
 
                 // One slot is a 4-byte enabled flag plus a 4-byte threshold. A 96-byte value gives
-                // 12 slots. Leftover bytes are ignored, and rows past a short blob keep their
-                // defaults.
-                var itemCount = (value.Length / 8);
+                // 12 slots. Leftover bytes are ignored, and rows past a short or missing blob keep
+                // their defaults.
+                var itemCount = ((value?.Length ?? 0) / 8);
                 for (int i = 0; i < itemCount && i < list.Count; i++)
                 {
                     var status = BitConverter.ToInt32(value, i * 8);

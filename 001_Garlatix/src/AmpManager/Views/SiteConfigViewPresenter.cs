@@ -232,7 +232,15 @@ namespace Garlatix.AmpManager.Views
                 var firewallPolicy = (NetFwTypeLib.INetFwPolicy2)Activator.CreateInstance(
                     Type.GetTypeFromProgID("HNetCfg.FwPolicy2"));
 
-                var rule = firewallPolicy.Rules.Item(SITE_FIREWALL_NAME);
+                // Item throws FileNotFoundException when no rule has this name; then no rule is changed.
+                NetFwTypeLib.INetFwRule rule = null;
+                try
+                {
+                    rule = firewallPolicy.Rules.Item(SITE_FIREWALL_NAME);
+                }
+                catch (System.IO.FileNotFoundException)
+                {
+                }
                 if(rule != null)
                 {
                     Console.WriteLine("Role : {0} Protocol {1} Ports {2}", rule.Name, rule.Protocol, rule.LocalPorts);
@@ -329,12 +337,12 @@ namespace Garlatix.AmpManager.Views
         /// <param name="value">Port number</param>
         private void ValidatePortNumber(object value)
         {
-            // Only a boxed int from 0 to 65535 passes; anything else throws ArgumentException with
+            // Only a boxed int from 1 to 65535 passes; anything else throws ArgumentException with
             // the port error text.
             if (value is int)
             {
                 int port = (int)value;
-                if (0 <= port && port < 65536) { return; }
+                if (0 < port && port < 65536) { return; }
             }
 
             throw new ArgumentException(Resources.Site_Error_PortNumber);

@@ -282,9 +282,14 @@ namespace Garlatix.AmpManager.Views
             }
 
             //送信先アドレスを反映する
-            WriteTargetAddress();
+            // A failed registry write is reported as a save failure, since the service would keep
+            // mailing the old addresses.
+            if (!WriteTargetAddress())
+            {
+                ShowErrorMessage(Resources.User_SaveFail);
+                return false;
+            }
 
-            // Returns the commit result alone; a failed registry write is only logged.
             return result;
         }
 

@@ -79,14 +79,17 @@ namespace Garlatix.Landerex.Service
             _cancelTokenSource = new CancellationTokenSource();
 
              // Runs once the receive loop returns and releases the token source and socket; the
-             // instance cannot receive after that.
+             // instance cannot receive after that. A socket that StopThread closed has left its
+             // group already.
              Task.Factory.StartNew(() => MulticastListenThread(), _cancelTokenSource.Token).ContinueWith((Task t) =>
              {
+                 var stopped = _cancelTokenSource.IsCancellationRequested;
+
                  _cancelTokenSource.Dispose();
 
                  _cancelTokenSource = null;
 
-                 if (IsMulticastGroup)
+                 if (IsMulticastGroup && !stopped)
                  {
                      _udpClient.DropMulticastGroup(ListenerAddress);
                  }
@@ -111,15 +114,20 @@ namespace Garlatix.Landerex.Service
         private void StopThread()
         {
             _cancelTokenSource?.Cancel(true);
+
+            // Receive does not watch the token: closing the socket ends it, and the loop then
+            // stops on the cancelled token.
+            _udpClient?.Close();
         }
 
         private void MulticastListenThread()
         {
             DebugLog.Output("Start Landerex Receiver");
 
-            // A SocketException ends the loop and so triggers the cleanup continuation; any other
-            // exception, including one thrown by a handler, is logged and receiving goes on.
-            while (true)
+            // A SocketException or StopThread ends the loop and so triggers the cleanup
+            // continuation; any other exception, including one thrown by a handler, is logged and
+            // receiving goes on.
+            while (!_cancelTokenSource.IsCancellationRequested)
             {
                 try
                 {

@@ -19,11 +19,11 @@ namespace Garlatix.Landerex.Service
 
             try
             {
-                var reg = Registry.LocalMachine.OpenSubKey(RegistryPath);
-
-                interval = Convert.ToUInt32((int)reg.GetValue(IntervalKey));
-
-                reg.Close();
+                // Closed also when the value cannot be read.
+                using (var reg = Registry.LocalMachine.OpenSubKey(RegistryPath))
+                {
+                    interval = Convert.ToUInt32((int)reg.GetValue(IntervalKey));
+                }
             }
             catch (Exception e)
             {
