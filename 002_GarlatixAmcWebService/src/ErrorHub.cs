@@ -92,13 +92,14 @@ namespace Garlatix.AmcWebService
 
             if (string.IsNullOrEmpty(userId) || string.IsNullOrEmpty(password)) return;
 
-            var userManager = new ApplicationUserManager(new UserStore(Models.Users.UserContext.Create()));
+            using var userManager = new ApplicationUserManager(new UserStore(Models.Users.UserContext.Create()));
             ApplicationUser user = userManager?.FindById(userId);
             if (user == null) return;
-            if (string.Compare(user.Password, password) != 0) return;
+            // The token carries the stored password hash (DeviceController, ErrorController).
+            if (!SameSecret(user.Password, password)) return;
 
             // 権限情報の取り出し
-            var roleManager = new ApplicationRoleManager(new UserStore(Models.Users.UserContext.Create()));
+            using var roleManager = new ApplicationRoleManager(new UserStore(Models.Users.UserContext.Create()));
             var role = roleManager.FindById(user.RoleId);
             // アドミニストレーターであること
             if (string.Compare(role.Name, "Administrator") != 0) return;
@@ -127,6 +128,18 @@ namespace Garlatix.AmcWebService
                 Clients.All.RemoveErrorItem(eventId, userId);
             }
         }
+        /// <summary>Compares in a time that does not depend on where the two first differ.</summary>
+        private static bool SameSecret(string stored, string given)
+        {
+            if (stored == null || stored.Length != given.Length) return false;
+            int difference = 0;
+            for (int i = 0; i < stored.Length; i++)
+            {
+                difference |= stored[i] ^ given[i];
+            }
+            return difference == 0;
+        }
+
         public void ItemSelectionChange(string eventId)
         {
             // クライアントにステータスの通知(選択中のクライアントのみ)

@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Security.Claims;
 using System.Security.Principal;
 using System.Web;
@@ -144,6 +145,14 @@ namespace AmcWebService.Tests
             new DebugController().Event(new DebugEventViewModel() { EventName = "FirmwareChanged", DeviceAddress = MacHex });
             var registered = new EventDataService().GetAllEvents(true).Single(e => e.HostId.SequenceEqual(Mac));
             Assert.Equal(((int)EventDefines.EventType.FirmwareChanged, (int)EventDefines.EventLevel.Warn), (registered.EventType, registered.Level));
+        }
+
+        [Fact]
+        public void DebugActionsThatWriteAskForSignInAndItsPagesStayOpen()
+        {
+            Assert.NotNull(typeof(DebugController).GetCustomAttribute<AuthorizeAttribute>());
+            Assert.All(typeof(DebugController).GetMethods().Where(m => m.DeclaringType == typeof(DebugController)),
+                action => Assert.Equal(action.GetCustomAttribute<HttpPostAttribute>() == null, action.GetCustomAttribute<AllowAnonymousAttribute>() != null));
         }
 
         [Fact]

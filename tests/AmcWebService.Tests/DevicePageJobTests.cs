@@ -155,6 +155,12 @@ namespace AmcWebService.Tests
                 model.LinkList.Select(l => (l.LinkText, l.ActionName, l.PageNum)));
             Assert.Equal(MacA, Model<PropertyImageViewModel>(new PropertyController().Image(MacA)).HostId);
             Assert.IsType<RedirectToRouteResult>(new PropertyController().Index(""));
+
+            // a host the device database does not hold has the basic link alone
+            Assert.Equal(new[] { "Basic" }, Model<PropertyIndexViewModel>(new PropertyController().Index("0211223344FF")).LinkList.Select(l => l.ActionName));
+            // a service info record without the special-function field adds no link
+            Execute("Smpdevdb.db", "UPDATE TagsID101205Table SET Capabilities = 0, DataSize = 0, Data = X''");
+            Assert.Equal(3, Model<PropertyIndexViewModel>(new PropertyController().Index(MacB)).LinkList.Count);
         }
 
         [Theory]
@@ -182,10 +188,14 @@ namespace AmcWebService.Tests
         [Fact]
         public void ErrorListShowsOpenEventsNewestFirstAndSelectsThePostedOne()
         {
+            // only an event of a device the device database does not hold: nothing to list
+            Event(4, 1, 7, "0211223344FF", 0, null, DateTime.Now.AddMinutes(-1));
+            var none = Model<ErrorIndexViewModel>(Signed(new ErrorController(), "admin@example.com", "Administrator").Index());
+            Assert.Equal((null, 0), (none.SelectedItem, none.EventList.Count));
+
             Event(1, 1, 1, MacB, 0, null, DateTime.Now.AddDays(-3));
             Event(2, 2, 3, MacA, 1, "admin@example.com", DateTime.Now.AddHours(-2).AddMinutes(-1));
             Event(3, 1, 6, MacB, 4, null, DateTime.Now);
-            Event(4, 1, 7, "0211223344FF", 0, null, DateTime.Now.AddMinutes(-1));
 
             var list = Model<ErrorIndexViewModel>(Signed(new ErrorController(), "admin@example.com", "Administrator").Index());
             Assert.Equal((2L, false, true, "ja-JP\n"), (list.SelectedItem.ID, list.ShowSingle, list.IsAdministrator, list.Language));

@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading.Tasks;
 using System.Web;
 using System.Web.Mvc;
@@ -21,13 +22,15 @@ namespace AmcWebService.Tests
 {
     /// <summary>
     /// The sign-in, licence and user jobs through UserController, with the application's managers over
-    /// a userinfo.db of the test's own (an administrator and a user, passwords kept as typed).
+    /// a userinfo.db of the test's own: an administrator whose password is hashed as the utility stores it,
+    /// and a user stored before that, with the password as typed.
     /// </summary>
     public class UserJobTests : IDisposable
     {
         private readonly string _dbFile = Path.Combine(Path.GetTempPath(), "userinfo-" + Guid.NewGuid().ToString("N") + ".db");
         private readonly IOwinContext _owin = new OwinContext();
         private readonly UserController _controller;
+        private static readonly string AdminHash = new PasswordHasher().HashPassword("secret1");
 
         public UserJobTests()
         {
@@ -36,7 +39,7 @@ namespace AmcWebService.Tests
                 db.CreateTable();
                 db.UserRoleTable.Add(new UserRoleRecord() { Id = "role-admin", Name = "Administrator" });
                 db.UserRoleTable.Add(new UserRoleRecord() { Id = "role-user", Name = "User" });
-                db.UserInfoTable.Add(new UserInfoRecord() { Id = "admin@example.com", UserName = "管理者", Password = "secret1", RoleId = "role-admin" });
+                db.UserInfoTable.Add(new UserInfoRecord() { Id = "admin@example.com", UserName = "管理者", Password = AdminHash, RoleId = "role-admin" });
                 db.UserInfoTable.Add(new UserInfoRecord() { Id = "user@example.com", UserName = "User", Password = "secret2", RoleId = "role-user" });
                 db.SaveChanges();
             }
@@ -44,6 +47,7 @@ namespace AmcWebService.Tests
             var userManager = new ApplicationUserManager(new UserStore(OpenUsers(_dbFile)));
             _controller = new UserController(userManager, new ApplicationRoleManager(new UserStore(OpenUsers(_dbFile))), new ApplicationSignInManager(userManager, _owin.Authentication));
             _controller.ControllerContext = new ControllerContext(new OwinHttpContext(_owin), new RouteData(), _controller);
+            _controller.Url = new UrlHelper(_controller.ControllerContext.RequestContext);
         }
 
         public void Dispose()
@@ -63,6 +67,7 @@ namespace AmcWebService.Tests
             }
 
             public override IDictionary Items => _items;
+            public override HttpRequestBase Request { get; } = new HttpRequestWrapper(new HttpRequest("", "http://127.0.0.1/Amc/User/Login", ""));
         }
 
         private static void AssertRedirect(ActionResult result, string controller, string action)
@@ -85,6 +90,20 @@ namespace AmcWebService.Tests
 
             AssertRedirect(_controller.LogOff(), "Main", "Index");
             Assert.Contains(DefaultAuthenticationTypes.ApplicationCookie, _owin.Authentication.AuthenticationResponseRevoke.AuthenticationTypes);
+        }
+
+        [Theory]
+        [InlineData("/Amc/User/Index", "/Amc/User/Index")]
+        [InlineData("http://example.org/Amc/User/Index", null)]
+        [InlineData("//example.org/", null)]
+        public async Task SignInFollowsOnlyAReturnUrlOfThisSite(string returnUrl, string followed)
+        {
+            var result = await _controller.Login(new UserLoginViewModel() { UserId = "user@example.com", Password = "secret2" }, returnUrl);
+
+            if (followed != null)
+                Assert.Equal(followed, Assert.IsType<RedirectResult>(result).Url);
+            else
+                AssertRedirect(result, "Main", "Index");
         }
 
         [Fact]
@@ -116,6 +135,23 @@ namespace AmcWebService.Tests
             Assert.Equal("新しい人", user.UserName);
             Assert.Equal("ユーザ", user.RoleName);
             Assert.Equal("管理者", model.UserList.Single(u => u.UserId == "admin@example.com").RoleName);
+
+            // stored as a hash, with which the new user signs in
+            using (var db = OpenUsers(_dbFile))
+            {
+                Assert.NotEqual("secret3", db.UserInfoTable.Single(u => u.Id == "new@example.com").Password);
+            }
+            AssertRedirect(await _controller.Login(new UserLoginViewModel() { UserId = "new@example.com", Password = "secret3" }, null), "Main", "Index");
+        }
+
+        [Fact]
+        public void OnlyAnAdministratorRegistersUsers()
+        {
+            Assert.All(typeof(UserController).GetMethods().Where(m => m.Name == nameof(UserController.Register)), m =>
+            {
+                Assert.Null(m.GetCustomAttribute<AllowAnonymousAttribute>());
+                Assert.Equal("Administrator", m.GetCustomAttribute<AuthorizeAttribute>()?.Roles);
+            });
         }
 
         [Fact]
@@ -159,8 +195,11 @@ namespace AmcWebService.Tests
 
             Assert.True(await auth.Post("admin@example.com", "secret1"));
             Assert.False(await auth.Get("admin@example.com", "secret2"));
+            Assert.False(await auth.Get("admin@example.com", AdminHash));
+            Assert.True(await auth.Get("user@example.com", "secret2"));
+            // the token's user is signed in; the password is not handed out
             var info = await auth.Get(token);
-            Assert.Equal((true, true, "user@example.com", "secret2"), (info.IsUseableToken, info.CanLogin, info.UserId, info.Password));
+            Assert.Equal((true, true, "user@example.com", null), (info.IsUseableToken, info.CanLogin, info.UserId, info.Password));
             info = await auth.Get(stale);
             Assert.Equal((false, null), (info.IsUseableToken, info.UserId));
         }

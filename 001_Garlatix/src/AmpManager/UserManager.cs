@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 namespace Garlatix.AmpManager
 {
   using Garlatix.AmcWebService.Models.Users;
+  using Microsoft.AspNet.Identity;
 
   public partial class UserManager: IDisposable
   { 
@@ -17,6 +18,8 @@ namespace Garlatix.AmpManager
 
     private UserContext _db;
     private Dictionary<string, UserInfoViewModel> _userMap;
+    // Passwords are stored as its salted hashes, which the web application's sign-in verifies.
+    private readonly PasswordHasher _hasher= new PasswordHasher();
     
     public UserManager()
     {
@@ -148,7 +151,7 @@ namespace Garlatix.AmpManager
       { 
         Id= userInfo.UserId,
         UserName= userInfo.UserName,
-        Password= userInfo.Password,
+        Password= _hasher.HashPassword(userInfo.Password),
         RoleId= roleRecord.Id
       };
       _db.UserInfoTable.Add(userInfoRecord);
@@ -224,7 +227,8 @@ namespace Garlatix.AmpManager
       var roleRecord= _db.UserRoleTable.FirstOrDefault(r => r.Name == userInfo.Role);
       if (roleRecord == null) return Task.FromResult<bool>(false);
       
-      userInfoRecord.Password= userInfo.Password;
+      // The users were read with their stored hashes, so only a password typed anew is hashed.
+      if (userInfoRecord.Password != userInfo.Password) userInfoRecord.Password= _hasher.HashPassword(userInfo.Password);
       userInfoRecord.RoleId= roleRecord.Id;
       userInfoRecord.UserName= userInfo.UserName;
       

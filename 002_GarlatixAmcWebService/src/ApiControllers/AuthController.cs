@@ -95,17 +95,15 @@ namespace Garlatix.AmcWebService.ApiControllers {
         public async Task<AuthInfo> Get(string id) {
             var info = new AuthInfo { IsUseableToken = ValidateToken(id) };
             if(!info.IsUseableToken) return info;
-            //トークンからユーザー名とパスワードを取得
+            //トークンからユーザーを取得
             var user = await UserManager.FindUserByToken(id);
             //取得できなかったら無記入で返す
             if(user == null) return info;
+            // The password is kept as a hash and is not handed out: the token's user is signed in.
             info.UserId = user.Id;
-            info.Password = user.Password;
 
-            //受け取ったパラメーターを確認して認証エラーだったら終わり
-            //パスワードが合わないケースもあるため確認する
-            var result = await SignInManager.PasswordSignInAsync(user.Id, user.Password, false, shouldLockout: false);
-            if(result == SignInStatus.Success) info.CanLogin = true;
+            await SignInManager.SignInAsync(user, false, false);
+            info.CanLogin = true;
             return info;
         }
 

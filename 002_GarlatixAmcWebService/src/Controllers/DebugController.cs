@@ -16,6 +16,8 @@ using Garlatix.AmcWebService.Models.Sxsmp;
 
 namespace Garlatix.AmcWebService.Controllers
 {
+	// What writes events or their statuses asks for sign-in; the pages themselves (GET) are open.
+	[System.Web.Mvc.Authorize]
 	public class DebugController : Controller
 	{
 		// GET: Debug
@@ -33,7 +35,7 @@ namespace Garlatix.AmcWebService.Controllers
 			var deviceInfos = smpService.GetDeviceBasicInfoList();
 
 			// データが取れなかったら、そのまま返す
-			if (deviceInfos == null)
+			if (deviceInfos == null || detectStatusList == null)
 				return View();
 
 			var devices = deviceInfos
@@ -136,6 +138,7 @@ namespace Garlatix.AmcWebService.Controllers
 			return Index();
 		}
 
+		[AllowAnonymous]
 		public ActionResult EventList()
 		{
 			DebugEventListViewModel model = new DebugEventListViewModel();
@@ -242,12 +245,13 @@ namespace Garlatix.AmcWebService.Controllers
 			return RedirectToAction("EventList");
 		}
 
+		[AllowAnonymous]
 		public ActionResult Event()
 		{
 			return View(CreateViewModel());
 		}
 
-		[HttpPost, AllowAnonymous]
+		[HttpPost]
 		public ActionResult Event(DebugEventViewModel model)
 		{
 			if (ModelState.IsValid)
@@ -304,7 +308,8 @@ namespace Garlatix.AmcWebService.Controllers
 			var devices = devicesInfo?.Select(dev => smpService.GetProperties(dev.EthernetAddress,
 							new List<(int, int)>() { (CommonProperty.ObjectId, CommonProperty.Instance) }));
 
-			viewModel.DeviceList = devices.Select((DeviceInfo device) => new SelectListItem()
+			// No device list gives an empty choice.
+			viewModel.DeviceList = (devices ?? Enumerable.Empty<DeviceInfo>()).Select((DeviceInfo device) => new SelectListItem()
 			{
 				Text = $"{device.GetProperty(CommonProperty.ObjectId, CommonProperty.Instance, CommonProperty.PName)?.ToString()}({device.GetProperty(CommonProperty.ObjectId, CommonProperty.Instance, CommonProperty.HostName)?.ToString()})",
 				Value = device.EthernetAddress.ToString("X2", "")

@@ -105,6 +105,12 @@ namespace Garlatix.AmcWebService.Controllers
             {
                 _model.ShowSingle = false;
 
+                // No event's device could be read: nothing is selected, as with no events.
+                if (_model.EventList.Count == 0)
+                {
+                    return;
+                }
+
                 _model.SelectedItem = _model.EventList[0];
                 _model.SelectedAddress = _model.SelectedItem.MacAddress;
 

@@ -55,14 +55,16 @@ namespace Garlatix.AmcWebService.Controllers
             PropertyIndexViewModel model = new PropertyIndexViewModel()
             {
                 HostId = id,
-                ImagePath = DeviceImageService.GetImagePath(device_Image.ImagePath),
+                // An unknown host has no device info: no image, and the basic link alone.
+                ImagePath = DeviceImageService.GetImagePath(device_Image?.ImagePath),
                 LinkList = CreateStatusLink(device_Image)
             };
 
             DeviceInfo device_ServiceFunc = dataService.GetServiceInfo(hostId);
             if (device_ServiceFunc != null)
             {
-                uint specialFunctionValue = (uint)device_ServiceFunc.GetProperty(1053189, 0, 0).GetValue();
+                // A record without the field counts as no special function.
+                uint specialFunctionValue = (uint)(device_ServiceFunc.GetProperty(1053189, 0, 0)?.GetValue() ?? 0u);
                 // Only the NAS bit is tested, so other bits in the value do not affect the links.
                 ServiceInfo.SpecialFunction specialFunction = GarlatixLinq.ToEnum<ServiceInfo.SpecialFunction>((int)specialFunctionValue);
                 if ((specialFunction & ServiceInfo.SpecialFunction.NAS) == ServiceInfo.SpecialFunction.NAS)

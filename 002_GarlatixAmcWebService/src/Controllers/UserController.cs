@@ -72,7 +72,8 @@ namespace Garlatix.AmcWebService.Controllers {
         public ActionResult Index() {
 
             var roleMap = RoleManager.Roles.ToList().ToDictionary(item => item.Id, item => item.Name);
-            var userList = UserManager.Users.ToList().Select(user => { return new UserInfoViewModel() { UserName = user.UserName, UserId = user.Id, RoleName = GetRoleString(roleMap[user.RoleId]) }; });
+            // A user whose role is missing or unknown is listed with no role name.
+            var userList = UserManager.Users.ToList().Select(user => { return new UserInfoViewModel() { UserName = user.UserName, UserId = user.Id, RoleName = roleMap.TryGetValue(user.RoleId ?? "", out var roleName) ? GetRoleString(roleName) : "" }; });
             var model = new UserIndexViewModel() { UserList = userList.ToList() };
             return View(model);
         }
@@ -103,7 +104,7 @@ namespace Garlatix.AmcWebService.Controllers {
             var result = await SignInManager.PasswordSignInAsync(userId, password, true, shouldLockout: false);
             switch (result) {
                 case SignInStatus.Success:
-                    if (!string.IsNullOrEmpty(returnUrl)) {  //返り先URLがわかっていればそのページに
+                    if (Url.IsLocalUrl(returnUrl)) {  //返り先URLがこのサイトのページならそのページに
                         return Redirect(returnUrl);
                     }
                     else {  //わからなければデフォルトページ(デバイス一覧)に
@@ -139,7 +140,8 @@ namespace Garlatix.AmcWebService.Controllers {
             var result = await SignInManager.PasswordSignInAsync(model.UserId, model.Password, model.RememberMe, shouldLockout: false);
             switch (result) {
                 case SignInStatus.Success:
-                    if (!string.IsNullOrEmpty(returnUrl)) {
+                    // Only a page of this site is followed; any other return URL goes to the main page.
+                    if (Url.IsLocalUrl(returnUrl)) {
                         return Redirect(returnUrl);
                     }
                     else {
@@ -175,7 +177,8 @@ namespace Garlatix.AmcWebService.Controllers {
         #region ユーザ登録
         //
         // GET: /User/Register
-        [AllowAnonymous]
+        // Only an administrator adds users, with the role of the administrator's choice.
+        [Authorize(Roles = "Administrator")]
         public ActionResult Register() {
 
             //ユーザー権限を作成してListにする
@@ -194,7 +197,7 @@ namespace Garlatix.AmcWebService.Controllers {
         //
         // POST: /User/Register
         [HttpPost]
-        [AllowAnonymous]
+        [Authorize(Roles = "Administrator")]
         [ValidateAntiForgeryToken]
         public async Task<ActionResult> Register(UserRegisterViewModel model) {
             // ユーザ登録画面で入力した内容が正しかったら
@@ -214,14 +217,15 @@ namespace Garlatix.AmcWebService.Controllers {
                     //失敗したらエラー表示
                     AddErrors(result);
                 }
-                catch (Exception) {
-                    //例外が発生した場合は登録できなかったのでActionResultの後ろに処理を続ける
+                catch (Exception ex) {
+                    //例外が発生した場合は登録できなかったのでエラーを表示してActionResultの後ろに処理を続ける
+                    ModelState.AddModelError("", ex.Message);
                 }
             }
 
             //ユーザー権限を作成してListにする
-            var roleList = RoleManager.Roles.Select(role => new SelectListItem {
-                Text = role.Name,
+            var roleList = RoleManager.Roles.ToList().Select(role => new SelectListItem {
+                Text = GetRoleString(role.Name),
                 Value = role.Id
             });
             model.RoleList = roleList.ToList();

@@ -89,10 +89,14 @@ namespace Garlatix
 
             if (writer != null)
             {
-                writer.WriteLine(str, args);
-                // Flushing every line keeps the file complete if the process stops without closing
-                // the writer.
-                writer.Flush();
+                // Requests log at the same time; one writer at a time keeps lines whole.
+                lock (writer)
+                {
+                    writer.WriteLine(str, args);
+                    // Flushing every line keeps the file complete if the process stops without
+                    // closing the writer.
+                    writer.Flush();
+                }
             }
 
             if (doTrace)

@@ -34,18 +34,32 @@ namespace Garlatix.AmcWebService.Models
     }
 
     /// <summary>
-    /// userinfo.db keeps passwords as typed (the utility writes them so), so they are compared as they are.
+    /// userinfo.db keeps each password as Identity's salted hash (the utility writes it so too). A row
+    /// stored before that holds the password as typed; it still signs in with that password.
     /// </summary>
-    public class PlainPasswordHasher : IPasswordHasher
+    public class UserInfoPasswordHasher : PasswordHasher
     {
-        public string HashPassword(string password)
+        public override PasswordVerificationResult VerifyHashedPassword(string hashedPassword, string providedPassword)
         {
-            return password;
+            if (IsHash(hashedPassword))
+            {
+                return base.VerifyHashedPassword(hashedPassword, providedPassword);
+            }
+            return hashedPassword == providedPassword ? PasswordVerificationResult.SuccessRehashNeeded : PasswordVerificationResult.Failed;
         }
 
-        public PasswordVerificationResult VerifyHashedPassword(string hashedPassword, string providedPassword)
+        /// <summary>The hash's form: Base64 of a 0 byte, a 16-byte salt and a 32-byte key.</summary>
+        private static bool IsHash(string stored)
         {
-            return hashedPassword == providedPassword ? PasswordVerificationResult.Success : PasswordVerificationResult.Failed;
+            try
+            {
+                var bytes = System.Convert.FromBase64String(stored ?? "");
+                return bytes.Length == 49 && bytes[0] == 0;
+            }
+            catch (System.FormatException)
+            {
+                return false;
+            }
         }
     }
 
@@ -57,7 +71,7 @@ namespace Garlatix.AmcWebService.Models
             : base(store)
         {
             _store = store;
-            PasswordHasher = new PlainPasswordHasher();
+            PasswordHasher = new UserInfoPasswordHasher();
             UserValidator = new UserValidator<ApplicationUser>(this) { AllowOnlyAlphanumericUserNames = false };
         }
 

@@ -49,9 +49,10 @@ namespace Garlatix.AmcWebService.Models
         {
             get
             {
+                // Request threads may ask at the same moment: only the first instance made is kept.
                 if (_insetanse == null)
                 {
-                    _insetanse = new MailerService();
+                    System.Threading.Interlocked.CompareExchange(ref _insetanse, new MailerService(), null);
                 }
 
                 return _insetanse;
@@ -116,12 +117,22 @@ namespace Garlatix.AmcWebService.Models
                 string exe = Path.Combine(bindir, MAILER_APP);
                 
                 // The registry key path, the mail file and the encoding name are each quoted so
-                // that spaces in them survive. If Process.Start throws, the file is not deleted.
-                Process p = Process.Start(exe, string.Format(@"-m ""{0}"" -h ""{1}"" -e ""{2}""", REGISTRY_PATH_MAIL, file, Resources.StringResources.Text_Encode));
-                // Blocks this worker thread until the mailer exits. This way the file is deleted
-                // only after the mailer is done with it.
-                p.WaitForExit();
-                DebugLog.Output($"SendTestMail {p.ExitCode} ");
+                // that spaces in them survive. A mailer that cannot be started is logged, and the
+                // file is deleted all the same.
+                try
+                {
+                    using (Process p = Process.Start(exe, string.Format(@"-m ""{0}"" -h ""{1}"" -e ""{2}""", REGISTRY_PATH_MAIL, file, Resources.StringResources.Text_Encode)))
+                    {
+                        // Blocks this worker thread until the mailer exits. This way the file is
+                        // deleted only after the mailer is done with it.
+                        p.WaitForExit();
+                        DebugLog.Output($"SendTestMail {p.ExitCode} ");
+                    }
+                }
+                catch (Exception ex)
+                {
+                    DebugLog.Output("SendMail {0} : {1}", exe, ex.Message);
+                }
                 if (file != null)
                 {
                     File.Delete(file);
@@ -166,10 +177,9 @@ namespace Garlatix.AmcWebService.Models
                             writer.WriteLine("<br />");
                             writer.WriteLine(string.Format(Resources.StringResources.Mail_DateTime, item.OccuredTime.ToString(Resources.StringResources.Mail_DateTimeFormat)));
                             writer.WriteLine("<br />");
-                            // Mail_Detail is used as a format string with the link as {0}. A null
-                            // Url makes EscapeUriString throw, and the whole batch then yields an
-                            // empty string.
-                            writer.WriteLine(Resources.StringResources.Mail_Detail, string.Format(URL_FORMAT, host, Uri.EscapeUriString(item.Url)));
+                            // Mail_Detail is used as a format string with the link as {0}. An item
+                            // with no Url gets an empty url in its link.
+                            writer.WriteLine(Resources.StringResources.Mail_Detail, string.Format(URL_FORMAT, host, Uri.EscapeUriString(item.Url ?? string.Empty)));
                             writer.WriteLine("<br />");
                             writer.WriteLine("<br />");
                         }
@@ -187,7 +197,7 @@ namespace Garlatix.AmcWebService.Models
                 {
                     DebugLog.Output($"{ex.Message} : {ex.StackTrace}");
                     // The batch was already removed from _mailItem, so these items are not
-                    // retried.
+                    // retried (the folder is the databases' one; without it nothing runs).
                     return string.Empty;
                 }
 
@@ -225,15 +235,14 @@ namespace Garlatix.AmcWebService.Models
             }
 
             // The file is built and sent outside the lock, so pushes are not blocked.
-            // CreateMailAsync catches its own errors, so task.Result is an empty string on
-            // failure.
+            // CreateMailAsync and SendMailAsync catch and log their own errors, so task.Result is
+            // an empty string on failure.
             CreateMailAsync(list).ContinueWith((task) =>
             {
                 string file = task.Result;
                 DebugLog.Output("Create File {0}", file);
                 if (!string.IsNullOrEmpty(file))
                 {
-                    // Exceptions from sending show up only inside this continuation task.
                     this.SendMailAsync(file).Wait();
                 }
             });

@@ -209,6 +209,8 @@ namespace Garlatix.AmcWebService.Models
 
         public Task SetPasswordHashAsync(ApplicationUser user, string passwordHash)
         {
+            // CreateAsync and UpdateAsync store it.
+            user.Password = passwordHash;
             return Task.FromResult<object>(null);
         }
 

@@ -88,10 +88,10 @@ namespace Garlatix.AmcWebService.Models.Sxsmp
                 this._type = TagsStatusType.String;
                 break;
             case byte val:
-                this._type = TagsStatusType.Signed8;
+                this._type = TagsStatusType.Unsigned8;
                 break;
             case sbyte val:
-                this._type = TagsStatusType.Unsigned8;
+                this._type = TagsStatusType.Signed8;
                 break;
             case bool val:
                 this._type = TagsStatusType.Boolean;

@@ -534,7 +534,7 @@ namespace Garlatix.AmcWebService.Models.Sxsmp
           break;
         case IF.VAP.BasicStatus.BitIndex.BackscanCount:
           UInt32 bin32 = data.ToValue<UInt32>(offset);
-          offset += sizeof(UInt16); // next property position
+          offset += sizeof(UInt32); // next property position
           result = new TagsStatus<UInt32>(bin32);
           break;
       }
@@ -696,7 +696,7 @@ namespace Garlatix.AmcWebService.Models.Sxsmp
       var dict = new Dictionary<int, (AnalyzeTagsRecordDataDelegate action, Type bitIndex)>();
 
       dict[(int)TagsFields.TagsId.NetworkTraficBasicStatus] = (NetworkTraficBasicStatus, typeof(Network.Trafic.BasicStatus.BitIndex));
-      dict[(int)TagsFields.TagsId.NetworkTraficErrorStatus] = (NetworkTraficBasicStatus, typeof(Network.Trafic.ErrorStatus.BitIndex));
+      dict[(int)TagsFields.TagsId.NetworkTraficErrorStatus] = (NetworkTraficErrorStatus, typeof(Network.Trafic.ErrorStatus.BitIndex));
 
       dict[(int)TagsFields.TagsId.NetworkIpBasicInfo] = (NetworkIpBasicInfo, typeof(Network.IP.BasicInfo.BitIndex));
 
@@ -1433,7 +1433,8 @@ namespace Garlatix.AmcWebService.Models.Sxsmp
         case System.Status.BasicStatus.BitIndex.CpuUtil:
           byte cpuCount = data[offset++];
 
-          // With zero CPUs only the count byte is consumed and no property is produced.
+          // With zero CPUs only the count byte is consumed and the property is an empty list, so
+          // the fields after it are still read.
           if (cpuCount != 0)
           {
             // Two bytes per CPU: 4 CPUs read 8 bytes.
@@ -1442,6 +1443,10 @@ namespace Garlatix.AmcWebService.Models.Sxsmp
             var bytesTemp = data.SubArray(offset, countInByte);
             offset += countInByte;
             result = new TagsStatus<byte[]>(bytesTemp);
+          }
+          else
+          {
+            result = new TagsStatus<byte[]>(new byte[0]);
           }
           break;
         case System.Status.BasicStatus.BitIndex.TickCount:

@@ -173,7 +173,8 @@ namespace Garlatix.AmcWebService.Models.Sxsmp.DAO
             list.ForEach(delegate(TagsRecord record)
             {
                 var unique = this.UniqueIdTable.FirstOrDefault(u => u.MachineId == record.MachineId && u.UniqueId == record.UniqueId);
-                record.SetInterfaceIndex(unique.IfIndex);
+                // A record with no UniqueIDTable row keeps interface index 0.
+                record.SetInterfaceIndex(unique?.IfIndex ?? 0);
             });
 
             return list;
