@@ -56,7 +56,8 @@ namespace Garlatix
 				_data.Add(t);
 				break;
 			case sbyte v:
-				_data.Add(Convert.ToByte(v));
+				// The bit pattern: -1 appends 0xFF.
+				_data.Add(unchecked((byte)v));
 				break;
 			case short s:
 				convertedData = BitConverter.GetBytes(s);

@@ -35,6 +35,10 @@ namespace Garlatix
 		/// </summary>
 		public static bool Start(DebugMode mode, string outputPath, string fileName)
 		{
+			// A later Start replaces the outputs of an earlier one.
+			_writer?.Dispose();
+			_writer = null;
+			_doTrace = false;
 			CurrentMode = mode;
 			DebugPath = outputPath;
 			if (mode == DebugMode.None)

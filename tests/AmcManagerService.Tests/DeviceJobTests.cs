@@ -214,12 +214,15 @@ namespace Garlatix.AmcManager.Service.Tests
         }
 
         [Theory]
-        [InlineData(true)]
-        [InlineData(false)]
-        public void Location_update_posts_the_device_image_to_the_web_api(bool registered)
+        [InlineData(true, "device-job-test.png")]
+        [InlineData(true, "device \"job\" test.png")] // the quotes are escaped in the JSON
+        [InlineData(false, "device-job-test.png")]
+        public void Location_update_posts_the_device_image_to_the_web_api(bool registered, string imageName)
         {
             const string mac = "02:00:00:00:00:04";
-            File.WriteAllBytes(DeviceMonitor.Image, new byte[] { 1, 2, 3 });
+            var image = Path.Combine(Folder, imageName);
+            File.WriteAllBytes(image, new byte[] { 1, 2, 3 });
+            Sql("Smpdevdb.db", "UPDATE LocationInfoTable SET ImagePath=@p0", image);
             try
             {
                 using(var listener = new HttpListener())
@@ -236,13 +239,14 @@ namespace Garlatix.AmcManager.Service.Tests
                     Assert.Equal("/Amc/Api/Device", context.Request.Url.AbsolutePath);
                     var body = new StreamReader(context.Request.InputStream).ReadToEnd();
                     context.Response.Close();
-                    Assert.Equal(registered ? @"{ ""FileName"" : ""device-job-test.png"",""ImageData"" : ""AQID"" }"
+                    Assert.Equal(registered ? @"{ ""FileName"" : """ + imageName.Replace("\"", "\\\"") + @""",""ImageData"" : ""AQID"" }"
                                             : @"{ ""FileName"" : """",""ImageData"" : """" }", body);
                 }
             }
             finally
             {
-                File.Delete(DeviceMonitor.Image);
+                Sql("Smpdevdb.db", "UPDATE LocationInfoTable SET ImagePath=@p0", DeviceMonitor.Image);
+                File.Delete(image);
             }
         }
 
@@ -274,12 +278,14 @@ namespace Garlatix.AmcManager.Service.Tests
             FoundRow(first);
             FoundRow(second);
             var before = new[] { first, second, "all" }.Select(m => _monitor.Count("Update " + m)).ToArray();
+            var svlFound = _monitor.Count("GetDeviceInfo level 6 " + Svl);
 
             ControlHubMessage("AllDeviceUpdate");
 
             Assert.Equal(before.Select(n => n + 1), new[] { first, second, "all" }.Select(m => _monitor.Count("Update " + m)));
-            // the stand-in reports every device found again a second later
-            Wait(() => !UpdatingList().Contains(first) && !UpdatingList().Contains(second));
+            // the stand-in reports every device found again a second later, the SVL device last: all of
+            // them are handled before the next test
+            Wait(() => !UpdatingList().Contains(first) && !UpdatingList().Contains(second) && _monitor.Count("GetDeviceInfo level 6 " + Svl) > svlFound);
             _monitor.Settle();
         }
 

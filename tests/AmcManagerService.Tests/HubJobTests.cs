@@ -197,19 +197,25 @@ namespace Garlatix.AmcManager.Service.Tests
             var before = _monitor.Count("Update " + Mac);
             var broadcast = _monitor.Count("Update all");
 
-            // the stand-in reports each updated device found again a second later
+            // the stand-in reports each updated device found again a second later: the device for its
+            // own Update and again in the broadcast's list, whose SVL device comes last
+            var found = _monitor.Count("GetDeviceInfo level 6 " + Mac);
+            var svlFound = _monitor.Count("GetDeviceInfo level 6 02:00:00:00:00:0E");
             var start = Mark();
             _site.Control.Invoke("AllDeviceUpdate").Wait();
             Pushed(start, "Control", null, "CompleteAllDeviceUpdateRequest");
             Assert.Equal(before + 1, _monitor.Count("Update " + Mac));
             Assert.Equal(broadcast + 1, _monitor.Count("Update all"));
             Pushed(start, "Control", Mac, "DeviceUpdateComplete");
+            DeviceJobTests.Wait(() => _monitor.Count("GetDeviceInfo level 6 " + Mac) >= found + 2 && _monitor.Count("GetDeviceInfo level 6 02:00:00:00:00:0E") > svlFound);
             _monitor.Settle();
 
             start = Mark();
+            found = _monitor.Count("GetDeviceInfo level 6 " + Mac);
             _site.Error.Invoke("DeviceUpdate", OpenEvent(3).ToString()).Wait();
             Assert.True(SpinWait.SpinUntil(() => _monitor.Count("Update " + Mac) == before + 2, 15000), "no Update on Setdev");
             Pushed(start, "Control", Mac, "DeviceUpdateComplete");
+            Assert.True(_monitor.Count("GetDeviceInfo level 6 " + Mac) > found);
         }
 
         [Fact]

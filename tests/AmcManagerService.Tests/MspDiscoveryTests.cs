@@ -2,8 +2,12 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.NetworkInformation;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Text;
+using System.Threading;
+using Garlatix.AmcManager.Service.Hubs;
 using Microsoft.Win32;
 using Xunit;
 
@@ -12,12 +16,19 @@ namespace Garlatix.AmcManager.Service.Tests
     /// <summary>
     /// Starts the service as the service host does (OnStart) with an IIS stand-in file naming one
     /// http binding, and talks MSP to it on 127.0.0.1:60002. One service is started for the whole
-    /// "Service" collection (its sockets stay open after OnStop in one process).
+    /// "Service" collection.
     /// </summary>
     [Collection("Service")]
     public class MspDiscoveryTests
     {
         internal const int SitePort = 8931;
+
+        private readonly RunningService _service;
+
+        public MspDiscoveryTests(RunningService service)
+        {
+            _service = service;
+        }
 
         public class RunningService : AmcManagerService, IDisposable
         {
@@ -46,6 +57,14 @@ namespace Garlatix.AmcManager.Service.Tests
                 OnStop();
                 File.Delete(_configPath);
             }
+
+            /// <summary>Stops the service as its host does, runs the check, and starts it again.</summary>
+            public void Restart(Action whileStopped)
+            {
+                OnStop();
+                whileStopped();
+                OnStart(new string[0]);
+            }
         }
 
         private static byte[] Header(ushort magic, ushort opcode)
@@ -73,6 +92,24 @@ namespace Garlatix.AmcManager.Service.Tests
                 Assert.Equal(new byte[] { 0xD1, 0xF0, 1, 0, 0x80, 0x01, 0, (byte)(10 + name.Length) }, answer.Take(8).ToArray());
                 Assert.Equal(new byte[] { 0, 0, 0, 1, 127, 0, 0, 1, SitePort >> 8, SitePort & 0xFF }, answer.Skip(8).Take(10).ToArray());
                 Assert.Equal(name, answer.Skip(18).ToArray());
+            }
+        }
+
+        [Fact]
+        public void Stop_releases_the_ports_and_the_hub_clients_and_a_new_start_answers_again()
+        {
+            var hubs = new[] { "_controlHub", "_errorHub", "_deviceHub" }.Select(name => typeof(AmcManagerService).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(_service)).ToList();
+
+            _service.Restart(() => Assert.DoesNotContain(IPGlobalProperties.GetIPGlobalProperties().GetActiveUdpListeners(), ep => ep.Port == 60002 || ep.Port == 60010));
+
+            // longer than a hub client's 5-second retry: the stopped clients stay without a connection
+            Thread.Sleep(6000);
+            Assert.All(hubs, hub => Assert.Null(typeof(BaseHubClient).GetField("_connection", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(hub)));
+            using(var client = Client())
+            {
+                client.Send(Header(0xD1F0, 0x0001), 8, new IPEndPoint(IPAddress.Loopback, 60002));
+                var from = new IPEndPoint(IPAddress.Any, 0);
+                Assert.Equal(0x80, client.Receive(ref from)[4]);
             }
         }
 

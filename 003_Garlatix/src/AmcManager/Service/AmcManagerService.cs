@@ -44,8 +44,8 @@ namespace Garlatix.AmcManager.Service
         }
 
         /// <summary>
-        /// An exception here is only logged, so the service still reports started and every field
-        /// after the failing step stays null.
+        /// An exception here is logged and thrown on, so the service host reports that the service
+        /// did not start instead of running with the fields after the failing step null.
         /// </summary>
         protected override void OnStart(string[] args)
         {
@@ -80,6 +80,7 @@ namespace Garlatix.AmcManager.Service
             {
                 DebugLog.Output($"OnStart {ex.Message}");
                 DebugLog.Output(ex.StackTrace);
+                throw;
             }
         }
 

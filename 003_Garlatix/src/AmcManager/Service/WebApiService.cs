@@ -32,7 +32,8 @@ namespace Garlatix.AmcManager.Service
 
         public WebApiService(IPAddress ip, int port, bool useSsl)
         {
-            _address = string.Format("{0}://{1}", (useSsl) ? "https" : "http", ip.ToString());
+            // An IPv6 address is bracketed, so the port can follow it.
+            _address = string.Format(ip.AddressFamily == System.Net.Sockets.AddressFamily.InterNetworkV6 ? "{0}://[{1}]" : "{0}://{1}", (useSsl) ? "https" : "http", ip.ToString());
             _port = port;
         }
 

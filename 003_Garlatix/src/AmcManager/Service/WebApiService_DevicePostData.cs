@@ -36,8 +36,9 @@ namespace Garlatix.AmcManager.Service
     public static class JsonConverter
     {
         /// <summary>
-        /// String values are wrapped in quotes as they are, and other values go in through their
-        /// ToString. For example, FileName "a.png" gives "FileName" : "a.png".
+        /// Each value is written as JSON: a string quoted with its quotes, backslashes and control
+        /// characters escaped, a bool as true/false, null as null. For example, FileName "a.png"
+        /// gives "FileName" : "a.png".
         /// </summary>
         public static string SerializeJson(object data)
         {
@@ -60,12 +61,11 @@ namespace Garlatix.AmcManager.Service
                     var value = property.GetValue(data);
                     if (value is string)
                     {
-                        values.Add(string.Format(@"""{0}"" : ""{1}""", att2_cast.Key, value));
+                        values.Add(string.Format(@"""{0}"" : {1}", att2_cast.Key, Newtonsoft.Json.JsonConvert.ToString((string)value)));
                     }
                     else
                     {
-                        // A null value of any type formats as empty text.
-                        values.Add(string.Format(@"""{0}"" : {1}", att2_cast.Key, value));
+                        values.Add(string.Format(@"""{0}"" : {1}", att2_cast.Key, Newtonsoft.Json.JsonConvert.SerializeObject(value)));
                     }
                 }
             }

@@ -530,7 +530,7 @@ namespace Garlatix.Landerex.Service
                 var headerBuffer = new byte[ServicePipeController.ProtocolHeaderSize];
                 // The magic is checked before the rest of the header is read, so a wrong stream
                 // gives null without consuming more bytes.
-                this.pipe.Read(headerBuffer, 0, 2);
+                this.ReadFully(headerBuffer, 0, 2);
                 var magic = BitConverter.ToUInt16(headerBuffer, 0);
                 if (magic != ServicePipeController.MagicId)
                 {
@@ -538,7 +538,7 @@ namespace Garlatix.Landerex.Service
                     return null;
                 }
 
-                this.pipe.Read(headerBuffer, 2, ServicePipeController.ProtocolHeaderSize - 2);
+                this.ReadFully(headerBuffer, 2, ServicePipeController.ProtocolHeaderSize - 2);
                 // The body size is at header byte 8 and is read as signed here.
                 var bodySize = BitConverter.ToInt32(headerBuffer, 8);
                 var buff = new byte[ServicePipeController.ProtocolHeaderSize + bodySize];
@@ -547,9 +547,25 @@ namespace Garlatix.Landerex.Service
 
                 // A zero-size body needs no read.
                 if (bodySize > 0)
-                    this.pipe.Read(buff, headerBuffer.Length, bodySize);
+                    this.ReadFully(buff, headerBuffer.Length, bodySize);
 
                 return new ServiceResponse(buff);
+            }
+
+            /// <summary>
+            /// The pipe may deliver a large reply in several pieces, so reading goes on until count
+            /// bytes have come; a pipe that ends before then throws.
+            /// </summary>
+            private void ReadFully(byte[] buffer, int offset, int count)
+            {
+                while (count > 0)
+                {
+                    var read = this.pipe.Read(buffer, offset, count);
+                    if (read == 0)
+                        throw new EndOfStreamException();
+                    offset += read;
+                    count -= read;
+                }
             }
         }
 
@@ -1277,6 +1293,11 @@ namespace Garlatix.Landerex.Service
 
                     ret.Add(connect);
                 }
+                else
+                {
+                    // A record that cannot be read leaves the offset where it was: the rest is dropped.
+                    break;
+                }
             }
 
             return ret;
@@ -1361,6 +1382,11 @@ namespace Garlatix.Landerex.Service
                         ret = new List<LanderexTagNetMeshRoute>();
 
                     ret.Add(route);
+                }
+                else
+                {
+                    // A record that cannot be read leaves the offset where it was: the rest is dropped.
+                    break;
                 }
             }
 
@@ -1541,8 +1567,13 @@ namespace Garlatix.Landerex.Service
                      tmp[i] = BitConverter.ToChar(buffer, offset + i * 2);
                  });
 
-                // The text ends at the first NUL; the rest of the fixed width is padding.
+                // The text ends at the first NUL; the rest of the fixed width is padding. A text
+                // that fills the width has no NUL.
                 int length = Array.FindIndex(tmp, ch => ch == NULLChar);
+                if (length < 0)
+                {
+                    length = max;
+                }
 
                 return new String(tmp, 0, length);
             }

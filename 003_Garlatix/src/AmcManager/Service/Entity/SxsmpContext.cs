@@ -146,7 +146,8 @@ namespace Garlatix.AmcManager.Service.Entity
             list.ForEach(record =>
             {
                 var unique = UniqueIdTable.FirstOrDefault(u => u.MachineId == record.MachineId && u.UniqueId == record.UniqueId);
-                record.SetInterfaceIndex(unique.IfIndex);
+                // A record with no UniqueIDTable row keeps interface index 0.
+                record.SetInterfaceIndex(unique?.IfIndex ?? 0);
             });
 
             return list;

@@ -73,9 +73,13 @@ namespace Garlatix.AmcManager.Service.Hubs
             }
         }
 
+        /// <summary>
+        /// Ends for good: no retry is pending or armed afterwards (a new client connects again).
+        /// </summary>
         protected void Disconnect()
         {
-            _connection?.Stop();
+            _reConnectTimer.Dispose();
+            DisposeConnection();
         }
 
         protected abstract void SetupCallback(IHubProxy proxy);
@@ -100,6 +104,8 @@ namespace Garlatix.AmcManager.Service.Hubs
         {
             if(_connection != null)
             {
+                // Stopping raises Closed, which must not arm a retry for a connection let go on purpose.
+                _connection.Closed -= _connection_Closed;
                 _connection.Stop();
                 _connection.Dispose();
                 _connection = null;

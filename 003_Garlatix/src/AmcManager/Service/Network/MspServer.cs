@@ -74,9 +74,13 @@ namespace Garlatix.AmcManager.Service.Network
             _server = null;
         }
 
+        /// <summary>
+        /// Receive does not watch the token: closing the socket ends it, and with it the loop.
+        /// </summary>
         private void Close()
         {
             _cancelTokenSource?.Cancel(true);
+            _socket?.Close();
         }
 
         [Flags]
