@@ -227,7 +227,9 @@ namespace Garlatix.AmcManager.Service.Tests
                 users.CreateTable();
             }
             Sql("userinfo.db", "INSERT OR REPLACE INTO UserRoleTable VALUES ('hub-job-admin', 'Administrator'), ('hub-job-user', 'User')");
-            Sql("userinfo.db", "INSERT OR REPLACE INTO UserInfoTable VALUES ('hub-admin@example.com', 'admin', 'secret1', 'hub-job-admin'), ('hub-user@example.com', 'user', 'secret2', 'hub-job-user')");
+            // the administrator's password hashed as the utility stores it, the user's as typed (stored before that)
+            var adminHash = new Microsoft.AspNet.Identity.PasswordHasher().HashPassword("secret1");
+            Sql("userinfo.db", "INSERT OR REPLACE INTO UserInfoTable VALUES ('hub-admin@example.com', 'admin', @p0, 'hub-job-admin'), ('hub-user@example.com', 'user', 'secret2', 'hub-job-user')", adminHash);
             Sql("event.db", "INSERT INTO EventTable (Level, EventType, HostId, Status, Date) VALUES (1, 9, @p0, 0, @p1)", HostId, DateTime.Now);
             var id = OpenEvent(9).ToString();
             try
@@ -236,7 +238,8 @@ namespace Garlatix.AmcManager.Service.Tests
                 _site.Error.Invoke("RemoveErrorItem", id, Garlatix.AmcWebService.Utilities.GetTokenString("hub-user@example.com", "secret2")).Wait();
                 Assert.Equal(0L, Sql("event.db", "SELECT Status FROM EventTable WHERE Id=@p0", id).Single()[0]);
 
-                _site.Error.Invoke("RemoveErrorItem", id, Garlatix.AmcWebService.Utilities.GetTokenString("hub-admin@example.com", "secret1")).Wait();
+                // the pages' token carries the stored value (DeviceController, ErrorController)
+                _site.Error.Invoke("RemoveErrorItem", id, Garlatix.AmcWebService.Utilities.GetTokenString("hub-admin@example.com", adminHash)).Wait();
                 Assert.Equal("hub-admin@example.com", (string)Pushed(start, "Error", id, "RemoveErrorItem")["A"][1]);
                 Assert.Equal(4L, Sql("event.db", "SELECT Status FROM EventTable WHERE Id=@p0", id).Single()[0]);
             }
