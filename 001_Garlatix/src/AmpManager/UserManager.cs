@@ -18,7 +18,7 @@ namespace Garlatix.AmpManager
 
     private UserContext _db;
     private Dictionary<string, UserInfoViewModel> _userMap;
-    // Passwords are stored as its salted hashes, which the web application's sign-in verifies.
+    // Passwords are stored as this hasher's salted hashes, which the web application's sign-in verifies.
     private readonly PasswordHasher _hasher= new PasswordHasher();
     
     public UserManager()
