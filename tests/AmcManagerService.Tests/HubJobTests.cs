@@ -101,9 +101,20 @@ namespace Garlatix.AmcManager.Service.Tests
 
         private static IEnumerable<HubConnection> Hubs(AmcManagerService service)
         {
+            return HubClients(service).Select(Connection);
+        }
+
+        /// <summary>The service's three hub clients, as its OnStart made them.</summary>
+        internal static List<BaseHubClient> HubClients(AmcManagerService service)
+        {
             return new[] { "_controlHub", "_errorHub", "_deviceHub" }
-                .Select(name => typeof(AmcManagerService).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(service))
-                .Select(hub => (HubConnection)typeof(BaseHubClient).GetField("_connection", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(hub));
+                .Select(name => (BaseHubClient)typeof(AmcManagerService).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(service)).ToList();
+        }
+
+        /// <summary>The client's current connection (null once it is disposed).</summary>
+        internal static HubConnection Connection(BaseHubClient hub)
+        {
+            return (HubConnection)typeof(BaseHubClient).GetField("_connection", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(hub);
         }
 
         private void Connected()

@@ -4,10 +4,8 @@ using System.Linq;
 using System.Net;
 using System.Net.NetworkInformation;
 using System.Net.Sockets;
-using System.Reflection;
 using System.Text;
 using System.Threading;
-using Garlatix.AmcManager.Service.Hubs;
 using Microsoft.Win32;
 using Xunit;
 
@@ -98,13 +96,13 @@ namespace Garlatix.AmcManager.Service.Tests
         [Fact]
         public void Stop_releases_the_ports_and_the_hub_clients_and_a_new_start_answers_again()
         {
-            var hubs = new[] { "_controlHub", "_errorHub", "_deviceHub" }.Select(name => typeof(AmcManagerService).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(_service)).ToList();
+            var hubs = HubJobTests.HubClients(_service);
 
             _service.Restart(() => Assert.DoesNotContain(IPGlobalProperties.GetIPGlobalProperties().GetActiveUdpListeners(), ep => ep.Port == 60002 || ep.Port == 60010));
 
             // longer than a hub client's 5-second retry: the stopped clients stay without a connection
             Thread.Sleep(6000);
-            Assert.All(hubs, hub => Assert.Null(typeof(BaseHubClient).GetField("_connection", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(hub)));
+            Assert.All(hubs, hub => Assert.Null(HubJobTests.Connection(hub)));
             using(var client = Client())
             {
                 client.Send(Header(0xD1F0, 0x0001), 8, new IPEndPoint(IPAddress.Loopback, 60002));
