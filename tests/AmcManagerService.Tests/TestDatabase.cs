@@ -48,7 +48,7 @@ namespace Garlatix.AmcManager.Service.Tests
         /// </summary>
         public static void Forget(string mac)
         {
-            using(Entity.EventContext.Craete()) { }
+            using(Entity.EventContext.Create()) { }
             Sql("device.db", "DELETE FROM DeviceStatusTable WHERE HostId=@p0", mac.ToEthernetBytes());
             Sql("event.db", "DELETE FROM NotificationTable WHERE EventId IN (SELECT Id FROM EventTable WHERE HostId=@p0)", mac.ToEthernetBytes());
             Sql("event.db", "DELETE FROM EventTable WHERE HostId=@p0", mac.ToEthernetBytes());

@@ -1,5 +1,5 @@
-// Tags and list items that ServicePipeController's parser builds; written in SxsmpTag.cs's style,
-// each holding what its constructor is given.
+// Tags and list items that ServicePipeController's parser builds, each holding what its constructor
+// is given.
 using System.Collections.Generic;
 
 namespace Garlatix.Landerex

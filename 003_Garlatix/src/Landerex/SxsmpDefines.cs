@@ -72,7 +72,7 @@ namespace Garlatix.Landerex
 		[Flags]
 		public enum ProductCategory : uint
 		{
-			Unknwon = 0,
+			Unknown = 0,
 			PrintServer = 1,
 			DeviceServer = 2,
 			NetDA = 4,
@@ -160,7 +160,7 @@ namespace Garlatix.Landerex
 			OtherLogined = 0x00000204,
 			InternalError = 0x00000205,
 			EmptyData = 0x00000301,
-			CommandFialed = 0x00000302,
+			CommandFailed = 0x00000302,
 		}
 
 		public enum EventCode : ushort
@@ -181,7 +181,7 @@ namespace Garlatix.Landerex
 		[Flags]
 		public enum WirelessModeType : byte
 		{
-			Unknwon = 0,
+			Unknown = 0,
 			AccessPoint = 1,
 			Station = 2,
 			Adhoc = 4,
@@ -192,7 +192,7 @@ namespace Garlatix.Landerex
 		[Flags]
 		public enum IEEE80211ModeType : ushort
 		{
-			Unknwon = 0x000,
+			Unknown = 0x000,
 			IEEE80211b = 0x0001,
 			IEEE80211g = 0x0002,
 			IEEE80211a = 0x0004,
@@ -201,9 +201,9 @@ namespace Garlatix.Landerex
 		}
 
 		[Flags]
-		public enum ChannelWidhtType : ushort
+		public enum ChannelWidthType : ushort
 		{
-			Unknwon = 0x000,
+			Unknown = 0x000,
 			Legacy = 1,
 			HT20 = 2,
 			HT40 = 4,

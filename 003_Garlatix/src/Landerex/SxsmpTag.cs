@@ -80,7 +80,7 @@ namespace Garlatix.Landerex
 		public string ProductName { get; private set; }
 		public uint? Version { get; private set; }
 		public string VersionString { get; private set; }
-		public string CampanyName { get; private set; }
+		public string CompanyName { get; private set; }
 		public string HostName { get; private set; }
 		public string CountryCode { get; private set; }
 		public string StatusInfo { get; private set; }
@@ -91,19 +91,19 @@ namespace Garlatix.Landerex
 			string name,
 			uint? version,
 			string versionString,
-			string campany,
+			string company,
 			string hostname,
 			string countryCode,
 			string statusInfo)
 			:base(tagsId, data)
 		{
-			// Combined flag values and undefined values become Unknwon, because ToEnumValue
+			// Combined flag values and undefined values become Unknown, because ToEnumValue
 			// accepts only single defined members.
-			ProductCategory = category.ToEnumValue(SxsmpDefines.ProductCategory.Unknwon);
+			ProductCategory = category.ToEnumValue(SxsmpDefines.ProductCategory.Unknown);
 			ProductName = name;
 			Version = version;
 			VersionString = versionString;
-			CampanyName = campany;
+			CompanyName = company;
 			HostName = hostname;
 			CountryCode = countryCode;
 			StatusInfo = statusInfo;

@@ -242,12 +242,12 @@ namespace Garlatix.Landerex
         }
 
         /// <summary>
-        /// Net tags start with 0x0030; the next digit is per class: Trafic 1, IP 2, Service 5, MAC
+        /// Net tags start with 0x0030; the next digit is per class: Traffic 1, IP 2, Service 5, MAC
         /// 6, VLAN 7, SNMP 8, NAS 9, Mesh a.
         /// </summary>
         public static class Net
         {
-            public static class Trafic
+            public static class Traffic
             {
                 /// <summary>
                 /// Same Basic 02 and Error 03 low bytes as the interface status tags.

@@ -24,7 +24,7 @@ namespace Garlatix.Landerex.Service
 
         // Local variables
 
-        private static ServiceEventListener _instanse;
+        private static ServiceEventListener _instance;
 
         private UdpClient _udpClient;
 
@@ -35,7 +35,7 @@ namespace Garlatix.Landerex.Service
         public static ServiceEventListener Listener
         {
             // Created on first access; building it binds the socket and starts the receive loop.
-            get { return _instanse ?? (_instanse = new ServiceEventListener()); }
+            get { return _instance ?? (_instance = new ServiceEventListener()); }
         }
 
         public event DeviceFoundEventHandler DeviceFound;
@@ -44,7 +44,7 @@ namespace Garlatix.Landerex.Service
 
         public event DeviceLocationUpdateEventHandler DeviceLocationUpdated;
 
-        public event DeviceEventOccurredHandler DeviceEventOccured;
+        public event DeviceEventOccurredHandler DeviceEventOccurred;
 
         public event LinceseKeyChangedEventHandler LicenseKeyChanged;
 
@@ -106,9 +106,9 @@ namespace Garlatix.Landerex.Service
         /// </summary>
         public static void Dispose()
         {
-            _instanse?.StopThread();
+            _instance?.StopThread();
 
-            _instanse = null;
+            _instance = null;
         }
 
         private void StopThread()
@@ -208,11 +208,11 @@ namespace Garlatix.Landerex.Service
 
                         ServiceEvent.DeviceEventType eventType;
 
-                        bool isOccured;
+                        bool isOccurred;
 
-                        if ( serviceEvent.TryParseDeviceEventOccurredData(out hostId, out eventType, out isOccured) )
+                        if ( serviceEvent.TryParseDeviceEventOccurredData(out hostId, out eventType, out isOccurred) )
                         {
-                            DeviceEventOccured?.Invoke(hostId, (int)eventType, isOccured);
+                            DeviceEventOccurred?.Invoke(hostId, (int)eventType, isOccurred);
                         }
                     }
                     break;
@@ -235,7 +235,7 @@ namespace Garlatix.Landerex.Service
             #region Consts
             public enum DeviceEventType : uint
             {
-                UnKnown = 0,
+                Unknown = 0,
                 Reserved = 1,
                 DeviceFirstDetected = 2,
                 FirmwareChanged = 3,
@@ -304,18 +304,18 @@ namespace Garlatix.Landerex.Service
 
                 var notify = new ServiceEvent();
 
-                notify.MagicId = BitConverter.ToUInt16(buffer, (int)0);
+                notify.MagicId = BitConverter.ToUInt16(buffer, 0);
 
-                notify.Version = BitConverter.ToUInt16(buffer, (int)2);
+                notify.Version = BitConverter.ToUInt16(buffer, 2);
 
-                if (!buffer[4].TryParseToEnum(out EventId temp))
+                if (!buffer[4].TryParseToEnum(out EventId id))
                 {
-                    temp = EventId.Unknown;
+                    id = EventId.Unknown;
                 }
 
-                notify.Id = temp;
+                notify.Id = id;
 
-                notify.DataSize = BitConverter.ToUInt32(buffer, (int)8);
+                notify.DataSize = BitConverter.ToUInt32(buffer, 8);
 
                 // Bytes past DataSize are dropped: a 20-byte datagram declaring 6 gives a 6-byte
                 // payload.
@@ -324,7 +324,7 @@ namespace Garlatix.Landerex.Service
                     return null;
                 }
 
-                notify._data = ExtensionLibrary.SubArray(buffer, (int)notify.DataSize, (int)12);
+                notify._data = ExtensionLibrary.SubArray(buffer, (int)notify.DataSize, 12);
 
                 return notify;
             }
@@ -398,13 +398,13 @@ namespace Garlatix.Landerex.Service
                 }
             }
 
-            public bool TryParseDeviceEventOccurredData(out byte[] hostId, out DeviceEventType eventType, out bool isOccured)
+            public bool TryParseDeviceEventOccurredData(out byte[] hostId, out DeviceEventType eventType, out bool isOccurred)
             {
-                isOccured = false;
+                isOccurred = false;
 
                 hostId = null;
 
-                eventType = DeviceEventType.UnKnown;
+                eventType = DeviceEventType.Unknown;
 
                 // Needs 11 bytes: host id, 4-byte event type at 6, flag byte at 10, where any
                 // nonzero flag is true.
@@ -420,7 +420,7 @@ namespace Garlatix.Landerex.Service
                     // through unchanged.
                     eventType = ( DeviceEventType )Enum.ToObject( typeof( DeviceEventType ), BitConverter.ToInt32(_data, 6) );
 
-                    isOccured = BitConverter.ToBoolean(_data, 10);
+                    isOccurred = BitConverter.ToBoolean(_data, 10);
 
                     return true;
                 }

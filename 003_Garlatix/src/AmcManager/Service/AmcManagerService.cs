@@ -59,7 +59,7 @@ namespace Garlatix.AmcManager.Service
                 _listener.DeviceFound += OnDeviceFound;
                 _listener.DeviceError += OnDeviceError;
                 _listener.DeviceLocationUpdated += OnDeviceLocationUpdated;
-                _listener.DeviceEventOccured += OnDeviceEventOccuered;
+                _listener.DeviceEventOccurred += OnDeviceEventOccurred;
                 _statusService = new DeviceStatusService();
                 // All three hubs use the port from the IIS site hosting /Amc; with no such site
                 // the port is 0.
@@ -96,7 +96,7 @@ namespace Garlatix.AmcManager.Service
                 _listener.DeviceFound -= OnDeviceFound;
                 _listener.DeviceError -= OnDeviceError;
                 _listener.DeviceLocationUpdated -= OnDeviceLocationUpdated;
-                _listener.DeviceEventOccured -= OnDeviceEventOccuered;
+                _listener.DeviceEventOccurred -= OnDeviceEventOccurred;
             }
             if(_controlHub != null)
             {
@@ -150,11 +150,11 @@ namespace Garlatix.AmcManager.Service
                             }
                             if(binding.Protocol == "http")
                             {
-                                capability |= (uint)MspServer.Capabilites.UseHttp;
+                                capability |= (uint)MspServer.Capabilities.UseHttp;
                             }
                             if(binding.Protocol == "https")
                             {
-                                capability |= (uint)MspServer.Capabilites.UseHttps;
+                                capability |= (uint)MspServer.Capabilities.UseHttps;
                             }
                         }
                     }
@@ -233,8 +233,7 @@ namespace Garlatix.AmcManager.Service
         /// </summary>
         private void OnMspRequestReceived(MspRequest request)
         {
-            var command = request.Command;
-            switch(command)
+            switch(request.Command)
             {
                 case MspCommand.Search:
                 {
@@ -250,7 +249,7 @@ namespace Garlatix.AmcManager.Service
         /// A device passes only if the pipe returns info, its Vid is 0x01 and its category is not
         /// SVL.
         /// </summary>
-        private bool ValidateMchineType(byte[] hostId)
+        private bool ValidateMachineType(byte[] hostId)
         {
             var ctrlPipe = new ServicePipeController();
             if(!ctrlPipe.GetDeviceInfo(hostId, out var info) || info == null)
@@ -269,7 +268,7 @@ namespace Garlatix.AmcManager.Service
         private void OnDeviceFound(byte[] hostId)
         {
             bool sendEvent = false;
-            if(!ValidateMchineType(hostId))
+            if(!ValidateMachineType(hostId))
             {
                 return;
             }
@@ -421,12 +420,12 @@ namespace Garlatix.AmcManager.Service
             }
         }
 
-        private void OnDeviceEventOccuered(byte[] hostId, int eventType, bool isOccurred)
+        private void OnDeviceEventOccurred(byte[] hostId, int eventType, bool isOccurred)
         {
             // Enum.ToObject accepts values not defined in EventType without throwing.
             var type = (EventType)Enum.ToObject(typeof(EventType), eventType);
 
-            if(!ValidateMchineType(hostId))
+            if(!ValidateMachineType(hostId))
             {
                 return;
             }

@@ -35,9 +35,7 @@ namespace Garlatix.AmcManager.Service
         {
             using (DeviceManageContext context = DeviceManageContext.Create())
             {
-                var record = context.DeviceStatusTable.FirstOrDefault(dev => dev.HostId == hostId);
-
-                return record;
+                return context.DeviceStatusTable.FirstOrDefault(dev => dev.HostId == hostId);
             }
         }
 

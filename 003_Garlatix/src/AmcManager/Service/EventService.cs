@@ -15,9 +15,9 @@ namespace Garlatix.AmcManager.Service
         /// <param name="hostId"></param>
         private long InsertEvent(EventDefines.EventType eventType, byte[] hostId)
         {
-            using (var context = EventContext.Craete())
+            using (var context = EventContext.Create())
             {
-                var found = context.EventTable.FirstOrDefault(r => r.EventType == (int)eventType && r.HostId == hostId && r.Status < 3);
+                var found = context.EventTable.FirstOrDefault(r => r.EventType == (int)eventType && r.HostId == hostId && r.Status < (int)EventStatus.Done);
                 if (found != null)
                 {
                     // 解決されていないイベントが存在する場合には登録しない
@@ -59,18 +59,13 @@ namespace Garlatix.AmcManager.Service
             }
 
             // 通知テーブルに追加する
-            using (var context = EventContext.Craete())
+            using (var context = EventContext.Create())
             {
-                var records = users.Select(user =>
+                var records = users.Select(user => new NotificationRecord
                 {
-                    var record = new NotificationRecord
-                    {
-                        EventId = eventId,
-                        UserId = user,
-                        Status = (int)NotificationStatus.NotRead
-                    };
-
-                    return record;
+                    EventId = eventId,
+                    UserId = user,
+                    Status = (int)NotificationStatus.NotRead
                 });
 
                 context.NotificationTable.AddRange(records);
@@ -105,13 +100,13 @@ namespace Garlatix.AmcManager.Service
         /// </summary>
         public long ResolveEvent(EventDefines.EventType eventType, byte[] hostId)
         {
-            using (var context = EventContext.Craete())
+            using (var context = EventContext.Create())
             {
                 // SingleOrDefault throws if more than one unresolved event matches.
-                var found = context.EventTable.SingleOrDefault(r => r.EventType == (int)eventType && r.HostId == hostId && r.Status < 3);
+                var found = context.EventTable.SingleOrDefault(r => r.EventType == (int)eventType && r.HostId == hostId && r.Status < (int)EventStatus.Done);
                 if (found != null)
                 {
-                    found.Status = 3;
+                    found.Status = (int)EventStatus.Done;
                     context.SaveChanges();
 
                     return found.Id;
@@ -126,7 +121,7 @@ namespace Garlatix.AmcManager.Service
         /// </summary>
         public byte[] GetHostId(long eventId)
         {
-            using (var context = EventContext.Craete())
+            using (var context = EventContext.Create())
             {
                 var found = context.EventTable.FirstOrDefault(r => r.Id == eventId);
                 if (found != null)
@@ -140,9 +135,9 @@ namespace Garlatix.AmcManager.Service
 
         public List<EventRecord> GetEvents(EventType eventType, byte[] hostId)
         {
-            using (var context = EventContext.Craete())
+            using (var context = EventContext.Create())
             {
-                return context.EventTable.Where(r => r.EventType == (int)eventType && r.HostId == hostId && r.Status < 3)?.ToList();
+                return context.EventTable.Where(r => r.EventType == (int)eventType && r.HostId == hostId && r.Status < (int)EventStatus.Done)?.ToList();
             }
         }
 

@@ -14,7 +14,7 @@ namespace Garlatix.AmcManager.Service
         {
             using (SxsmpContext context = SxsmpContext.Create())
             {
-                var machines = (hostId != null) ? context.MachineTable.Where(record => record.EthenetAddress == hostId) : context.MachineTable;
+                var machines = (hostId != null) ? context.MachineTable.Where(record => record.EthernetAddress == hostId) : context.MachineTable;
 
                 var query =
                     machines
@@ -24,8 +24,8 @@ namespace Garlatix.AmcManager.Service
                         location => location.MachineId,
                         (machine, sub) => new { machine, sub })
                         .SelectMany(
-                        m_l => m_l.sub.DefaultIfEmpty(),
-                        (machine, subLocation) => subLocation);
+                        pair => pair.sub.DefaultIfEmpty(),
+                        (pair, subLocation) => subLocation);
 
                 return query?.FirstOrDefault();
             }

@@ -54,18 +54,17 @@ namespace Garlatix.AmcManager.Service
             var properties = type.GetProperties();
             foreach ( var property in properties)
             {
-                var att2 = Attribute.GetCustomAttribute(property, typeof(JsonPropertyAttribute));
-                var att2_cast = att2 as JsonPropertyAttribute;
-                if (att2_cast != null)
+                var jsonProperty = Attribute.GetCustomAttribute(property, typeof(JsonPropertyAttribute)) as JsonPropertyAttribute;
+                if (jsonProperty != null)
                 {
                     var value = property.GetValue(data);
                     if (value is string)
                     {
-                        values.Add(string.Format(@"""{0}"" : {1}", att2_cast.Key, Newtonsoft.Json.JsonConvert.ToString((string)value)));
+                        values.Add(string.Format(@"""{0}"" : {1}", jsonProperty.Key, Newtonsoft.Json.JsonConvert.ToString((string)value)));
                     }
                     else
                     {
-                        values.Add(string.Format(@"""{0}"" : {1}", att2_cast.Key, Newtonsoft.Json.JsonConvert.SerializeObject(value)));
+                        values.Add(string.Format(@"""{0}"" : {1}", jsonProperty.Key, Newtonsoft.Json.JsonConvert.SerializeObject(value)));
                     }
                 }
             }
@@ -91,12 +90,11 @@ namespace Garlatix.AmcManager.Service
             var properties = type.GetProperties();
             foreach (var property in properties)
             {
-                var att2 = Attribute.GetCustomAttribute(property, typeof(JsonPropertyAttribute));
-                var att2_cast = att2 as JsonPropertyAttribute;
-                if (att2_cast != null)
+                var jsonProperty = Attribute.GetCustomAttribute(property, typeof(JsonPropertyAttribute)) as JsonPropertyAttribute;
+                if (jsonProperty != null)
                 {
                     var value = property.GetValue(data);
-                    values.Add(att2_cast.Key, value?.ToString() ?? "NULL");
+                    values.Add(jsonProperty.Key, value?.ToString() ?? "NULL");
                 }
             }
 

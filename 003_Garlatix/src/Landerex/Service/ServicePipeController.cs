@@ -664,11 +664,11 @@ namespace Garlatix.Landerex.Service
 
                 // The payload is 8 bytes: the level, 1, then the 6-byte address. ether needs at
                 // least 6 bytes; otherwise BlockCopy throws and PipeSequence returns false.
-                var rawEther = new byte[8];
-                rawEther[0] = 6;
-                rawEther[1] = 1;
-                Buffer.BlockCopy(ether, 0, rawEther, 2, 6);
-                var request = new ServiceRequest(CommandId.GetDeviceInfo, rawEther);
+                var payload = new byte[8];
+                payload[0] = 6;
+                payload[1] = 1;
+                Buffer.BlockCopy(ether, 0, payload, 2, 6);
+                var request = new ServiceRequest(CommandId.GetDeviceInfo, payload);
                 result = pipe.Write(request);
                 if (result == true)
                 {
@@ -681,10 +681,10 @@ namespace Garlatix.Landerex.Service
                     if (response.Result == ResponseResult.Success)
                     {
                         int offset = 0;
-                        // rawEther[0] is both the level sent to the service and the level used to
+                        // payload[0] is both the level sent to the service and the level used to
                         // parse the reply, so the two cannot drift apart. 6 selects the full
                         // DeviceInfo layout.
-                        devInfo = this.AnalyzeDeviceInfo(rawEther[0], response.Data, ref offset);
+                        devInfo = this.AnalyzeDeviceInfo(payload[0], response.Data, ref offset);
                     }
                 }
 
@@ -704,35 +704,35 @@ namespace Garlatix.Landerex.Service
             var offset = start;
 
             var tagId = ServiceHelper.ToTagsId(buffer, ref offset);
-            var ifNumber = ServiceHelper.ToByte(buffer, ref offset);
-            var mtu = ServiceHelper.ToByte(buffer, ref offset);
-            var type = ServiceHelper.ToByte(buffer, ref offset);
-            var flag = ServiceHelper.ToByte(buffer, ref offset);
-            var metric = ServiceHelper.ToByte(buffer, ref offset);
-            var headerSpace = ServiceHelper.ToByte(buffer, ref offset);
+            var wired = ServiceHelper.ToByte(buffer, ref offset);
+            var hal = ServiceHelper.ToByte(buffer, ref offset);
+            var vap = ServiceHelper.ToByte(buffer, ref offset);
+            var bridge = ServiceHelper.ToByte(buffer, ref offset);
+            var vlan = ServiceHelper.ToByte(buffer, ref offset);
+            var usb = ServiceHelper.ToByte(buffer, ref offset);
 
-            byte? linkStat = null;
-            byte? linkMethod = null;
-            byte? dpxMode = null;
-            byte? linkSpeed = null;
-            // Level 4 adds four link fields (8 bytes) and level 6 one more (2 bytes). The tag is
+            byte? push = null;
+            byte? dip = null;
+            byte? serial = null;
+            byte? vsp = null;
+            // Level 4 adds four counts (8 bytes) and level 6 one more (2 bytes). The tag is
             // 16 bytes at levels 1 to 3, 24 at 4 and 5, and 26 at 6.
             if (level >= 4)
             {
-                linkStat = ServiceHelper.ToByte(buffer, ref offset);
-                linkMethod = ServiceHelper.ToByte(buffer, ref offset);
-                dpxMode = ServiceHelper.ToByte(buffer, ref offset);
-                linkSpeed = ServiceHelper.ToByte(buffer, ref offset);
+                push = ServiceHelper.ToByte(buffer, ref offset);
+                dip = ServiceHelper.ToByte(buffer, ref offset);
+                serial = ServiceHelper.ToByte(buffer, ref offset);
+                vsp = ServiceHelper.ToByte(buffer, ref offset);
             }
 
-            byte? headerSpaceUp = null;
+            byte? printer = null;
             if (level >= 6)
             {
-                headerSpaceUp = ServiceHelper.ToByte(buffer, ref offset);
+                printer = ServiceHelper.ToByte(buffer, ref offset);
             }
 
             var data = new SxsmpTagSysInfoIf(tagId, buffer.Skip(start).Take(offset - start).ToArray(),
-                ifNumber, mtu, type, flag, metric, headerSpace, linkStat, linkMethod, dpxMode, linkSpeed, headerSpaceUp);
+                wired, hal, vap, bridge, vlan, usb, push, dip, serial, vsp, printer);
 
             start = offset;
             return data;
@@ -740,35 +740,33 @@ namespace Garlatix.Landerex.Service
 
         private SxsmpTagSysInfoMac AnalyzeSysInfoMac(int level, byte[] buffer, ref int start)
         {
-            // String widths are counted in UTF-16 units. 65 units take 130 bytes, MaximumLength32
-            // takes 6 bytes and MaximumLength512 takes 258. Gateway is present from level 2 and
-            // dns from level 4.
+            // String widths are counted in UTF-16 units. 65 units take 130 bytes, TagsDataCodeMax
+            // takes 6 bytes and TagsDataInfoSize takes 258. The country code is present from level 2
+            // and the status info from level 4.
             const int MaximumLength = 65;
-            const int MaximumLength32 = 3;
-            const int MaximumLength512 = 129;
 
             var offset = start;
 
             var tagId = ServiceHelper.ToTagsId(buffer, ref offset);
-            var addr = ServiceHelper.ToUInt32(buffer, ref offset);
+            var category = ServiceHelper.ToUInt32(buffer, ref offset);
             var name = ServiceHelper.ToString(buffer, ref offset, MaximumLength);
-            var mask = ServiceHelper.ToUInt32(buffer, ref offset);
-            var device = ServiceHelper.ToString(buffer, ref offset, MaximumLength);
-            var ipAddr = ServiceHelper.ToString(buffer, ref offset, MaximumLength);
-            var submask = ServiceHelper.ToString(buffer, ref offset, MaximumLength);
-            string gateway = null;
+            var version = ServiceHelper.ToUInt32(buffer, ref offset);
+            var versionString = ServiceHelper.ToString(buffer, ref offset, MaximumLength);
+            var company = ServiceHelper.ToString(buffer, ref offset, MaximumLength);
+            var hostName = ServiceHelper.ToString(buffer, ref offset, MaximumLength);
+            string countryCode = null;
             if (level >= 2)
             {
-                gateway = ServiceHelper.ToString(buffer, ref offset, MaximumLength32);
+                countryCode = ServiceHelper.ToString(buffer, ref offset, SxsmpDefines.TagsDataCodeMax);
             }
-            string dns = null;
+            string statusInfo = null;
             if (level >= 4)
             {
-                dns = ServiceHelper.ToString(buffer, ref offset, MaximumLength512);
+                statusInfo = ServiceHelper.ToString(buffer, ref offset, SxsmpDefines.TagsDataInfoSize);
             }
 
             var data = new SxsmpTagSysInfoMac(tagId, buffer.Skip(start).Take(offset - start).ToArray(),
-                addr, name, mask, device, ipAddr, submask, gateway, dns);
+                category, name, version, versionString, company, hostName, countryCode, statusInfo);
 
             start = offset;
             return data;
@@ -776,7 +774,7 @@ namespace Garlatix.Landerex.Service
 
         private SxsmpTagSysStBasic AnalyzeSysStBasic(int level, byte[] buffer, ref int start)
         {
-            const int Attribute = 64;
+            const int CpuLoadAreaSize = 64;
 
             var offset = start;
 
@@ -791,23 +789,23 @@ namespace Garlatix.Landerex.Service
                 loads = new List<float>();
                 for (int i = 0; i < cpuCnt.Value; ++i)
                 {
-                    var x1 = buffer[index];
-                    var x2 = buffer[index + 1];
+                    var whole = buffer[index];
+                    var hundredths = buffer[index + 1];
                     // Each load is a whole-number byte and a hundredths byte: 12 and 34 give
                     // 12.34.
-                    var value = x1 + (0.01f * x2);
+                    var value = whole + (0.01f * hundredths);
 
                     index += 2;
                     loads.Add(value);
                 }
             }
             // The CPU load area is a fixed 64 bytes whatever the CPU count. Loads are read with a
-            // separate index, so offset jumps straight past the area to storage. 64 bytes hold 32
+            // separate index, so offset jumps straight past the area to the tick count. 64 bytes hold 32
             // two-byte loads.
-            offset += Attribute;
-            var storage = ServiceHelper.ToUInt32(buffer, ref offset);
+            offset += CpuLoadAreaSize;
+            var tickCount = ServiceHelper.ToUInt32(buffer, ref offset);
 
-            var data = new SxsmpTagSysStBasic(tagId, buffer.Skip(start).Take(offset - start).ToArray(), loads, storage);
+            var data = new SxsmpTagSysStBasic(tagId, buffer.Skip(start).Take(offset - start).ToArray(), loads, tickCount);
 
             start = offset;
             return data;
@@ -936,17 +934,17 @@ namespace Garlatix.Landerex.Service
             // Records have a fixed size set by the level: 965 bytes at level 6 and up, 954 at 5,
             // 935 at 4, 669 at 3, 667 at 2, otherwise 657. A trailing part shorter than one record
             // is ignored, so 2000 bytes at level 6 give 2 records with 70 bytes left over.
-            int nInfoSize = buffer.Length / DeviceInfo.GetBlockSize(level);
+            int infoCount = buffer.Length / DeviceInfo.GetBlockSize(level);
 
-            if (nInfoSize <= 0)
+            if (infoCount <= 0)
                 return null;
 
-            results = new DeviceInfo[nInfoSize];
+            results = new DeviceInfo[infoCount];
             bool isSuccess = true;
 
             // Each iteration parses from its own fixed start and fills its own slot, so records do
             // not depend on each other. isSuccess is only ever set to false.
-            Parallel.For(0, nInfoSize, i =>
+            Parallel.For(0, infoCount, i =>
              {
                  try
                  {
@@ -976,8 +974,6 @@ namespace Garlatix.Landerex.Service
 
         private LanderexTagIfHalInfo AnalyzeHalInfo(int level, byte[] buffer, ref int start)
         {
-            const int MaximumLength = 65;
-
             var offset = start;
 
             var tagId = ServiceHelper.ToTagsId(buffer, ref offset);
@@ -1044,7 +1040,6 @@ namespace Garlatix.Landerex.Service
 
         private LanderexTagIfVapInfo AnalyzeVapInfo(int level, byte[] buffer, ref int start)
         {
-            const int MaximumLength = 65;
             const int SsidLength = 33;
 
             var offset = start;
@@ -1108,12 +1103,10 @@ namespace Garlatix.Landerex.Service
 
         private LanderexTagIfVapStInfo AnalyzeVapStInfo(int level, byte[] buffer, ref int start)
         {
-            const int MaximumLength = 65;
-
             LanderexTagIfVapStInfo data = null;
             int offset = start;
             int offsetList = 0;
-            int offsetCareful = 0;
+            int stationStart = 0;
 
             // Below level 4 there is no station tag and start is unchanged.
             if (level < 4)
@@ -1130,8 +1123,8 @@ namespace Garlatix.Landerex.Service
             // 33*2 string, 2 status) plus the 4-byte time field that AnalyzeWirelessLanInfo reads
             // after it. Each entry is 9 bytes (7 address, 2 RSSI), so 3 stations fill 27 bytes
             // starting at offset + 76.
-            offsetCareful = offset + 72 + 4;
-            offsetList = offsetCareful;
+            stationStart = offset + 72 + 4;
+            offsetList = stationStart;
 
             byte[] attached = null;
             if (numStation != null)
@@ -1146,20 +1139,20 @@ namespace Garlatix.Landerex.Service
                     stationInfoList.Add(stationInfo);
                 }
 
-                attached = buffer.Skip(offsetCareful).Take(offsetList - offsetCareful).ToArray();
+                attached = buffer.Skip(stationStart).Take(offsetList - stationStart).ToArray();
             }
-            var data1 = buffer.Skip(start).Take(offset - start).ToArray();
+            var rawData = buffer.Skip(start).Take(offset - start).ToArray();
             if (attached != null)
             {
                 // The station bytes are not next to the header in the buffer, so the stored raw
                 // bytes are the header slice with the station bytes appended.
-                data1 = data1.Concat(attached).ToArray();
+                rawData = rawData.Concat(attached).ToArray();
             }
             // A record is built only for this tag id. Any other id gives null while the offset
             // still moves past the header.
-            if (tagId.TagsId == 0x00203404u)
+            if (tagId.TagsId == TagsId.IF.VAP.Station)
             {
-                data = new LanderexTagIfVapStInfo(tagId, data1, stationInfoList);
+                data = new LanderexTagIfVapStInfo(tagId, rawData, stationInfoList);
             }
             // start moves only past the tag id, the count and the 4 skipped bytes. The station
             // bytes are skipped by AnalyzeWirelessLanInfo once mesh and time have been read.
@@ -1180,7 +1173,7 @@ namespace Garlatix.Landerex.Service
             var offset = start;
 
             var tagId = ServiceHelper.ToTagsId(buffer, ref offset);
-            var fullName = ServiceHelper.ToString(buffer, ref offset, 33);
+            var fullName = ServiceHelper.ToString(buffer, ref offset, SxsmpDefines.TagsDataMeshIdMax);
             var status = ServiceHelper.ToByte(buffer, ref offset);
 
             data = new LanderexTagNetMeshInfo(tagId, buffer.Skip(start).Take(offset - start).ToArray(), fullName, status);
@@ -1343,12 +1336,12 @@ namespace Garlatix.Landerex.Service
 
                         var isMesh = ServiceHelper.ToBool(buffer, ref offset);
                         var plinkCount = ServiceHelper.ToUInt16(buffer, ref offset);
-                        var plinActTime = ServiceHelper.ToUInt64(buffer, ref offset);
+                        var plinkActTime = ServiceHelper.ToUInt64(buffer, ref offset);
                         var totalCount = ServiceHelper.ToUInt16(buffer, ref offset);
                         var totalTime = ServiceHelper.ToUInt64(buffer, ref offset);
 
                         peerList.Add(new LanderexMeshConnection(macAddr, rssi, pathTimeOut,
-                                        isMesh, plinkCount, plinActTime,
+                                        isMesh, plinkCount, plinkActTime,
                                         totalCount, totalTime));
                     }
                 }
@@ -1404,21 +1397,21 @@ namespace Garlatix.Landerex.Service
                 // Mesh tagid
                 var tagId = ServiceHelper.ToTagsId(buffer, ref offset);
 
-                // Mesh peer station number
-                var numOfPeer = ServiceHelper.ToByte(buffer, ref offset);
+                // Mesh route number
+                var numOfRoute = ServiceHelper.ToByte(buffer, ref offset);
                 offset += 4;
 
                 // time stamp
                 time = BitConverter.ToUInt32(buffer, offset);
                 offset += 4;
 
-                List<LanderexMeshRouteInfo> peerList = null;
-                if (numOfPeer != null)
+                List<LanderexMeshRouteInfo> routeList = null;
+                if (numOfRoute != null)
                 {
-                    peerList = new List<LanderexMeshRouteInfo>();
+                    routeList = new List<LanderexMeshRouteInfo>();
                     // Each route entry is 21 bytes: two 7-byte addresses, a 5-byte expiration and
                     // a 2-byte sequence number.
-                    for (byte i = 0; i < numOfPeer.Value; i++)
+                    for (byte i = 0; i < numOfRoute.Value; i++)
                     {
                         // Route Destination MAC Address
                         var dstMacAddr = ServiceHelper.ToEthernet(buffer, ref offset);
@@ -1432,12 +1425,12 @@ namespace Garlatix.Landerex.Service
                         // Route Sequence Number
                         var seqNumber = ServiceHelper.ToByte(buffer, ref offset);
 
-                        peerList.Add(new LanderexMeshRouteInfo(dstMacAddr, nextMacAddr, expiration, seqNumber));
+                        routeList.Add(new LanderexMeshRouteInfo(dstMacAddr, nextMacAddr, expiration, seqNumber));
                     }
                 }
 
                 // The whole buffer is stored here too, not this record's slice.
-                data = new LanderexTagNetMeshRoute(tagId, buffer, peerList, time);
+                data = new LanderexTagNetMeshRoute(tagId, buffer, routeList, time);
                 // As with mesh connections, start is unchanged when an exception gives null.
                 start = offset;
             }
@@ -1559,23 +1552,23 @@ namespace Garlatix.Landerex.Service
                 {
                     return null;
                 }
-                char[] tmp = new char[max];
+                char[] chars = new char[max];
 
-                // Each iteration writes its own slot in tmp.
+                // Each iteration writes its own slot in chars.
                 Parallel.For(0, max, i =>
                  {
-                     tmp[i] = BitConverter.ToChar(buffer, offset + i * 2);
+                     chars[i] = BitConverter.ToChar(buffer, offset + i * 2);
                  });
 
                 // The text ends at the first NUL; the rest of the fixed width is padding. A text
                 // that fills the width has no NUL.
-                int length = Array.FindIndex(tmp, ch => ch == NULLChar);
+                int length = Array.FindIndex(chars, ch => ch == NULLChar);
                 if (length < 0)
                 {
                     length = max;
                 }
 
-                return new String(tmp, 0, length);
+                return new String(chars, 0, length);
             }
         }
         #endregion

@@ -14,16 +14,16 @@ namespace Garlatix.Landerex.Service
         /// </summary>
         public static uint GetInterval()
         {
-            var regKeyValue = (uint)0;
+            uint regKeyValue = 0;
 
             try
             {
                 using (var hklmBaseKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64))
-                using (var hklmRunKey = hklmBaseKey.OpenSubKey(RegistryPath))
+                using (var serviceKey = hklmBaseKey.OpenSubKey(RegistryPath))
                 {
                     // The value must be stored as a DWORD; a negative one makes Convert.ToUInt32
                     // throw and lands in the catch.
-                    regKeyValue = Convert.ToUInt32((int)hklmRunKey.GetValue(IntervalKey));
+                    regKeyValue = Convert.ToUInt32((int)serviceKey.GetValue(IntervalKey));
                 }
             }
             catch (Exception ex)

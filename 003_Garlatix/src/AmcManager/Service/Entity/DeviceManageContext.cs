@@ -26,11 +26,11 @@ namespace Garlatix.AmcManager.Service.Entity
 
         public static DeviceManageContext Create()
         {
-            string baseFolder = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
-            baseFolder = Path.Combine(baseFolder, @"garlatix", @"Sxsmp Service", "device.db");
+            string databasePath = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
+            databasePath = Path.Combine(databasePath, @"garlatix", @"Sxsmp Service", "device.db");
             // GetFactory throws if the System.Data.SQLite provider is not registered.
             DbConnection dbConnect = DbProviderFactories.GetFactory(ProviderInvariantName).CreateConnection();
-            dbConnect.ConnectionString = $@"Data Source={baseFolder}";
+            dbConnect.ConnectionString = $@"Data Source={databasePath}";
             return new DeviceManageContext(dbConnect);
         }
 

@@ -32,7 +32,7 @@ namespace Garlatix.AmcManager.Service.Entity
         /// Resolves to ProgramData\garlatix\Sxsmp Service\event.db on a default Windows install.
         /// Unlike UserContext.Create, there is no check that the file exists.
         /// </summary>
-        public static EventContext Craete()
+        public static EventContext Create()
         {
             string eventDatabasePath = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
             eventDatabasePath = System.IO.Path.Combine(eventDatabasePath, "garlatix", "Sxsmp Service", "event.db");

@@ -17,7 +17,7 @@ namespace Garlatix.AmcManager.Service.Entity
         /// GetMachineId matches host ids against this column.
         /// </summary>
         [Column("EthernetAddress")]
-        public byte[] EthenetAddress { get; set; }
+        public byte[] EthernetAddress { get; set; }
     }
 
     /// <summary>

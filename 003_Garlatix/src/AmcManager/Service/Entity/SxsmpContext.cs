@@ -49,7 +49,7 @@ namespace Garlatix.AmcManager.Service.Entity
         /// </summary>
         public long GetMachineId(byte[] hostId)
         {
-            var machine = MachineTable.Where(m => m.EthenetAddress == hostId);
+            var machine = MachineTable.Where(m => m.EthernetAddress == hostId);
             if (machine == null || machine.Count() == 0) return 0;
             return machine.First().Id;
         }

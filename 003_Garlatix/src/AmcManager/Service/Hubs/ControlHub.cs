@@ -104,9 +104,9 @@ namespace Garlatix.AmcManager.Service.Hubs
             Invoke();
         }
 
-        public void ErrorOccured(byte[] hostId, long evnetId)
+        public void ErrorOccured(byte[] hostId, long eventId)
         {
-            Invoke("ErrorOccured", hostId.ToEthernetString(), evnetId);
+            Invoke("ErrorOccured", hostId.ToEthernetString(), eventId);
         }
     }
 }

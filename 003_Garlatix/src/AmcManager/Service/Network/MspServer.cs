@@ -84,7 +84,7 @@ namespace Garlatix.AmcManager.Service.Network
         }
 
         [Flags]
-        public enum Capabilites
+        public enum Capabilities
         {
             UseHttp = 0x01,
             UseHttps = 0x02,

@@ -4,7 +4,7 @@ namespace Garlatix.AmcManager.Service.Network
 {
     public enum MspCommand : ushort
     {
-        Unknwon = 0,
+        Unknown = 0,
         Search = 0x0001,
         /// <summary>
         /// Set on a command to form its reply: Search 0x0001 gives SearchResponse 0x8001.
