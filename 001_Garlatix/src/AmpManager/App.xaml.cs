@@ -108,9 +108,9 @@ namespace Garlatix.AmpManager
         {
             // Opens the 64-bit view of HKCU explicitly rather than the default view of the
             // process.
-            using (var d = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Registry64))
+            using (var baseKey = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Registry64))
             {
-                using (var readkey = d.OpenSubKey(RegistryPath))
+                using (var readkey = baseKey.OpenSubKey(RegistryPath))
                 {
                     if (readkey != null)
                     {
@@ -122,7 +122,7 @@ namespace Garlatix.AmpManager
                     }
                 }
 
-                using (var key = d.CreateSubKey(RegistryPath))
+                using (var key = baseKey.CreateSubKey(RegistryPath))
                 {
                     // One directory entry per path prefix, shallowest first: with two segments
                     // this gives DeleteDirectory00 = %APPDATA%\garlatix and DeleteDirectory01 =
@@ -283,7 +283,7 @@ namespace Garlatix.AmpManager
             // The IPC channel name is per user, e.g.
             // "Local\GARLATIX_AMC_MANAGER_PLUS_UTILITY-{UserName}"; client and server must build
             // the same string.
-            string localMutexName = string.Format("{0}-{1}", localName, Environment.UserName);
+            string channelName = string.Format("{0}-{1}", localName, Environment.UserName);
 
             // Everyone gets full control, so processes under other accounts can open the existing
             // mutex instead of being denied access.
@@ -299,7 +299,7 @@ namespace Garlatix.AmpManager
             if (!_localMutex.WaitOne(0, false))
             {
                 ChannelServices.RegisterChannel(new IpcClientChannel(), true);
-                string url = string.Format("ipc://{0}/Message", localMutexName);
+                string url = string.Format("ipc://{0}/Message", channelName);
 
                 // Connect only builds a proxy; nothing is sent until InvokeHandler is called.
                 var proxy = RemotingServices.Connect(typeof(IpcMessage), url) as IpcMessage;
@@ -328,7 +328,7 @@ namespace Garlatix.AmpManager
 
             // The server is registered only by the instance holding the mutex, under the name the
             // client side builds.
-            _serverChannel = new IpcServerChannel(localMutexName);
+            _serverChannel = new IpcServerChannel(channelName);
             ChannelServices.RegisterChannel(_serverChannel, true);
             // Remoting calls arrive on a channel thread, so the handler is queued to the UI
             // dispatcher.

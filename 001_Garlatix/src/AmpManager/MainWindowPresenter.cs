@@ -45,7 +45,7 @@ namespace Garlatix.AmpManager
         [DllImport("user32.dll", EntryPoint = "GetSystemMenu")]
         private static extern IntPtr GetSystemMenu(IntPtr hWnd, int bRevert);
         [DllImport("user32.dll", EntryPoint = "AppendMenu")]
-        private static extern int AppendMenu(IntPtr hMenu, int Flagsw, int IDNewItem, string lpNewItem);
+        private static extern int AppendMenu(IntPtr hMenu, int uFlags, int IDNewItem, string lpNewItem);
 
         #endregion
 

@@ -144,9 +144,9 @@ namespace Garlatix.AmpManager.Views
         {
             return await Task.Run(() =>
             {
-                var mailer = Assembly.GetEntryAssembly().Location;
-                var exeTool = Path.Combine(Path.GetDirectoryName(mailer), MAILER_APP);
-                var filePath = Path.Combine(Path.GetDirectoryName(mailer), TEST_FILE);
+                var entryAssemblyPath = Assembly.GetEntryAssembly().Location;
+                var exeTool = Path.Combine(Path.GetDirectoryName(entryAssemblyPath), MAILER_APP);
+                var filePath = Path.Combine(Path.GetDirectoryName(entryAssemblyPath), TEST_FILE);
                 var regPath = Path.Combine(REGISTRY_PATH_PLUGIN, REGISTRY_PATH_TEST);
                 
                 // The tool reads its settings from the key named by -u. So the key must exist
@@ -204,8 +204,8 @@ namespace Garlatix.AmpManager.Views
         /// </summary>
         private bool CanTestMailClick(object arg)
         {
-            string text;
-            return Validate(_viewModel, out text);
+            string errorMessage;
+            return Validate(_viewModel, out errorMessage);
         }
 
         #endregion
@@ -216,8 +216,7 @@ namespace Garlatix.AmpManager.Views
         {
             if (arg is NumericUpDownType)
             {
-                var type = (NumericUpDownType)arg;
-                switch (type)
+                switch ((NumericUpDownType)arg)
                 {
                 case NumericUpDownType.Down:
                     _viewModel.TimeoutValue -= 1;
@@ -342,9 +341,9 @@ namespace Garlatix.AmpManager.Views
                         string registryPath = REGISTRY_PATH_MAIL,
                         RegistryHive hive = RegistryHive.LocalMachine)
         {
-            using (RegistryKey hklm = RegistryKey.OpenBaseKey(hive, RegistryView.Registry64))
+            using (RegistryKey baseKey = RegistryKey.OpenBaseKey(hive, RegistryView.Registry64))
             {
-                using (RegistryKey keyMail = hklm.CreateSubKey(registryPath))
+                using (RegistryKey keyMail = baseKey.CreateSubKey(registryPath))
                 {
                     if (null == keyMail)
                         return;
@@ -386,9 +385,9 @@ namespace Garlatix.AmpManager.Views
 
         private void DeleteSetting(string registryPath, RegistryHive hive)
         {
-            using (RegistryKey hklm = RegistryKey.OpenBaseKey(hive, RegistryView.Registry64))
+            using (RegistryKey baseKey = RegistryKey.OpenBaseKey(hive, RegistryView.Registry64))
             {
-                hklm.DeleteSubKey(registryPath, false);
+                baseKey.DeleteSubKey(registryPath, false);
             }
         }
 
@@ -472,7 +471,7 @@ namespace Garlatix.AmpManager.Views
         private MailConfigViewModel CreateViewModel()
         {
             // One entry per EncryptType member, in ascending value order.
-            var typeSource = ((EncryptType[])Enum.GetValues(typeof(EncryptType))).Cast<EncryptType>()
+            var typeSource = ((EncryptType[])Enum.GetValues(typeof(EncryptType)))
                 .Select(type => new EncryptTypeModel(type)).ToList();
 
             var viewModel = new MailConfigViewModel()
@@ -501,9 +500,9 @@ namespace Garlatix.AmpManager.Views
         
         public override bool Apply()
         {
-            string text;
-            if (!Validate(_viewModel, out text)) {
-                ShowWarnMessage(text);
+            string errorMessage;
+            if (!Validate(_viewModel, out errorMessage)) {
+                ShowWarnMessage(errorMessage);
                 return false;
             }
 

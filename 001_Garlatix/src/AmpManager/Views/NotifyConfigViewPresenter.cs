@@ -73,7 +73,7 @@ namespace Garlatix.AmpManager.Views
         /// Item1 says whether the event has a threshold; Item2 is its default. Events without one
         /// store 0 in the threshold half of their slot.
         /// </summary>
-        private Dictionary<NotifyEventType, Tuple<bool, int>> NotifyUseThreasholdMap = new Dictionary<NotifyEventType, Tuple<bool, int>>()
+        private Dictionary<NotifyEventType, Tuple<bool, int>> NotifyUseThresholdMap = new Dictionary<NotifyEventType, Tuple<bool, int>>()
         {
             { NotifyEventType.DeviceNotFound,           Tuple.Create(false, 0) },
             { NotifyEventType.NoiseFloorOver,           Tuple.Create(true, 25) },
@@ -94,7 +94,7 @@ namespace Garlatix.AmpManager.Views
         /// Inclusive limits, checked only for enabled events. TooManyStations accepts 5 through
         /// 100, so its default of 41 passes.
         /// </summary>
-        private Dictionary<NotifyEventType, Tuple<int, int>> NotifyThreasholdRange = new Dictionary<NotifyEventType, Tuple<int, int>>()
+        private Dictionary<NotifyEventType, Tuple<int, int>> NotifyThresholdRange = new Dictionary<NotifyEventType, Tuple<int, int>>()
         {
             { NotifyEventType.NoiseFloorOver,           Tuple.Create(10, 100) },
             { NotifyEventType.CrcErrorOccured,          Tuple.Create(10, 100) },
@@ -136,7 +136,7 @@ namespace Garlatix.AmpManager.Views
         }
         private List<NotifyItemViewModel> LoadNotifySettings()
         {
-            var list = NotifyEventMap.Join(NotifyUseThreasholdMap,
+            var list = NotifyEventMap.Join(NotifyUseThresholdMap,
                     e => e.Key,
                     t => t.Key,
                     (e, t) =>
@@ -174,7 +174,7 @@ namespace Garlatix.AmpManager.Views
                 for (int i = 0; i < itemCount && i < list.Count; i++)
                 {
                     var status = BitConverter.ToInt32(value, i * 8);
-                    var theasholed = BitConverter.ToInt32(value, i * 8 + 4);
+                    var threshold = BitConverter.ToInt32(value, i * 8 + 4);
                     // These assignments fire OnPropertyChanged, which is why _modified is reset
                     // below.
                     list[i].IsEnabled = (status != 0);
@@ -182,7 +182,7 @@ namespace Garlatix.AmpManager.Views
                     {
                         // Only rows with a threshold take the stored value, so the 0 kept for the
                         // other rows never overwrites anything.
-                        list[i].Threadhold = theasholed;
+                        list[i].Threadhold = threshold;
                     }
                 }
             }
@@ -232,7 +232,7 @@ namespace Garlatix.AmpManager.Views
             // Keyed by Type, so a duplicate Type in the list throws ArgumentException, which Apply
             // catches.
             var settingList = list?.ToDictionary(e => e.Type);
-            var saveList = NotifyEventMap.Join(NotifyUseThreasholdMap,
+            var saveList = NotifyEventMap.Join(NotifyUseThresholdMap,
                      e => e.Key,
                      t => t.Key,
                      (e, t) =>
@@ -295,7 +295,7 @@ namespace Garlatix.AmpManager.Views
             return true;
         }
 
-        private bool SaveLogSettings(bool doSaveDay, int days)
+        private bool SaveLogSettings(bool doSaveLog, int days)
         {
             using (var baseKey = Microsoft.Win32.RegistryKey.OpenBaseKey(Microsoft.Win32.RegistryHive.LocalMachine, Microsoft.Win32.RegistryView.Registry64))
             using (var subKey = baseKey?.CreateSubKey(RegistryPath))
@@ -304,7 +304,7 @@ namespace Garlatix.AmpManager.Views
                 {
                     return false;
                 }
-                subKey.SetValue(RegistrySaveLog, doSaveDay ? 1 : 0, Microsoft.Win32.RegistryValueKind.DWord);
+                subKey.SetValue(RegistrySaveLog, doSaveLog ? 1 : 0, Microsoft.Win32.RegistryValueKind.DWord);
                 subKey.SetValue(RegistrySaveDays, days, Microsoft.Win32.RegistryValueKind.DWord);
             }
             return true;
@@ -349,9 +349,9 @@ namespace Garlatix.AmpManager.Views
             foreach (var item in items)
             {
                 // Disabled events are saved without a range check.
-                if (NotifyThreasholdRange.ContainsKey(item.Type) && item.IsEnabled)
+                if (NotifyThresholdRange.ContainsKey(item.Type) && item.IsEnabled)
                 {
-                    var range = NotifyThreasholdRange[item.Type];
+                    var range = NotifyThresholdRange[item.Type];
                     if (item.Threadhold < range.Item1 || item.Threadhold > range.Item2)
                     {
                         String message = String.Format(Properties.Resources.Notify_Message_RangeError, typeConverter.Convert(item.Type, null, null, null), range.Item1, range.Item2);

@@ -12,8 +12,8 @@ namespace Garlatix.AmpManager.Views
         private bool _enabled;
         private NotifyEventLevel _level;
         private NotifyEventType _type;
-        private int _threadhold;
-        private bool _hasThreashold;
+        private int _threshold;
+        private bool _hasThreshold;
 
         public bool IsEnabled
         {
@@ -38,17 +38,17 @@ namespace Garlatix.AmpManager.Views
 
         public bool HasThreshold
         {
-            get { return _hasThreashold; }
+            get { return _hasThreshold; }
         }
 
         public int Threadhold
         {
-            get { return _threadhold; }
+            get { return _threshold; }
             set
             {
-                if (_threadhold != value)
+                if (_threshold != value)
                 {
-                    _threadhold = value;
+                    _threshold = value;
                     OnPropertyChanged("Threadhold");
                 }
             }
@@ -62,8 +62,8 @@ namespace Garlatix.AmpManager.Views
             _enabled = true;
             _type = type;
             _level = level;
-            _hasThreashold = false;
-            _threadhold = 0;
+            _hasThreshold = false;
+            _threshold = 0;
         }
 
         public NotifyItemViewModel(NotifyEventType type, NotifyEventLevel level, int threshold)
@@ -71,8 +71,8 @@ namespace Garlatix.AmpManager.Views
             _enabled = true;
             _type = type;
             _level = level;
-            _threadhold = threshold;
-            _hasThreashold = true;
+            _threshold = threshold;
+            _hasThreshold = true;
         }
     }
 }

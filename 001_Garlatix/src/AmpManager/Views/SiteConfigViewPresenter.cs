@@ -105,10 +105,8 @@ namespace Garlatix.AmpManager.Views
         /// <returns>Port Number</returns>
         private int GetPortNumber()
         {
-            // 0 is returned when no AMC site was found or none of its bindings has a port, and the
-            // validator accepts 0 as well.
-            int port = 0;
-            if (_amcSite == null) { return port; }
+            // 0 is returned when no AMC site was found or none of its bindings has a port.
+            if (_amcSite == null) { return 0; }
 
             // Only the first binding with a nonzero port is reported, even when the site has
             // several bindings.
@@ -123,7 +121,7 @@ namespace Garlatix.AmpManager.Views
                 }
             }
 
-            return port;
+            return 0;
         }
 
         /// <summary>
