@@ -24,7 +24,7 @@ namespace Garlatix.AmcWebService.Controllers
                 return ret;
             }
 
-            // Each bit index is the bnid passed to CreateLink for the port count and page list.
+            // Each bit index is the bit passed to CreateLink for the port count and page list.
             // The action names use nameof so they follow any rename of the action methods.
             List<(int bitIndex, string linkText, string actionName)> infoTable = new List<(int bitIndex, string linkText, string actionName)>
             {
@@ -51,7 +51,7 @@ namespace Garlatix.AmcWebService.Controllers
 
             SmpDataService dataService = new SmpDataService();
 
-            DeviceInfo device_Image = dataService.GetProperties(hostId, new List<(int, int)>() { (1053185, 0), (1053188, 0) });
+            DeviceInfo device_Image = dataService.GetProperties(hostId, new List<(int, int)>() { (InterfaceInfo.TagsId, 0), (InterfaceIndexInfo.TagsId, 0) });
             PropertyIndexViewModel model = new PropertyIndexViewModel()
             {
                 HostId = id,
@@ -64,7 +64,7 @@ namespace Garlatix.AmcWebService.Controllers
             if (device_ServiceFunc != null)
             {
                 // A record without the field counts as no special function.
-                uint specialFunctionValue = (uint)(device_ServiceFunc.GetProperty(1053189, 0, 0)?.GetValue() ?? 0u);
+                uint specialFunctionValue = (uint)(device_ServiceFunc.GetProperty(ServiceInfo.TagsId, 0, (int)ServiceInfo.BitIndex.SpecialFunction)?.GetValue() ?? 0u);
                 // Only the NAS bit is tested, so other bits in the value do not affect the links.
                 ServiceInfo.SpecialFunction specialFunction = GarlatixLinq.ToEnum<ServiceInfo.SpecialFunction>((int)specialFunctionValue);
                 if ((specialFunction & ServiceInfo.SpecialFunction.NAS) == ServiceInfo.SpecialFunction.NAS)
@@ -78,7 +78,7 @@ namespace Garlatix.AmcWebService.Controllers
             DeviceInfo device_Basic = dataService.GetUtilityInfo(hostId);
             if (device_Basic != null)
             {
-                string vutFunctions = device_Basic.GetProperty(13636097, 0, 0)?.ToString();
+                string vutFunctions = device_Basic.GetProperty(Utility.System.BasicInfo.TagsId, 0, (int)Utility.System.BasicInfo.BitIndex.UtilityInfo)?.ToString();
                 if (vutFunctions != null)
                 {
                     // TryParse takes the property's text form, so it accepts either flag names or
@@ -125,9 +125,9 @@ namespace Garlatix.AmcWebService.Controllers
                         }
                     }
                 }
-                // This is the same oid as the standard utilities at bnid 0. The OEM flags are read
-                // from bnid 2 and parsed against a separate enum.
-                string oemFunctions = device_Basic.GetProperty(13636097, 0, 2)?.ToString();
+                // This is the same tag as the standard utilities at bit 0. The OEM flags are read
+                // from bit 2 and parsed against a separate enum.
+                string oemFunctions = device_Basic.GetProperty(Utility.System.BasicInfo.TagsId, 0, (int)Utility.System.BasicInfo.BitIndex.OEMUtilityInfo)?.ToString();
                 if (oemFunctions != null)
                 {
                     if (System.Enum.TryParse(oemFunctions, out OemUtilityInfo oem))
@@ -165,7 +165,7 @@ namespace Garlatix.AmcWebService.Controllers
 
 
             // Only the tags the basic view displays are fetched.
-            List<(int oid, int bnid)> tags = PropertyBasicViewModel.GetDisplayTagsList();
+            List<(int tag, int ifIndex)> tags = PropertyBasicViewModel.GetDisplayTagsList();
             DeviceInfo device = dataService.GetProperties(hostId, tags);
             if (device != null)
             {
@@ -194,15 +194,15 @@ namespace Garlatix.AmcWebService.Controllers
 
 
             // The tags depend on the page, so each port page fetches only its own values.
-            List<(int oid, int bnid)> tags = PropertyWiredViewModel.GetDisplayTagsList(page);
+            List<(int tag, int ifIndex)> tags = PropertyWiredViewModel.GetDisplayTagsList(page);
 
-            DeviceInfo device_Senario = dataService.GetInterfaceInfo(hostId);
+            DeviceInfo device_Scenario = dataService.GetInterfaceInfo(hostId);
             string title = StringResources.PropertyTitle_Wired;
 
 
             byte[] value = null;
             // Without interface info or a page list, the title keeps no suffix.
-            value = device_Senario?.GetProperty(1053188, 0, 0)?.GetValue() as byte[];
+            value = device_Scenario?.GetProperty(InterfaceIndexInfo.TagsId, 0, (int)InterfaceIndexInfo.BitIndex.WiredIfInfo)?.GetValue() as byte[];
             // A single-page list gets no suffix, matching the unnumbered link.
             if (value != null && value.Length > 1)
             {
@@ -210,8 +210,8 @@ namespace Garlatix.AmcWebService.Controllers
                 // The suffix is the page's position in the same list CreateLink numbers from, so
                 // the title matches the link text. For list {3, 5} and page 5 the title ends in "
                 // (2)". A page not in the list gives " (0)".
-                int senarioIndex = valueList.IndexOf((byte)page) + 1;
-                title += $" ({senarioIndex})";
+                int pagePosition = valueList.IndexOf((byte)page) + 1;
+                title += $" ({pagePosition})";
             }
 
             DeviceInfo device = dataService.GetProperties(hostId, tags);
@@ -238,24 +238,24 @@ namespace Garlatix.AmcWebService.Controllers
             byte[] hostId = id.ToByteArrayFromHexString();
 
 
-            List<(int oid, int bnid)> tags = PropertyWirelessViewModel.GetDisplayTagsList(page);
+            List<(int tag, int ifIndex)> tags = PropertyWirelessViewModel.GetDisplayTagsList(page);
 
             string title = StringResources.PropertyTitle_Wireless;
             DeviceInfo device_Scenario = dataService.GetInterfaceInfo(hostId);
             byte[] value = null;
             List<int> targetChildNodeIndex = null;
 
-            value = device_Scenario?.GetProperty(1053188, 0, 1)?.GetValue() as byte[];
+            value = device_Scenario?.GetProperty(InterfaceIndexInfo.TagsId, 0, (int)InterfaceIndexInfo.BitIndex.WirelessModuleIfInfo)?.GetValue() as byte[];
             if (value != null && value.Length > 1)
             {
                 List<byte> valueList = value.ToList();
-                int senarioIndex = valueList.IndexOf((byte)page) + 1;
-                title += $" ({senarioIndex})";
+                int pagePosition = valueList.IndexOf((byte)page) + 1;
+                title += $" ({pagePosition})";
             }
 
             // The array holds byte pairs of (child index, page). An odd trailing byte is dropped
             // by the halving. For {0,1, 1,1, 4,2} and page 1, children 0 and 1 are selected.
-            if ((value = device_Scenario?.GetProperty(1053188, 0, 2)?.GetValue() as byte[]) != null)
+            if ((value = device_Scenario?.GetProperty(InterfaceIndexInfo.TagsId, 0, (int)InterfaceIndexInfo.BitIndex.WirelessVapIfInfo)?.GetValue() as byte[]) != null)
             {
                 int propertyCount = value.Length / 2;
                 // The list stays null when the property is absent, and empty when no pair matches
@@ -299,7 +299,7 @@ namespace Garlatix.AmcWebService.Controllers
             byte[] hostId = id.ToByteArrayFromHexString();
 
 
-            List<(int oid, int bnid)> tags = PropertyUsbViewModel.GetDisplayTagsList(page);
+            List<(int tag, int ifIndex)> tags = PropertyUsbViewModel.GetDisplayTagsList(page);
 
             DeviceInfo device = dataService.GetProperties(hostId, tags);
             if (device != null)
@@ -325,7 +325,7 @@ namespace Garlatix.AmcWebService.Controllers
             byte[] hostId = id.ToByteArrayFromHexString();
 
 
-            List<(int oid, int bnid)> tags = PropertyVlanViewModel.GetDisplayTagsList(page);
+            List<(int tag, int ifIndex)> tags = PropertyVlanViewModel.GetDisplayTagsList(page);
 
             DeviceInfo device = dataService.GetProperties(hostId, tags);
             if (device != null)
@@ -351,14 +351,14 @@ namespace Garlatix.AmcWebService.Controllers
             byte[] hostId = id.ToByteArrayFromHexString();
 
 
-            List<(int oid, int bnid)> tags = PropertySerialViewModel.GetDisplayTagsList(page);
+            List<(int tag, int ifIndex)> tags = PropertySerialViewModel.GetDisplayTagsList(page);
 
-            DeviceInfo device_Senario = dataService.GetInterfaceInfo(hostId);
+            DeviceInfo device_Scenario = dataService.GetInterfaceInfo(hostId);
             byte[] value = null;
             List<int> targetChildNodeIndex = null;
             // The pairs use the same (child index, page) layout as the wireless ones, read from
-            // bnid 9.
-            if ((value = device_Senario?.GetProperty(1053188, 0, 9)?.GetValue() as byte[]) != null)
+            // bit 9.
+            if ((value = device_Scenario?.GetProperty(InterfaceIndexInfo.TagsId, 0, (int)InterfaceIndexInfo.BitIndex.VirtualSerialPortIfInfo)?.GetValue() as byte[]) != null)
             {
                 int propertyCount = value.Length / 2;
                 targetChildNodeIndex = new List<int>();
@@ -400,7 +400,7 @@ namespace Garlatix.AmcWebService.Controllers
             byte[] hostId = id.ToByteArrayFromHexString();
 
 
-            List<(int oid, int bnid)> tags = PropertyPrinterViewModel.GetDisplayTagsList(page);
+            List<(int tag, int ifIndex)> tags = PropertyPrinterViewModel.GetDisplayTagsList(page);
 
             DeviceInfo device = dataService.GetProperties(hostId, tags);
             if (device != null)
@@ -442,7 +442,7 @@ namespace Garlatix.AmcWebService.Controllers
         {
             // The count must be stored as a boxed byte, because unboxing it as byte throws for any
             // other type. A missing property counts as zero ports.
-            object value = dev.GetProperty(1053185, 0, bit)?.GetValue();
+            object value = dev.GetProperty(InterfaceInfo.TagsId, 0, bit)?.GetValue();
             byte count = value != null ? (byte)value : (byte)0;
             if (count == 0)
             {
@@ -453,7 +453,7 @@ namespace Garlatix.AmcWebService.Controllers
             // Each byte of this array is a page number, and it becomes the page argument of the
             // link. A single page gets the bare link text. Several pages are numbered by position,
             // so {3, 5} gives "text (1)" with page 3 and "text (2)" with page 5.
-            byte[] bytes = dev.GetProperty(1053188, 0, bit)?.GetValue() as byte[];
+            byte[] bytes = dev.GetProperty(InterfaceIndexInfo.TagsId, 0, bit)?.GetValue() as byte[];
             if (bytes != null)
             {
                 if (bytes.Length == 1)

@@ -15,26 +15,26 @@ namespace Garlatix.AmcWebService.Models
       StatusList.Add( new StatusItemViewModel( Property_General ) );
 
       // Sub-index 0 holds the on/off flag. A missing or non-bool value adds no row.
-      var status = device.GetProperty((int)Sxsmp.IF.PrinterPort.BasicInfo.TagsId, ifIndex, 0 )?.GetValue();
+      var status = device.GetProperty(Sxsmp.IF.PrinterPort.BasicInfo.TagsId, ifIndex, (int)Sxsmp.IF.PrinterPort.BasicInfo.BitIndex.IfEnable )?.GetValue();
       if( status != null && status is bool )
       {
         StatusList.Add( new StatusItemViewModel( Property_Func, ( bool )status ? Property_Enable : Property_Disable ) );
       }
 
-      var name = device.GetProperty((int)Sxsmp.IF.PrinterPort.BasicInfo.TagsId, ifIndex, (int)Sxsmp.IF.PrinterPort.BasicInfo.BitIndex.PrinterName )?.ToString();
+      var name = device.GetProperty(Sxsmp.IF.PrinterPort.BasicInfo.TagsId, ifIndex, (int)Sxsmp.IF.PrinterPort.BasicInfo.BitIndex.PrinterName )?.ToString();
       if( name != null )
       {
         StatusList.Add( new StatusItemViewModel( Property_PrinterName, name ) );
       }
 
       // Shown as text, so the port number appears exactly as the device reports it.
-      var portNumber = device.GetProperty((int)Sxsmp.IF.PrinterPort.BasicInfo.TagsId, ifIndex, (int)Sxsmp.IF.PrinterPort.BasicInfo.BitIndex.RawPortNumber )?.ToString();
+      var portNumber = device.GetProperty(Sxsmp.IF.PrinterPort.BasicInfo.TagsId, ifIndex, (int)Sxsmp.IF.PrinterPort.BasicInfo.BitIndex.RawPortNumber )?.ToString();
       if( portNumber != null )
       {
         StatusList.Add( new StatusItemViewModel( Property_PortNum, portNumber ) );
       }
 
-      var queueName = device.GetProperty((int)Sxsmp.IF.PrinterPort.BasicInfo.TagsId, ifIndex, (int)Sxsmp.IF.PrinterPort.BasicInfo.BitIndex.QueueName )?.ToString();
+      var queueName = device.GetProperty(Sxsmp.IF.PrinterPort.BasicInfo.TagsId, ifIndex, (int)Sxsmp.IF.PrinterPort.BasicInfo.BitIndex.QueueName )?.ToString();
       if( queueName != null )
       {
         StatusList.Add( new StatusItemViewModel( Property_QueueName, queueName ) );
@@ -48,7 +48,7 @@ namespace Garlatix.AmcWebService.Models
     {
       return new List<(int, int)>()
       {
-        ((int)Sxsmp.IF.PrinterPort.BasicInfo.TagsId, ifIndex),
+        (Sxsmp.IF.PrinterPort.BasicInfo.TagsId, ifIndex),
       };
     }
   }

@@ -17,13 +17,13 @@ namespace Garlatix.AmcWebService.Models
       StatusList = new List<StatusItemViewModel>();
       StatusList.Add( new StatusItemViewModel( Property_General ) );
 
-      var status = device.GetProperty((int)Sxsmp.IF.Serial.BasicInfo.TagsId, ifIndex,(int)Sxsmp.IF.Serial.BasicInfo.BitIndex.IfEnable )?.GetValue();
+      var status = device.GetProperty(Sxsmp.IF.Serial.BasicInfo.TagsId, ifIndex,(int)Sxsmp.IF.Serial.BasicInfo.BitIndex.IfEnable )?.GetValue();
       if( status != null && status is bool )
       {
         StatusList.Add( new StatusItemViewModel( Property_Func, ( bool )status ? Property_Enable : Property_Disable ) );
       }
 
-      var name = device.GetProperty((int)Sxsmp.IF.Serial.BasicInfo.TagsId, ifIndex, (int)Sxsmp.IF.Serial.BasicInfo.BitIndex.MasterPort )?.ToString();
+      var name = device.GetProperty(Sxsmp.IF.Serial.BasicInfo.TagsId, ifIndex, (int)Sxsmp.IF.Serial.BasicInfo.BitIndex.MasterPort )?.ToString();
       if( name != null )
       {
         StatusList.Add( new StatusItemViewModel( Property_MasterPort, name ) );
@@ -37,7 +37,7 @@ namespace Garlatix.AmcWebService.Models
 
     /// <summary>
     /// For each child index, in list order, appends a numbered section with its settings and status
-    /// bits, then calls SetupDisplayNetowrkTagsList for that child.
+    /// bits, then calls SetupDisplayNetworkTagsList for that child.
     /// </summary>
     private void SetupDisplayChildTagsList(Sxsmp.DeviceInfo device, List<int> ifIndexList)
     {
@@ -48,33 +48,33 @@ namespace Garlatix.AmcWebService.Models
         // Sections are numbered from 1 by position in the list, not by ifIndex.
         StatusList.Add( new StatusItemViewModel( $"{Property_SerialPort} {i + 1}" ) );
 
-        var status = device.GetProperty((int)Sxsmp.IF.VSP.BasicInfo.TagsId, ifIndex, (int)Sxsmp.IF.VSP.BasicInfo.BitIndex.IfEnable)?.GetValue();
+        var status = device.GetProperty(Sxsmp.IF.VSP.BasicInfo.TagsId, ifIndex, (int)Sxsmp.IF.VSP.BasicInfo.BitIndex.IfEnable)?.GetValue();
         if( status != null && status is bool )
         {
           StatusList.Add( new StatusItemViewModel( Property_Func, ( bool )status ? Property_Enable : Property_Disable ) );
         }
 
-        var name = device.GetProperty((int)Sxsmp.IF.VSP.BasicInfo.TagsId, ifIndex, (int)Sxsmp.IF.VSP.BasicInfo.BitIndex.PortName )?.ToString();
+        var name = device.GetProperty(Sxsmp.IF.VSP.BasicInfo.TagsId, ifIndex, (int)Sxsmp.IF.VSP.BasicInfo.BitIndex.PortName )?.ToString();
         if( name != null )
         {
           StatusList.Add( new StatusItemViewModel( Property_SerialPortName, name ) );
         }
 
         // The baud rate is shown in the device's own text form, with no mapping.
-        var baudRate= device.GetProperty((int)Sxsmp.IF.VSP.BasicInfo.TagsId, ifIndex, (int)Sxsmp.IF.VSP.BasicInfo.BitIndex.BaudRate )?.ToString();
+        var baudRate= device.GetProperty(Sxsmp.IF.VSP.BasicInfo.TagsId, ifIndex, (int)Sxsmp.IF.VSP.BasicInfo.BitIndex.BaudRate )?.ToString();
         if( baudRate != null )
         {
           StatusList.Add( new StatusItemViewModel( Property_BaudRate, baudRate ) );
         }
 
-        var char_bit = device.GetProperty((int)Sxsmp.IF.VSP.BasicInfo.TagsId, ifIndex, (int)Sxsmp.IF.VSP.BasicInfo.BitIndex.Charabit)?.GetValue();
+        var char_bit = device.GetProperty(Sxsmp.IF.VSP.BasicInfo.TagsId, ifIndex, (int)Sxsmp.IF.VSP.BasicInfo.BitIndex.Charabit)?.GetValue();
         if(char_bit != null && char_bit is byte)
         {
-          var frequency = ( ( byte )char_bit ).ToEnum<Sxsmp.IF.VSP.BasicInfo.Charabit>();
+          var charBitType = ( ( byte )char_bit ).ToEnum<Sxsmp.IF.VSP.BasicInfo.Charabit>();
           // Each setting below maps a byte to a label. An unknown value or a non-byte reading adds
           // no row.
           string text = null;
-          switch ( frequency )
+          switch ( charBitType )
           {
             case Sxsmp.IF.VSP.BasicInfo.Charabit.Chara8:
               text = Property_8bit;
@@ -97,12 +97,12 @@ namespace Garlatix.AmcWebService.Models
         }
 
 
-        var parity = device.GetProperty((int)Sxsmp.IF.VSP.BasicInfo.TagsId, ifIndex, (int)Sxsmp.IF.VSP.BasicInfo.BitIndex.Parity)?.GetValue();
+        var parity = device.GetProperty(Sxsmp.IF.VSP.BasicInfo.TagsId, ifIndex, (int)Sxsmp.IF.VSP.BasicInfo.BitIndex.Parity)?.GetValue();
         if(parity != null && parity is byte)
         {
-          var frequency = ( ( byte )parity ).ToEnum<Sxsmp.IF.VSP.BasicInfo.ParityType>();
+          var parityType = ( ( byte )parity ).ToEnum<Sxsmp.IF.VSP.BasicInfo.ParityType>();
           string text = null;
-          switch ( frequency )
+          switch ( parityType )
           {
             case Sxsmp.IF.VSP.BasicInfo.ParityType.None:
               text = Property_None;
@@ -127,12 +127,12 @@ namespace Garlatix.AmcWebService.Models
           }
         }
 
-        var stopBit = device.GetProperty((int)Sxsmp.IF.VSP.BasicInfo.TagsId, ifIndex, (int)Sxsmp.IF.VSP.BasicInfo.BitIndex.Stopbit)?.GetValue();
+        var stopBit = device.GetProperty(Sxsmp.IF.VSP.BasicInfo.TagsId, ifIndex, (int)Sxsmp.IF.VSP.BasicInfo.BitIndex.Stopbit)?.GetValue();
         if(stopBit != null && stopBit is byte)
         {
-          var frequency = ( ( byte )stopBit ).ToEnum<Sxsmp.IF.VSP.BasicInfo.Stopbit>();
+          var stopBitType = ( ( byte )stopBit ).ToEnum<Sxsmp.IF.VSP.BasicInfo.Stopbit>();
           string text = null;
-          switch ( frequency )
+          switch ( stopBitType )
           {
             case Sxsmp.IF.VSP.BasicInfo.Stopbit.StopbitOne:
               text = Property_1bit;
@@ -151,14 +151,14 @@ namespace Garlatix.AmcWebService.Models
           }
         }
 
-        var flowControl = device.GetProperty((int)Sxsmp.IF.VSP.BasicInfo.TagsId, ifIndex, (int)Sxsmp.IF.VSP.BasicInfo.BitIndex.FlowControl)?.GetValue();
+        var flowControl = device.GetProperty(Sxsmp.IF.VSP.BasicInfo.TagsId, ifIndex, (int)Sxsmp.IF.VSP.BasicInfo.BitIndex.FlowControl)?.GetValue();
         if(flowControl != null && flowControl is byte)
         {
-          var frequency = ( ( byte )flowControl ).ToEnum<Sxsmp.IF.VSP.BasicInfo.FlowControl>();
+          var flowControlType = ( ( byte )flowControl ).ToEnum<Sxsmp.IF.VSP.BasicInfo.FlowControl>();
           string text = null;
           // These labels are fixed strings rather than resources, so they read the same in every
           // language.
-          switch ( frequency )
+          switch ( flowControlType )
           {
             case Sxsmp.IF.VSP.BasicInfo.FlowControl.None:
               text = "NONE";
@@ -186,45 +186,45 @@ namespace Garlatix.AmcWebService.Models
         // Every member is reached only if the members are numbered 0 to count-1.
         for( int bitIndex = 0; bitIndex < bitNum; bitIndex++ )
         {
-          var block = device.GetProperty((int)Sxsmp.IF.VSP.BasicStatus.TagsId, ifIndex, bitIndex);
+          var block = device.GetProperty(Sxsmp.IF.VSP.BasicStatus.TagsId, ifIndex, bitIndex);
           if( block != null )
           {
-            string? tag = null;
+            string? label = null;
             string? value = null;
             int val = (byte)block.GetValue();
 
             var index = bitIndex.ToEnum<Sxsmp.IF.VSP.BasicStatus.BitIndex>();
             // Typed as object so that the next switch can pick the label set by the enum type it
             // holds. Unlisted bits leave it null and add no row.
-            object? text;
+            object? state;
             switch ( index )
             {
               case Sxsmp.IF.VSP.BasicStatus.BitIndex.NetworkTxFlowControl:
-                tag = Resources.StringResources.Property_FlowNetTx;
-                text = val.ToEnum<Sxsmp.IF.VSP.BasicStatus.FlowStatus>();
+                label = Resources.StringResources.Property_FlowNetTx;
+                state = val.ToEnum<Sxsmp.IF.VSP.BasicStatus.FlowStatus>();
                 break;
               case Sxsmp.IF.VSP.BasicStatus.BitIndex.NetworkRxFlowControl:
-                tag = Resources.StringResources.Property_FlowNetRx;
-                text = val.ToEnum<Sxsmp.IF.VSP.BasicStatus.FlowStatus>();
+                label = Resources.StringResources.Property_FlowNetRx;
+                state = val.ToEnum<Sxsmp.IF.VSP.BasicStatus.FlowStatus>();
                 break;
               case Sxsmp.IF.VSP.BasicStatus.BitIndex.SerialTxFlowControl:
-                tag = Resources.StringResources.Property_FlowSerialTx;
-                text = val.ToEnum<Sxsmp.IF.VSP.BasicStatus.FlowStatus>();
+                label = Resources.StringResources.Property_FlowSerialTx;
+                state = val.ToEnum<Sxsmp.IF.VSP.BasicStatus.FlowStatus>();
                 break;
               case Sxsmp.IF.VSP.BasicStatus.BitIndex.SerialRxFlowControl:
-                tag = Resources.StringResources.Property_FlowSerialRx;
-                text = val.ToEnum<Sxsmp.IF.VSP.BasicStatus.FlowStatus>();
+                label = Resources.StringResources.Property_FlowSerialRx;
+                state = val.ToEnum<Sxsmp.IF.VSP.BasicStatus.FlowStatus>();
                 break;
               case Sxsmp.IF.VSP.BasicStatus.BitIndex.COMPortStatus:
-                tag = Resources.StringResources.Property_ComPort;
-                text = val.ToEnum<Sxsmp.IF.VSP.BasicStatus.ComPortStatus>();
+                label = Resources.StringResources.Property_ComPort;
+                state = val.ToEnum<Sxsmp.IF.VSP.BasicStatus.ComPortStatus>();
                 break;
               default:
-                text = null;
+                state = null;
                 break;
             }
 
-            switch ( text )
+            switch ( state )
             {
               case Sxsmp.IF.VSP.BasicStatus.FlowStatus flowStatus:
                 switch ( flowStatus )
@@ -252,14 +252,14 @@ namespace Garlatix.AmcWebService.Models
 
             // A row needs both a known bit and a known state. Resume/Suspend and Open/Close are
             // the only states that have labels.
-            if( tag != null && value != null )
+            if( label != null && value != null )
             {
-              StatusList.Add( new StatusItemViewModel( tag, value ) );
+              StatusList.Add( new StatusItemViewModel( label, value ) );
             }
           }
         }
 
-        SetupDisplayNetowrkTagsList( device, ifIndex );
+        SetupDisplayNetworkTagsList( device, ifIndex );
       }
     }
 
@@ -271,7 +271,7 @@ namespace Garlatix.AmcWebService.Models
     {
       return new List<(int, int)>()
       {
-        ((int)Sxsmp.IF.Serial.BasicInfo.TagsId, ifIndex),
+        (Sxsmp.IF.Serial.BasicInfo.TagsId, ifIndex),
       };
     }
 
@@ -282,8 +282,8 @@ namespace Garlatix.AmcWebService.Models
     {
       return new List<(int, int)>()
       {
-        ((int)Sxsmp.IF.VSP.BasicInfo.TagsId, ifIndex),
-        ((int)Sxsmp.IF.VSP.BasicStatus.TagsId, ifIndex),
+        (Sxsmp.IF.VSP.BasicInfo.TagsId, ifIndex),
+        (Sxsmp.IF.VSP.BasicStatus.TagsId, ifIndex),
       };
     }
   }

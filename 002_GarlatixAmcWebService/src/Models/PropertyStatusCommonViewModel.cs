@@ -39,7 +39,7 @@ namespace Garlatix.AmcWebService.Models
 
     /// <summary>
     /// StatusList is not created here. A subclass must assign it before calling
-    /// SetupDisplayNetowrkTagsList, or the first Add throws NullReferenceException.
+    /// SetupDisplayNetworkTagsList, or the first Add throws NullReferenceException.
     /// </summary>
     public abstract class PropertyStatusCommonViewModel
     {
@@ -53,56 +53,56 @@ namespace Garlatix.AmcWebService.Models
         /// failed sent and failed received. A row is skipped when the device lacks that property,
         /// so nothing may be added at all.
         /// </summary>
-        protected void SetupDisplayNetowrkTagsList(DeviceInfo device, int ifIndex)
+        protected void SetupDisplayNetworkTagsList(DeviceInfo device, int ifIndex)
         {
             // ネットワークインターフェースの値
             string value = null;
 
             // ＩＰアドレス
-            value = device.GetProperty(3154433, ifIndex, 0)?.ToString();  // ipInterface.IpAddress[0]
+            value = device.GetProperty(Sxsmp.Network.IP.BasicInfo.TagsId, ifIndex, (int)Sxsmp.Network.IP.BasicInfo.BitIndex.IPAddress)?.ToString();  // ipInterface.IpAddress[0]
             if (value != null)
             {
                 this.StatusList.Add(new StatusItemViewModel(Resources.StringResources.Property_IPAddress, value));
             }
 
             // サブネットマスク
-            value = device.GetProperty(3154433, ifIndex, 1)?.ToString();  // ipInterface.SubnetMask[0]
+            value = device.GetProperty(Sxsmp.Network.IP.BasicInfo.TagsId, ifIndex, (int)Sxsmp.Network.IP.BasicInfo.BitIndex.Subnetmask)?.ToString();  // ipInterface.SubnetMask[0]
             if (value != null)
             {
                 this.StatusList.Add(new StatusItemViewModel(Resources.StringResources.Property_SubnetMask, value));
             }
 
             // ■送信パケット
-            value = device.GetProperty(3150850, ifIndex, 2)?.ToString();  // counter.SentPackets
+            value = device.GetProperty(Sxsmp.Network.Traffic.BasicStatus.TagsId, ifIndex, (int)Sxsmp.Network.Traffic.BasicStatus.BitIndex.TxPacketCount)?.ToString();  // counter.SentPackets
             if (value != null)
             {
                 // Packet counts are shown as the property's own text followed by a unit word.
                 this.StatusList.Add(new StatusItemViewModel(Resources.StringResources.Property_SndPacketNum, $"{value} {Resources.StringResources.Property_Num}"));
             }
             // 送信量
-            object tmp = device.GetProperty(3150850, ifIndex, 3)?.GetValue();  // counter.SentOctets
-            if (tmp != null)
+            object octets = device.GetProperty(Sxsmp.Network.Traffic.BasicStatus.TagsId, ifIndex, (int)Sxsmp.Network.Traffic.BasicStatus.BitIndex.TxByteCount)?.GetValue();  // counter.SentOctets
+            if (octets != null)
             {
                 // Byte counts are read with GetValue so they can pass through Convert.ToUInt64,
                 // which throws on a negative number or non-numeric text.
-                this.StatusList.Add(new StatusItemViewModel(Resources.StringResources.Property_SndPacketBytes, Utilities.FormatSize_Bytes(Convert.ToUInt64(tmp))));
+                this.StatusList.Add(new StatusItemViewModel(Resources.StringResources.Property_SndPacketBytes, Utilities.FormatSize_Bytes(Convert.ToUInt64(octets))));
             }
 
             // ■受信パケット
-            value = device.GetProperty(3150850, ifIndex, 0)?.ToString();  // counter.ReceivedPackets
+            value = device.GetProperty(Sxsmp.Network.Traffic.BasicStatus.TagsId, ifIndex, (int)Sxsmp.Network.Traffic.BasicStatus.BitIndex.RxPacketCount)?.ToString();  // counter.ReceivedPackets
             if (value != null)
             {
                 this.StatusList.Add(new StatusItemViewModel(Resources.StringResources.Property_RcvPacketNum, $"{value} {Resources.StringResources.Property_Num}"));
             }
             // 受信量
-            tmp = device.GetProperty(3150850, ifIndex, 1)?.GetValue();  // counter.ReceivedOctets
-            if (tmp != null)
+            octets = device.GetProperty(Sxsmp.Network.Traffic.BasicStatus.TagsId, ifIndex, (int)Sxsmp.Network.Traffic.BasicStatus.BitIndex.RxByteCount)?.GetValue();  // counter.ReceivedOctets
+            if (octets != null)
             {
-                this.StatusList.Add(new StatusItemViewModel(Resources.StringResources.Property_RcvPacketBytes, Utilities.FormatSize_Bytes(Convert.ToUInt64(tmp))));
+                this.StatusList.Add(new StatusItemViewModel(Resources.StringResources.Property_RcvPacketBytes, Utilities.FormatSize_Bytes(Convert.ToUInt64(octets))));
             }
 
             // ■送信できなかったパケット
-            value = device.GetProperty(3150851, ifIndex, 2)?.ToString();  // counter.FailedSentPackets
+            value = device.GetProperty(Sxsmp.Network.Traffic.ErrorStatus.TagsId, ifIndex, (int)Sxsmp.Network.Traffic.ErrorStatus.BitIndex.TxErrorPacketCount)?.ToString();  // counter.FailedSentPackets
             if (value != null)
             {
                 // Failed counts use the Property_Count unit where the sent and received counts use
@@ -110,23 +110,23 @@ namespace Garlatix.AmcWebService.Models
                 this.StatusList.Add(new StatusItemViewModel(Resources.StringResources.Property_LostSndPacketNum, $"{value} {Resources.StringResources.Property_Count}"));
             }
             // 送信量
-            tmp = device.GetProperty(3150851, ifIndex, 3)?.GetValue();  // counter.FailedSentOctets
-            if (tmp != null)
+            octets = device.GetProperty(Sxsmp.Network.Traffic.ErrorStatus.TagsId, ifIndex, (int)Sxsmp.Network.Traffic.ErrorStatus.BitIndex.TxErrorByteCount)?.GetValue();  // counter.FailedSentOctets
+            if (octets != null)
             {
-                this.StatusList.Add(new StatusItemViewModel(Resources.StringResources.Property_LostSndPacketBytes, Utilities.FormatSize_Bytes(Convert.ToUInt64(tmp))));
+                this.StatusList.Add(new StatusItemViewModel(Resources.StringResources.Property_LostSndPacketBytes, Utilities.FormatSize_Bytes(Convert.ToUInt64(octets))));
             }
 
             // ■受信できなかったパケット
-            value = device.GetProperty(3150851, ifIndex, 0)?.ToString();  // counter.FailedReceivedPackets
+            value = device.GetProperty(Sxsmp.Network.Traffic.ErrorStatus.TagsId, ifIndex, (int)Sxsmp.Network.Traffic.ErrorStatus.BitIndex.RxErrorPacketCount)?.ToString();  // counter.FailedReceivedPackets
             if (value != null)
             {
                 this.StatusList.Add(new StatusItemViewModel(Resources.StringResources.Property_LostRcvPacketNum, $"{value} {Resources.StringResources.Property_Count}"));
             }
             // 受信量
-            tmp = device.GetProperty(3150851, ifIndex, 1)?.GetValue();  // counter.FailedReceivedOctets
-            if (tmp != null)
+            octets = device.GetProperty(Sxsmp.Network.Traffic.ErrorStatus.TagsId, ifIndex, (int)Sxsmp.Network.Traffic.ErrorStatus.BitIndex.RxErrorByteCount)?.GetValue();  // counter.FailedReceivedOctets
+            if (octets != null)
             {
-                this.StatusList.Add(new StatusItemViewModel(Resources.StringResources.Property_LostRcvPacketBytes, Utilities.FormatSize_Bytes(Convert.ToUInt64(tmp))));
+                this.StatusList.Add(new StatusItemViewModel(Resources.StringResources.Property_LostRcvPacketBytes, Utilities.FormatSize_Bytes(Convert.ToUInt64(octets))));
             }
         }
     }

@@ -14,30 +14,30 @@ namespace Garlatix.AmcWebService.Models
       StatusList = new List<StatusItemViewModel>();
       StatusList.Add( new StatusItemViewModel( Property_General ) );
 
-      var status = device.GetProperty( (int)Sxsmp.IF.USB.BasicInfo.TagsId, ifIndex, 0 )?.GetValue();
+      var status = device.GetProperty( Sxsmp.IF.USB.BasicInfo.TagsId, ifIndex, (int)Sxsmp.IF.USB.BasicInfo.BitIndex.IfEnable )?.GetValue();
       if( status != null && status is bool )
       {
         StatusList.Add( new StatusItemViewModel( Property_Func, ( bool )status ? Property_Enable : Property_Disable ) );
       }
 
       // Stays 0 when the BasicStatus tag is absent or not a byte, so no device sections are added.
-      var typeNum = 0;
-      var type = device.GetProperty( (int)Sxsmp.IF.USB.BasicStatus.TagsId, ifIndex, 0)?.GetValue();
-      if( type != null && type is byte )
+      var deviceCount = 0;
+      var countValue = device.GetProperty( Sxsmp.IF.USB.BasicStatus.TagsId, ifIndex, (int)Sxsmp.IF.USB.BasicStatus.BitIndex.ConnectedCount)?.GetValue();
+      if( countValue != null && countValue is byte )
       {
-        typeNum = ( byte )type;
+        deviceCount = ( byte )countValue;
       }
 
       // Each array is one column of the device table. Entry i of every array describes the same
       // device.
-      var names = device.GetProperty( (int)Sxsmp.IF.USB.BasicStatus.TagsId, ifIndex, (int)Sxsmp.IF.USB.BasicStatus.BitIndex.DeviceNameList )?.ToArray();
-      var vendors = device.GetProperty( (int)Sxsmp.IF.USB.BasicStatus.TagsId, ifIndex, (int)Sxsmp.IF.USB.BasicStatus.BitIndex.ManufactureNameList )?.ToArray();
-      var speeds = device.GetProperty( (int)Sxsmp.IF.USB.BasicStatus.TagsId, ifIndex, (int)Sxsmp.IF.USB.BasicStatus.BitIndex.USBSpeedList )?.ToArray();
-      var connectedPCs = device.GetProperty( (int)Sxsmp.IF.USB.BasicStatus.TagsId, ifIndex, (int)Sxsmp.IF.USB.BasicStatus.BitIndex.ConnectedPCList )?.ToArray();
-      var times = device.GetProperty( (int)Sxsmp.IF.USB.BasicStatus.TagsId, ifIndex, (int)Sxsmp.IF.USB.BasicStatus.BitIndex.DurationList )?.ToArray();
+      var names = device.GetProperty( Sxsmp.IF.USB.BasicStatus.TagsId, ifIndex, (int)Sxsmp.IF.USB.BasicStatus.BitIndex.DeviceNameList )?.ToArray();
+      var vendors = device.GetProperty( Sxsmp.IF.USB.BasicStatus.TagsId, ifIndex, (int)Sxsmp.IF.USB.BasicStatus.BitIndex.ManufactureNameList )?.ToArray();
+      var speeds = device.GetProperty( Sxsmp.IF.USB.BasicStatus.TagsId, ifIndex, (int)Sxsmp.IF.USB.BasicStatus.BitIndex.USBSpeedList )?.ToArray();
+      var connectedPCs = device.GetProperty( Sxsmp.IF.USB.BasicStatus.TagsId, ifIndex, (int)Sxsmp.IF.USB.BasicStatus.BitIndex.ConnectedPCList )?.ToArray();
+      var times = device.GetProperty( Sxsmp.IF.USB.BasicStatus.TagsId, ifIndex, (int)Sxsmp.IF.USB.BasicStatus.BitIndex.DurationList )?.ToArray();
 
-      // typeNum is the device count reported at sub-index 0 of BasicStatus.
-      for( int i = 0; i < typeNum; i++ )
+      // deviceCount is the device count reported at sub-index 0 of BasicStatus.
+      for( int i = 0; i < deviceCount; i++ )
       {
         // Section headers are 1-based, so the first device shows as [1].
         StatusList.Add( new StatusItemViewModel( $"{Property_DeviceInfo} [{i + 1}]" ) );
@@ -57,10 +57,10 @@ namespace Garlatix.AmcWebService.Models
         var speed = speeds?[i].GetValue();
         if( speed != null && speed is byte )
         {
-          var frequency = ( ( byte )speed ).ToEnum<Sxsmp.IF.USB.BasicStatus.USBSpeed>();
+          var usbSpeed = ( ( byte )speed ).ToEnum<Sxsmp.IF.USB.BasicStatus.USBSpeed>();
           string? text = null;
           // A speed outside the four known values adds no row.
-          switch ( frequency )
+          switch ( usbSpeed )
           {
             case Sxsmp.IF.USB.BasicStatus.USBSpeed.LowSpeed:
               text = Property_LowSpeed;
@@ -107,8 +107,8 @@ namespace Garlatix.AmcWebService.Models
     {
       return new List<(int, int)>()
       {
-        ((int)Sxsmp.IF.USB.BasicInfo.TagsId, ifIndex),
-        ((int)Sxsmp.IF.USB.BasicStatus.TagsId, ifIndex)
+        (Sxsmp.IF.USB.BasicInfo.TagsId, ifIndex),
+        (Sxsmp.IF.USB.BasicStatus.TagsId, ifIndex)
       };
     }
   }

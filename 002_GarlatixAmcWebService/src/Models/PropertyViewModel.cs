@@ -28,7 +28,7 @@ namespace Garlatix.AmcWebService.Models
 
             // GetProperty takes a tag, an interface index and an item. The ?. means a null result
             // skips the row, and every optional row below follows this pattern.
-            value = device.GetProperty( 0x101202, 0, 0x1 )?.ToString();
+            value = device.GetProperty( Sxsmp.System.Info.MachineInfo.TagsId, 0, ( int )Sxsmp.System.Info.MachineInfo.BitIndex.ProductName )?.ToString();
             if( value != null )
             {
                 StatusList.Add( 
@@ -39,14 +39,14 @@ namespace Garlatix.AmcWebService.Models
             StatusList.Add( 
                 new StatusItemViewModel( StringResources.Property_IPAddress , device.IpAddress.ToIpAddressString() ) );
 
-            value = device.GetProperty( 0x101202, 0, 0x4 )?.ToString();
+            value = device.GetProperty( Sxsmp.System.Info.MachineInfo.TagsId, 0, ( int )Sxsmp.System.Info.MachineInfo.BitIndex.HostName )?.ToString();
             if( value != null )
             {
                 StatusList.Add( 
                     new StatusItemViewModel( StringResources.Property_HostName , value ) );
             }
 
-            value = device.GetProperty( 0x101202, 0, 0x2 )?.ToString();
+            value = device.GetProperty( Sxsmp.System.Info.MachineInfo.TagsId, 0, ( int )Sxsmp.System.Info.MachineInfo.BitIndex.FirmwareVersion )?.ToString();
             if( value != null )
             {
                 var valueSplit = value.Split( new char[] { ',' } );
@@ -61,7 +61,7 @@ namespace Garlatix.AmcWebService.Models
             // The update time is converted to local time before being formatted with the resource
             // format string.
             StatusList.Add( 
-                new StatusItemViewModel( StringResources.Property_UpdateTime , ( ( DateTime )device.UpdatedTime ).ToLocalTime().ToString( StringResources.Property_TimeFormat ) ) );
+                new StatusItemViewModel( StringResources.Property_UpdateTime , device.UpdatedTime.ToLocalTime().ToString( StringResources.Property_TimeFormat ) ) );
 
             bool hasStatus = false;
 
@@ -70,7 +70,7 @@ namespace Garlatix.AmcWebService.Models
 
             // Two bytes per CPU: the whole percent, then the hundredths. For example {12, 5} is
             // shown as "12.05 %". An odd trailing byte is never read.
-            var cpuUsage = device.GetProperty( 0x102401, 0, 0x0 )?.GetValue() as byte[];
+            var cpuUsage = device.GetProperty( Sxsmp.System.Status.BasicStatus.TagsId, 0, ( int )Sxsmp.System.Status.BasicStatus.BitIndex.CpuUtil )?.GetValue() as byte[];
             if( cpuUsage != null )
             {
                 // The CPU count is the byte count divided by two.
@@ -95,7 +95,7 @@ namespace Garlatix.AmcWebService.Models
                 hasStatus = true;
             }
 
-            var elapsedTimeValue = device.GetProperty( 0x102401, 0, 0x1 )?.GetValue();
+            var elapsedTimeValue = device.GetProperty( Sxsmp.System.Status.BasicStatus.TagsId, 0, ( int )Sxsmp.System.Status.BasicStatus.BitIndex.TickCount )?.GetValue();
             if( elapsedTimeValue != null && elapsedTimeValue is uint )
             {
                 uint elapsedTime = ( uint )elapsedTimeValue;
@@ -106,7 +106,7 @@ namespace Garlatix.AmcWebService.Models
                 hasStatus = true;
             }
 
-            value = device.GetProperty( 0x102402, 0, 0x0 )?.ToString();
+            value = device.GetProperty( Sxsmp.System.Status.ErrorStatus.TagsId, 0, ( int )Sxsmp.System.Status.ErrorStatus.BitIndex.KernelPanicCount )?.ToString();
             if( value != null )
             {
                 StatusList.Add( 
@@ -114,7 +114,7 @@ namespace Garlatix.AmcWebService.Models
                 hasStatus = true;
             }
 
-            value = device.GetProperty( 0x102402, 0, 0x1 )?.ToString();
+            value = device.GetProperty( Sxsmp.System.Status.ErrorStatus.TagsId, 0, ( int )Sxsmp.System.Status.ErrorStatus.BitIndex.OutOfMemoryCount )?.ToString();
             if( value != null )
             {
                 StatusList.Add( 
@@ -137,7 +137,7 @@ namespace Garlatix.AmcWebService.Models
         {
             return new List<(int tag, int ifIndex)>()
             {
-                ( 0x101202, 0 ), ( 0x101205, 0 ), ( 0x102401, 0 ), ( 0x102402, 0 )
+                ( Sxsmp.System.Info.MachineInfo.TagsId, 0 ), ( Sxsmp.System.Info.ServiceInfo.TagsId, 0 ), ( Sxsmp.System.Status.BasicStatus.TagsId, 0 ), ( Sxsmp.System.Status.ErrorStatus.TagsId, 0 )
             };
         }
     }
@@ -153,7 +153,7 @@ namespace Garlatix.AmcWebService.Models
 
             StatusList.Add( new StatusItemViewModel( StringResources.Property_General ) );
 
-            var enable = device.GetProperty( 0x201201, ifIndex, 0x0 )?.GetValue();
+            var enable = device.GetProperty( WiredInfo.TagsId, ifIndex, ( int )WiredInfo.BitIndex.IfEnable )?.GetValue();
             if( enable != null && enable is bool )
             {
                 StatusList.Add( new StatusItemViewModel( StringResources.Property_Func , ( bool )enable ? StringResources.Property_Enable : StringResources.Property_Disable ) );
@@ -166,13 +166,13 @@ namespace Garlatix.AmcWebService.Models
                 }
             }
 
-            var value = device.GetProperty( 0x201201, ifIndex, 0x1 )?.ToString();
+            var value = device.GetProperty( WiredInfo.TagsId, ifIndex, ( int )WiredInfo.BitIndex.MacAddress )?.ToString();
             if( value != null )
             {
                 StatusList.Add( new StatusItemViewModel( StringResources.Property_EthernetAddress , value ) );
             }
 
-            var linkSpeedValue = device.GetProperty( 0x201201, ifIndex, 0x2 )?.GetValue();
+            var linkSpeedValue = device.GetProperty( WiredInfo.TagsId, ifIndex, ( int )WiredInfo.BitIndex.LinkSpeed )?.GetValue();
             WiredInfo.LinkSpeed linkSpeed;
             // Enum.TryParse also accepts any numeric string. A value that matches no case below
             // leaves linkSpeedText null, and the row is still added.
@@ -203,7 +203,7 @@ namespace Garlatix.AmcWebService.Models
                 StatusList.Add( new StatusItemViewModel( StringResources.Property_LinkSpeed , linkSpeedText ) );
             }
 
-            var linkDown = device.GetProperty( 0x201403, ifIndex, 0x0 )?.ToString();
+            var linkDown = device.GetProperty( Sxsmp.IF.Wired.ErrorStatus.TagsId, ifIndex, ( int )Sxsmp.IF.Wired.ErrorStatus.BitIndex.LinkDownCount )?.ToString();
             if( linkDown != null )
             {
                 StatusList.Add( new StatusItemViewModel( StringResources.Property_LinkDown , string.Format( "{0} {1}" , linkDown , StringResources.Property_Count ) ) );
@@ -211,7 +211,7 @@ namespace Garlatix.AmcWebService.Models
 
             // The rows from the shared base helper come after the wired rows, for the same
             // ifIndex.
-            SetupDisplayNetowrkTagsList( device, ifIndex );
+            SetupDisplayNetworkTagsList( device, ifIndex );
         }
 
         /// <summary>
@@ -221,7 +221,7 @@ namespace Garlatix.AmcWebService.Models
         {
             return new List<(int tag, int ifIndex)>()
             {
-                ( 0x201201, ifIndex ), ( 0x201402, ifIndex ), ( 0x201403, ifIndex ), ( 0x302201, ifIndex ), ( 0x301402, ifIndex ), ( 0x301403, ifIndex )
+                ( WiredInfo.TagsId, ifIndex ), ( Sxsmp.IF.Wired.BasicStatus.TagsId, ifIndex ), ( Sxsmp.IF.Wired.ErrorStatus.TagsId, ifIndex ), ( Sxsmp.Network.IP.BasicInfo.TagsId, ifIndex ), ( Sxsmp.Network.Traffic.BasicStatus.TagsId, ifIndex ), ( Sxsmp.Network.Traffic.ErrorStatus.TagsId, ifIndex )
             };
         }
     }
@@ -238,7 +238,7 @@ namespace Garlatix.AmcWebService.Models
 
             StatusList.Add( new StatusItemViewModel( StringResources.Property_General ) );
 
-            var enable = device.GetProperty( 0x202201, ifIndex, 0x0 )?.GetValue();
+            var enable = device.GetProperty( HalInfo.TagsId, ifIndex, ( int )HalInfo.BitIndex.IfEnable )?.GetValue();
             if( enable != null && enable is bool )
             {
                 StatusList.Add( new StatusItemViewModel( StringResources.Property_Func , ( bool )enable ? StringResources.Property_Enable : StringResources.Property_Disable ) );
@@ -250,13 +250,13 @@ namespace Garlatix.AmcWebService.Models
                 }
             }
 
-            var value = device.GetProperty( 0x202201, ifIndex, 0x1 )?.ToString();
+            var value = device.GetProperty( HalInfo.TagsId, ifIndex, ( int )HalInfo.BitIndex.MacAddress )?.ToString();
             if( value != null )
             {
                 StatusList.Add( new StatusItemViewModel( StringResources.Property_EthernetAddress , value ) );
             }
 
-            var ieeeModeValue = device.GetProperty( 0x202201, ifIndex, 0x2 )?.GetValue();
+            var ieeeModeValue = device.GetProperty( HalInfo.TagsId, ifIndex, ( int )HalInfo.BitIndex.IEEEMode )?.GetValue();
             HalInfo.WirelessMode wMode;
             // Enum.TryParse also accepts any numeric string, so an undefined value still reaches
             // the flag checks below.
@@ -276,16 +276,16 @@ namespace Garlatix.AmcWebService.Models
                 StatusList.Add( new StatusItemViewModel( StringResources.Property_IEEEMode , ieeeModetext ) );
             }
 
-            value = device.GetProperty( 0x202201, ifIndex, 0x3 )?.ToString();
+            value = device.GetProperty( HalInfo.TagsId, ifIndex, ( int )HalInfo.BitIndex.Channel )?.ToString();
             if( value != null )
             {
                 StatusList.Add( new StatusItemViewModel( StringResources.Property_Channel , value ) );
             }
 
-            var channelWidthValue = device.GetProperty( 0x202201, ifIndex, 0x5 )?.GetValue();
+            var channelWidthValue = device.GetProperty( HalInfo.TagsId, ifIndex, ( int )HalInfo.BitIndex.ChannelWidth )?.GetValue();
             // The width is read before the ex channel row is built because that row depends on it.
             // The width row itself is added after it.
-            var exChannelValue = device.GetProperty( 0x202201, ifIndex, 0x4 )?.GetValue();
+            var exChannelValue = device.GetProperty( HalInfo.TagsId, ifIndex, ( int )HalInfo.BitIndex.ExChannel )?.GetValue();
 
             if( exChannelValue != null )
             {
@@ -308,48 +308,48 @@ namespace Garlatix.AmcWebService.Models
                 StatusList.Add( new StatusItemViewModel( StringResources.Property_ChannelWidth , value ) );
             }
 
-            value = device.GetProperty( 0x202402, ifIndex, 0x0 )?.ToString();
+            value = device.GetProperty( Sxsmp.IF.HAL.BasicStatus.TagsId, ifIndex, ( int )Sxsmp.IF.HAL.BasicStatus.BitIndex.BeaconRssi )?.ToString();
             if( value != null )
             {
                 StatusList.Add( new StatusItemViewModel( StringResources.Property_RssiBeacon , string.Format( "{0} {1}" , value , StringResources.Property_dBm ) ) );
             }
-            value = device.GetProperty( 0x202402, ifIndex, 0x1 )?.ToString();
+            value = device.GetProperty( Sxsmp.IF.HAL.BasicStatus.TagsId, ifIndex, ( int )Sxsmp.IF.HAL.BasicStatus.BitIndex.DataRssi )?.ToString();
             if( value != null )
             {
                 StatusList.Add( new StatusItemViewModel( StringResources.Property_RssiData , string.Format( "{0} {1}" , value , StringResources.Property_dBm ) ) );
             }
-            value = device.GetProperty( 0x202402, ifIndex, 0x2 )?.ToString();
+            value = device.GetProperty( Sxsmp.IF.HAL.BasicStatus.TagsId, ifIndex, ( int )Sxsmp.IF.HAL.BasicStatus.BitIndex.NoiseFloor )?.ToString();
             if( value != null )
             {
                 StatusList.Add( new StatusItemViewModel( StringResources.Property_Noise , string.Format( "{0} {1}" , value , StringResources.Property_dBm ) ) );
             }
-            value = device.GetProperty( 0x202402, ifIndex, 0x3 )?.ToString();
+            value = device.GetProperty( Sxsmp.IF.HAL.BasicStatus.TagsId, ifIndex, ( int )Sxsmp.IF.HAL.BasicStatus.BitIndex.DfsRadarCount )?.ToString();
             if( value != null )
             {
                 StatusList.Add( new StatusItemViewModel( StringResources.Property_DfsMoveCount , string.Format( "{0} {1}" , value , StringResources.Property_Count ) ) );
             }
 
-            value = device.GetProperty( 0x202403, ifIndex, 0x0 )?.ToString();
+            value = device.GetProperty( Sxsmp.IF.HAL.ErrorStatus.TagsId, ifIndex, ( int )Sxsmp.IF.HAL.ErrorStatus.BitIndex.CrcErrorCount )?.ToString();
             if( value != null )
             {
                 StatusList.Add( new StatusItemViewModel( StringResources.Property_CrcError , string.Format( "{0} {1}" , value , StringResources.Property_Count ) ) );
             }
-            value = device.GetProperty( 0x202403, ifIndex, 0x1 )?.ToString();
+            value = device.GetProperty( Sxsmp.IF.HAL.ErrorStatus.TagsId, ifIndex, ( int )Sxsmp.IF.HAL.ErrorStatus.BitIndex.PhyErrorCount )?.ToString();
             if( value != null )
             {
                 StatusList.Add( new StatusItemViewModel( StringResources.Property_PhyError , string.Format( "{0} {1}" , value , StringResources.Property_Count ) ) );
             }
-            value = device.GetProperty( 0x202403, ifIndex, 0x2 )?.ToString();
+            value = device.GetProperty( Sxsmp.IF.HAL.ErrorStatus.TagsId, ifIndex, ( int )Sxsmp.IF.HAL.ErrorStatus.BitIndex.BeaconMiss )?.ToString();
             if( value != null )
             {
                 StatusList.Add( new StatusItemViewModel( StringResources.Property_BeaconMiss , string.Format( "{0} {1}" , value , StringResources.Property_Count ) ) );
             }
-            value = device.GetProperty( 0x202403, ifIndex, 0x3 )?.ToString();
+            value = device.GetProperty( Sxsmp.IF.HAL.ErrorStatus.TagsId, ifIndex, ( int )Sxsmp.IF.HAL.ErrorStatus.BitIndex.BeaconStack )?.ToString();
             if( value != null )
             {
                 StatusList.Add( new StatusItemViewModel( StringResources.Property_BeaconStack , string.Format( "{0} {1}" , value , StringResources.Property_Count ) ) );
             }
-            value = device.GetProperty( 0x202403, ifIndex, 0x4 )?.ToString();
+            value = device.GetProperty( Sxsmp.IF.HAL.ErrorStatus.TagsId, ifIndex, ( int )Sxsmp.IF.HAL.ErrorStatus.BitIndex.ChipReset )?.ToString();
             if( value != null )
             {
                 StatusList.Add( new StatusItemViewModel( StringResources.Property_ChipReset , string.Format( "{0} {1}" , value , StringResources.Property_Count ) ) );
@@ -375,7 +375,7 @@ namespace Garlatix.AmcWebService.Models
                 // numbered heading.
                 StatusList.Add( new StatusItemViewModel( string.Format( "{0} {1}" , StringResources.Property_Interface , ( i + 1 ) ) ) );
 
-                var enable = device.GetProperty( 0x203201, child_ifIndex, 0x0 )?.GetValue();
+                var enable = device.GetProperty( VapInfo.TagsId, child_ifIndex, ( int )VapInfo.BitIndex.IfEnable )?.GetValue();
                 if( enable != null && enable is bool )
                 {
                     StatusList.Add( new StatusItemViewModel( StringResources.Property_Func , ( bool )enable ? StringResources.Property_Enable : StringResources.Property_Disable ) );
@@ -387,22 +387,22 @@ namespace Garlatix.AmcWebService.Models
                     }
                 }
 
-                value = device.GetProperty( 0x30A201, child_ifIndex, 0x0 )?.ToString();
+                value = device.GetProperty( MeshInfo.TagsId, child_ifIndex, ( int )MeshInfo.BitIndex.MeshId )?.ToString();
                 if( value != null )
                 {
                     StatusList.Add( new StatusItemViewModel( StringResources.Property_MeshID , value ) );
                 }
-                value = device.GetProperty( 0x203201, child_ifIndex, 0x5 )?.ToString();
+                value = device.GetProperty( VapInfo.TagsId, child_ifIndex, ( int )VapInfo.BitIndex.Ssid )?.ToString();
                 if( value != null )
                 {
                     StatusList.Add( new StatusItemViewModel( StringResources.Property_SSID , value ) );
                 }
-                value = device.GetProperty( 0x203201, child_ifIndex, 0x1 )?.ToString();
+                value = device.GetProperty( VapInfo.TagsId, child_ifIndex, ( int )VapInfo.BitIndex.MacAddress )?.ToString();
                 if( value != null )
                 {
                     StatusList.Add( new StatusItemViewModel( StringResources.Property_BSSID , value ) );
                 }
-                var wirelessMode = device.GetProperty( 0x203201, child_ifIndex, 0x3 )?.GetValue();
+                var wirelessMode = device.GetProperty( VapInfo.TagsId, child_ifIndex, ( int )VapInfo.BitIndex.WirelessMode )?.GetValue();
                 if( wirelessMode != null && Enum.TryParse( wirelessMode.ToString(), out VapInfo.WirelessMode mode ) )
                 {
                     switch( mode )
@@ -429,7 +429,7 @@ namespace Garlatix.AmcWebService.Models
                     StatusList.Add( new StatusItemViewModel( StringResources.Property_WirelessMode , value ) );
                 }
 
-                var meshAbility = device.GetProperty( 0x30A201, child_ifIndex, 0x1 )?.GetValue();
+                var meshAbility = device.GetProperty( MeshInfo.TagsId, child_ifIndex, ( int )MeshInfo.BitIndex.Ability )?.GetValue();
                 if( meshAbility != null && meshAbility is byte )
                 {
                     // Each capability bit is tested on its own, so both rows are always added
@@ -442,23 +442,23 @@ namespace Garlatix.AmcWebService.Models
                     StatusList.Add( new StatusItemViewModel( StringResources.Property_MeshAutoRefresh , meshAutoRefresh ? StringResources.Property_Enable : StringResources.Property_Disable ) );
                 }
 
-                var linkSpeed = device.GetProperty( 0x203201, child_ifIndex, 0x2 )?.GetValue();
+                var linkSpeed = device.GetProperty( VapInfo.TagsId, child_ifIndex, ( int )VapInfo.BitIndex.LinkSpeed )?.GetValue();
                 if( linkSpeed != null )
                 {
                     // Convert.ToUInt32 accepts any numeric boxed type here.
                     StatusList.Add( new StatusItemViewModel( StringResources.Property_LinkSpeed , Utilities.FormatSize_bps( Convert.ToUInt32( linkSpeed ) ) ) );
                 }
-                var wds = device.GetProperty( 0x203201, child_ifIndex, 0x4 )?.GetValue();
+                var wds = device.GetProperty( VapInfo.TagsId, child_ifIndex, ( int )VapInfo.BitIndex.WdsMode )?.GetValue();
                 if( wds != null && wds is bool )
                 {
                     StatusList.Add( new StatusItemViewModel( StringResources.Property_WDS , ( bool )wds ? StringResources.Property_Enable : StringResources.Property_Disable ) );
                 }
-                var stealth = device.GetProperty( 0x203201, child_ifIndex, 0x6 )?.GetValue();
+                var stealth = device.GetProperty( VapInfo.TagsId, child_ifIndex, ( int )VapInfo.BitIndex.HiddenSsid )?.GetValue();
                 if( stealth != null && stealth is bool )
                 {
                     StatusList.Add( new StatusItemViewModel( StringResources.Property_Stealth , ( bool )stealth ? StringResources.Property_Enable : StringResources.Property_Disable ) );
                 }
-                var authMode = device.GetProperty( 0x203201, child_ifIndex, 0x7 )?.GetValue();
+                var authMode = device.GetProperty( VapInfo.TagsId, child_ifIndex, ( int )VapInfo.BitIndex.AuthType )?.GetValue();
                 if( authMode != null && Enum.TryParse( authMode.ToString(), out VapInfo.AuthType authType ) )
                 {
                     // Enum.GetValues returns members in ascending value order, so the joined text
@@ -468,7 +468,7 @@ namespace Garlatix.AmcWebService.Models
                     value = string.Empty;
                     foreach( VapInfo.AuthType flag in authFlag )
                     {
-                        if( ( ( VapInfo.AuthType ) authType & flag ) == flag )
+                        if( ( authType & flag ) == flag )
                         {
                             string authText = string.Empty;
                             switch( flag )
@@ -517,7 +517,7 @@ namespace Garlatix.AmcWebService.Models
                     }
                     StatusList.Add( new StatusItemViewModel( StringResources.Property_AuthType , value ) );
                 }
-                var encType = device.GetProperty( 0x203201, child_ifIndex, 0x8 )?.GetValue();
+                var encType = device.GetProperty( VapInfo.TagsId, child_ifIndex, ( int )VapInfo.BitIndex.EncryptType )?.GetValue();
                 if( encType != null && Enum.TryParse( encType.ToString(), out VapInfo.EncryptType encryptType ) )
                 {
                     // This uses the same joining and ordering as the auth type above, and the same
@@ -526,7 +526,7 @@ namespace Garlatix.AmcWebService.Models
                     value = string.Empty;
                     foreach( VapInfo.EncryptType flag in encFlags )
                     {
-                        if( ( ( VapInfo.EncryptType )encryptType & flag ) == flag )
+                        if( ( encryptType & flag ) == flag )
                         {
                             string encText = string.Empty;
                             switch( flag )
@@ -564,24 +564,24 @@ namespace Garlatix.AmcWebService.Models
                     StatusList.Add( new StatusItemViewModel( StringResources.Property_EncType , value ) );
                 }
                 // Item 0x1 is read and shown before item 0x0, so BackScan comes before ChildNum.
-                value = device.GetProperty( 0x203402, child_ifIndex, 0x1 )?.ToString();
+                value = device.GetProperty( Sxsmp.IF.VAP.BasicStatus.TagsId, child_ifIndex, ( int )Sxsmp.IF.VAP.BasicStatus.BitIndex.BackscanCount )?.ToString();
                 if( value != null )
                 {
                     StatusList.Add( new StatusItemViewModel( StringResources.Property_BackScan , string.Format( "{0} {1}" , value , StringResources.Property_Count ) ) );
                 }
-                value = device.GetProperty( 0x203402, child_ifIndex, 0x0 )?.ToString();
+                value = device.GetProperty( Sxsmp.IF.VAP.BasicStatus.TagsId, child_ifIndex, ( int )Sxsmp.IF.VAP.BasicStatus.BitIndex.StationCount )?.ToString();
                 if( value != null )
                 {
                     StatusList.Add( new StatusItemViewModel( StringResources.Property_ChildNum , value ) );
                 }
                 ushort childNum;
-                value = device.GetProperty( 0x203404, child_ifIndex, 0x0 )?.ToString();
+                value = device.GetProperty( Sxsmp.IF.VAP.StationStatus.TagsId, child_ifIndex, ( int )Sxsmp.IF.VAP.StationStatus.BitIndex.ConnectedCount )?.ToString();
                 // The station rows are built only when the count parses as a ushort greater than
                 // 0.
                 if( value != null && UInt16.TryParse( value, out childNum ) && childNum > 0 )
                 {
-                    var childStation = ( device.GetProperty( 0x203404, child_ifIndex, 0x1 ) )?.ToArray();
-                    var childRssi = ( device.GetProperty( 0x203404, child_ifIndex, 0x2 ) )?.ToArray();
+                    var childStation = ( device.GetProperty( Sxsmp.IF.VAP.StationStatus.TagsId, child_ifIndex, ( int )Sxsmp.IF.VAP.StationStatus.BitIndex.ConnectedAddressList ) )?.ToArray();
+                    var childRssi = ( device.GetProperty( Sxsmp.IF.VAP.StationStatus.TagsId, child_ifIndex, ( int )Sxsmp.IF.VAP.StationStatus.BitIndex.ConnectedRssiList ) )?.ToArray();
                     if( childStation != null || childRssi != null )
                     {
                         // Each non-null array must hold at least childNum elements. A shorter
@@ -603,19 +603,19 @@ namespace Garlatix.AmcWebService.Models
 
                 // The rows from this shared helper come after the station list and before the
                 // link-down, auth and assoc error counters of the same child.
-                SetupDisplayNetowrkTagsList( device, child_ifIndex );
+                SetupDisplayNetworkTagsList( device, child_ifIndex );
 
-                value = device.GetProperty( 0x203403, child_ifIndex, 0x0 )?.ToString();
+                value = device.GetProperty( Sxsmp.IF.VAP.ErrorStatus.TagsId, child_ifIndex, ( int )Sxsmp.IF.VAP.ErrorStatus.BitIndex.LinkDownCount )?.ToString();
                 if( value != null )
                 {
                     StatusList.Add( new StatusItemViewModel( StringResources.Property_LinkDown , string.Format( "{0} {1}" , value , StringResources.Property_Count ) ) );
                 }
-                value = device.GetProperty( 0x203403, child_ifIndex, 0x1 )?.ToString();
+                value = device.GetProperty( Sxsmp.IF.VAP.ErrorStatus.TagsId, child_ifIndex, ( int )Sxsmp.IF.VAP.ErrorStatus.BitIndex.AuthFailCount )?.ToString();
                 if( value != null )
                 {
                     StatusList.Add( new StatusItemViewModel( StringResources.Property_AuthError , string.Format( "{0} {1}" , value , StringResources.Property_Count ) ) );
                 }
-                value = device.GetProperty( 0x203403, child_ifIndex, 0x2 )?.ToString();
+                value = device.GetProperty( Sxsmp.IF.VAP.ErrorStatus.TagsId, child_ifIndex, ( int )Sxsmp.IF.VAP.ErrorStatus.BitIndex.AssociationFailCount )?.ToString();
                 if( value != null )
                 {
                     StatusList.Add( new StatusItemViewModel( StringResources.Property_AssocError , string.Format( "{0} {1}" , value , StringResources.Property_Count ) ) );
@@ -630,7 +630,7 @@ namespace Garlatix.AmcWebService.Models
         {
             return new List<(int tag, int ifIndex)>()
             {
-                ( 0x202201, ifIndex ), ( 0x202402, ifIndex ), ( 0x202403, ifIndex )
+                ( HalInfo.TagsId, ifIndex ), ( Sxsmp.IF.HAL.BasicStatus.TagsId, ifIndex ), ( Sxsmp.IF.HAL.ErrorStatus.TagsId, ifIndex )
             };
         }
 
@@ -642,14 +642,14 @@ namespace Garlatix.AmcWebService.Models
         {
             return new List<(int tag, int ifIndex)>()
             {
-                ( 0x30A201, ifIndex ), ( 0x203201, ifIndex ), ( 0x203402, ifIndex ), ( 0x203403, ifIndex ), ( 0x203404, ifIndex ), ( 0x302201, ifIndex ), ( 0x301402, ifIndex ), ( 0x301403, ifIndex )
+                ( MeshInfo.TagsId, ifIndex ), ( VapInfo.TagsId, ifIndex ), ( Sxsmp.IF.VAP.BasicStatus.TagsId, ifIndex ), ( Sxsmp.IF.VAP.ErrorStatus.TagsId, ifIndex ), ( Sxsmp.IF.VAP.StationStatus.TagsId, ifIndex ), ( Sxsmp.Network.IP.BasicInfo.TagsId, ifIndex ), ( Sxsmp.Network.Traffic.BasicStatus.TagsId, ifIndex ), ( Sxsmp.Network.Traffic.ErrorStatus.TagsId, ifIndex )
             };
         }
         /// <summary>
         /// Appends the given letter when the flag is set, with "/" before every letter except the
         /// first. wmode is passed by ref but is never changed here.
         /// </summary>
-        private void changeIEEEMode( HalInfo.WirelessMode flag, string charactor, ref HalInfo.WirelessMode wmode, ref string ieeeModetext, ref bool addSlash )
+        private void changeIEEEMode( HalInfo.WirelessMode flag, string character, ref HalInfo.WirelessMode wmode, ref string ieeeModetext, ref bool addSlash )
         {
             if( wmode.HasFlag( flag ) )
             {
@@ -657,7 +657,7 @@ namespace Garlatix.AmcWebService.Models
                 {
                     ieeeModetext += "/";
                 }
-                ieeeModetext += charactor;
+                ieeeModetext += character;
                 addSlash = true;
             }
         }

@@ -15,25 +15,25 @@ namespace Garlatix.AmcWebService.Models
       StatusList.Add( new StatusItemViewModel( Property_General ) );
 
       // Sub-index 0 holds the on/off flag. A missing or non-bool value adds no row.
-      var status = device.GetProperty(( int )Sxsmp.IF.VLAN.BasicInfo.TagsId, ifIndex, 0)?.GetValue();
+      var status = device.GetProperty(Sxsmp.IF.VLAN.BasicInfo.TagsId, ifIndex, (int)Sxsmp.IF.VLAN.BasicInfo.BitIndex.IfEnable)?.GetValue();
       if( status != null && status is bool )
       {
         StatusList.Add( new StatusItemViewModel( Property_Func, ( bool )status ? Property_Enable : Property_Disable ) );   
       }
 
-      var name = device.GetProperty((int)Sxsmp.IF.VLAN.BasicInfo.TagsId, ifIndex, 1)?.ToString();
-      if( name != null )
+      var vlanId = device.GetProperty(Sxsmp.IF.VLAN.BasicInfo.TagsId, ifIndex, (int)Sxsmp.IF.VLAN.BasicInfo.BitIndex.VLANId)?.ToString();
+      if( vlanId != null )
       {
-        StatusList.Add( new StatusItemViewModel( Property_VlanID, name ) );
+        StatusList.Add( new StatusItemViewModel( Property_VlanID, vlanId ) );
       }
 
-      var statusNum = device.GetProperty((int)Sxsmp.IF.VLAN.BasicInfo.TagsId, ifIndex, 3)?.GetValue();
-      if( statusNum != null && statusNum is byte )
+      var vlanTypeValue = device.GetProperty(Sxsmp.IF.VLAN.BasicInfo.TagsId, ifIndex, (int)Sxsmp.IF.VLAN.BasicInfo.BitIndex.VLANType)?.GetValue();
+      if( vlanTypeValue != null && vlanTypeValue is byte )
       {
-        var frequency = ( ( byte )statusNum ).ToEnum<Sxsmp.IF.VLAN.BasicInfo.VLANType>();
+        var vlanType = ( ( byte )vlanTypeValue ).ToEnum<Sxsmp.IF.VLAN.BasicInfo.VLANType>();
         string? text = null;
         // Only Managed and Native have labels. Any other type leaves text null and adds no row.
-        switch ( frequency )
+        switch ( vlanType )
         {
           case Sxsmp.IF.VLAN.BasicInfo.VLANType.Managed:
             text = Property_Admin;
@@ -57,7 +57,7 @@ namespace Garlatix.AmcWebService.Models
     {
       return new List<(int, int)>()
       {
-        ((int)Sxsmp.IF.VLAN.BasicInfo.TagsId, ifIndex),
+        (Sxsmp.IF.VLAN.BasicInfo.TagsId, ifIndex),
       };
     }
   }

@@ -15,7 +15,7 @@ namespace Garlatix.AmcWebService.Models
         {
             using (var db = SxsmpContext.Create())
             {
-                var machines = (hostId != null) ? db.MachineTable.Where(m => m.EthenetAddress == hostId) : db.MachineTable;
+                var machines = (hostId != null) ? db.MachineTable.Where(m => m.EthernetAddress == hostId) : db.MachineTable;
                 var query = from machine in machines
                             join info in db.MachineInfoTable on machine.Id equals info.MachineId
                             join location in db.LocationInfoTable on machine.Id equals location.MachineId into locations
@@ -26,7 +26,7 @@ namespace Garlatix.AmcWebService.Models
                 {
                     MachineId = row.machine.Id,
                     HostId = row.info.HostId,
-                    EthernetAddress = row.machine.EthenetAddress,
+                    EthernetAddress = row.machine.EthernetAddress,
                     IpAddress = row.info.IpAddress,
                     UpdatedTime = row.info.LastUpdateTime,
                     Location = row.location?.Location,
@@ -43,9 +43,9 @@ namespace Garlatix.AmcWebService.Models
         public List<DeviceInfo> GetDeviceBasicInfoList()
         {
             var tags = new List<(int tableId, int index)> {
-                (1053185, 0),
-                (1053186, 0),
-                (1053188, 0),
+                (Sxsmp.System.Info.InterfaceInfo.TagsId, 0),
+                (Sxsmp.System.Info.MachineInfo.TagsId, 0),
+                (Sxsmp.System.Info.InterfaceIndexInfo.TagsId, 0),
             };
 
             return GetDeviceInfoList(null).Select(device => GetProperties(device.EthernetAddress, tags)).ToList();

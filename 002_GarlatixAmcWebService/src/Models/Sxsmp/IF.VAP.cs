@@ -187,7 +187,7 @@ namespace Garlatix.AmcWebService.Models.Sxsmp
                     ConnectedCount,
 
                     /// <summary>接続先MACアドレスリスト</summary>
-                    ConnectedAddresList,
+                    ConnectedAddressList,
 
                     /// <summary>子機のRSSIのリスト</summary>
                     ConnectedRssiList,

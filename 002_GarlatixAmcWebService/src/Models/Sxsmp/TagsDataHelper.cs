@@ -106,7 +106,7 @@ namespace Garlatix.AmcWebService.Models.Sxsmp
 
       // Bit 0 is the connected count, and every list below holds that many entries. That count
       // must be decoded before the lists; otherwise they come out empty and read no bytes.
-      var connectedCountKey = FindKeys((int)TagsFields.TagsId.USBBasicStatus, 0,
+      var connectedCountKey = FindKeys((int)TagsFields.TagsId.USBBasicStatus, (int)IF.USB.BasicStatus.BitIndex.ConnectedCount,
         properties.Select(t => t.Item1).ToList()).FirstOrDefault();
       // The cast expects the count to have been stored as a byte, as the ConnectedCount case
       // stores it.
@@ -320,9 +320,9 @@ namespace Garlatix.AmcWebService.Models.Sxsmp
         {
             case IF.HAL.ErrorStatus.BitIndex.CrcErrorCount:
             case IF.HAL.ErrorStatus.BitIndex.PhyErrorCount:
-                UInt64 val_udint = data.ToValue<UInt64>(offset);
+                UInt64 val_ulong = data.ToValue<UInt64>(offset);
                 offset += sizeof(UInt64);
-                result = new TagsStatus<UInt64>(val_udint);
+                result = new TagsStatus<UInt64>(val_ulong);
                 break;
             case IF.HAL.ErrorStatus.BitIndex.BeaconMiss:
             case IF.HAL.ErrorStatus.BitIndex.BeaconStack:
@@ -382,7 +382,7 @@ namespace Garlatix.AmcWebService.Models.Sxsmp
             case IF.VSP.BasicInfo.BitIndex.IfEnable:
                 result = CreateProperty<bool>(data, ref offset);
                 break;
-            case IF.VSP.BasicInfo.BitIndex.SerilaIfIndex:
+            case IF.VSP.BasicInfo.BitIndex.SerialIfIndex:
                 result = CreateProperty<byte>(data, ref offset);
                 break;
             case IF.VSP.BasicInfo.BitIndex.PortName:
@@ -582,7 +582,7 @@ namespace Garlatix.AmcWebService.Models.Sxsmp
           offset += sizeof(UInt16); // next property position
           result = new TagsStatus<UInt16>(length);
           break;
-        case IF.VAP.StationStatus.BitIndex.ConnectedAddresList:
+        case IF.VAP.StationStatus.BitIndex.ConnectedAddressList:
           // The station count is read back from position 0 of Data, so this relies on
           // ConnectedCount being the first field of the record. While the offset is still 0
           // nothing has been read yet, and the list is skipped with a null result.
@@ -695,8 +695,8 @@ namespace Garlatix.AmcWebService.Models.Sxsmp
     {
       var dict = new Dictionary<int, (AnalyzeTagsRecordDataDelegate action, Type bitIndex)>();
 
-      dict[(int)TagsFields.TagsId.NetworkTraficBasicStatus] = (NetworkTraficBasicStatus, typeof(Network.Trafic.BasicStatus.BitIndex));
-      dict[(int)TagsFields.TagsId.NetworkTraficErrorStatus] = (NetworkTraficErrorStatus, typeof(Network.Trafic.ErrorStatus.BitIndex));
+      dict[(int)TagsFields.TagsId.NetworkTrafficBasicStatus] = (NetworkTrafficBasicStatus, typeof(Network.Traffic.BasicStatus.BitIndex));
+      dict[(int)TagsFields.TagsId.NetworkTrafficErrorStatus] = (NetworkTrafficErrorStatus, typeof(Network.Traffic.ErrorStatus.BitIndex));
 
       dict[(int)TagsFields.TagsId.NetworkIpBasicInfo] = (NetworkIpBasicInfo, typeof(Network.IP.BasicInfo.BitIndex));
 
@@ -706,17 +706,17 @@ namespace Garlatix.AmcWebService.Models.Sxsmp
       return dict;
     }
 
-    private static ITagsStatus NetworkTraficBasicStatus(int index, byte[] data, ref int offset, List<(string, ITagsStatus)> properties)
+    private static ITagsStatus NetworkTrafficBasicStatus(int index, byte[] data, ref int offset, List<(string, ITagsStatus)> properties)
     {
       ITagsStatus result = null;
-      var bitIndex = GarlatixLinq.ToEnum<Network.Trafic.BasicStatus.BitIndex>(index);
+      var bitIndex = GarlatixLinq.ToEnum<Network.Traffic.BasicStatus.BitIndex>(index);
 
       switch (bitIndex)
       {
-        case Network.Trafic.BasicStatus.BitIndex.RxPacketCount:
-        case Network.Trafic.BasicStatus.BitIndex.RxByteCount:
-        case Network.Trafic.BasicStatus.BitIndex.TxPacketCount:
-        case Network.Trafic.BasicStatus.BitIndex.TxByteCount:
+        case Network.Traffic.BasicStatus.BitIndex.RxPacketCount:
+        case Network.Traffic.BasicStatus.BitIndex.RxByteCount:
+        case Network.Traffic.BasicStatus.BitIndex.TxPacketCount:
+        case Network.Traffic.BasicStatus.BitIndex.TxByteCount:
           result = CreateProperty<UInt64>(data, ref offset);
           break;
       }
@@ -724,17 +724,17 @@ namespace Garlatix.AmcWebService.Models.Sxsmp
       return result;
     }
 
-    private static ITagsStatus NetworkTraficErrorStatus(int index, byte[] data, ref int offset, List<(string, ITagsStatus)> properties)
+    private static ITagsStatus NetworkTrafficErrorStatus(int index, byte[] data, ref int offset, List<(string, ITagsStatus)> properties)
     {
       ITagsStatus result = null;
-      var bitIndex = GarlatixLinq.ToEnum<Network.Trafic.ErrorStatus.BitIndex>(index);
+      var bitIndex = GarlatixLinq.ToEnum<Network.Traffic.ErrorStatus.BitIndex>(index);
 
       switch (bitIndex)
       {
-        case Network.Trafic.ErrorStatus.BitIndex.RxErrorPacketCount:
-        case Network.Trafic.ErrorStatus.BitIndex.RxErrorByteCount:
-        case Network.Trafic.ErrorStatus.BitIndex.TxErrorPacketCount:
-        case Network.Trafic.ErrorStatus.BitIndex.TxErrorByteCount:
+        case Network.Traffic.ErrorStatus.BitIndex.RxErrorPacketCount:
+        case Network.Traffic.ErrorStatus.BitIndex.RxErrorByteCount:
+        case Network.Traffic.ErrorStatus.BitIndex.TxErrorPacketCount:
+        case Network.Traffic.ErrorStatus.BitIndex.TxErrorByteCount:
           result = CreateProperty<UInt64>(data, ref offset);
           break;
       }
@@ -789,7 +789,7 @@ namespace Garlatix.AmcWebService.Models.Sxsmp
 
       // Bit 0 holds the storage count. If its key is missing the count is 0, and the lists come
       // out empty and read no bytes.
-      var storageCountKey = FindKeys((int)TagsFields.TagsId.NetworkNasBasicStatus, 0,
+      var storageCountKey = FindKeys((int)TagsFields.TagsId.NetworkNasBasicStatus, (int)Network.NAS.BasicStatus.BitIndex.StorageCount,
         properties.Select(t => t.Item1).ToList()).FirstOrDefault();
       // The cast expects the count to be stored as a byte, as the StorageCount case stores it.
       var storageCount = storageCountKey != null
@@ -799,7 +799,7 @@ namespace Garlatix.AmcWebService.Models.Sxsmp
       // Partition labels and sizes come one per partition across all storages, so their count is
       // the sum of the per-storage counts at bit 3. Example: two storages with 1 and 3 partitions
       // give 4 labels and 4 sizes of each kind.
-      var partitionCountKey = FindKeys((int)TagsFields.TagsId.NetworkNasBasicStatus, 3,
+      var partitionCountKey = FindKeys((int)TagsFields.TagsId.NetworkNasBasicStatus, (int)Network.NAS.BasicStatus.BitIndex.PartitionCountList,
         properties.Select(t => t.Item1).ToList()).FirstOrDefault();
       var partitionCount = partitionCountKey != null
         ? properties.Find(t => t.Item1 == partitionCountKey).Item2.ToArray().Select(st => (byte)st.GetValue()).Sum(p => p)
@@ -866,7 +866,7 @@ namespace Garlatix.AmcWebService.Models.Sxsmp
       var bitIndex = GarlatixLinq.ToEnum<Network.Mesh.ConnectionStatus.BitIndex>(index);
 
       // Bit 0 is the connected count that sizes every list below, so it has to be decoded first.
-      var connectedCountKey = FindKeys((int)TagsFields.TagsId.NetworkMeshConnectionStatus, 0,
+      var connectedCountKey = FindKeys((int)TagsFields.TagsId.NetworkMeshConnectionStatus, (int)Network.Mesh.ConnectionStatus.BitIndex.ConnectedCount,
         properties.Select(t => t.Item1).ToList()).FirstOrDefault();
       var listCount = connectedCountKey != null
         ? (byte)properties.Find(t => t.Item1 == connectedCountKey).Item2.GetValue()
@@ -913,7 +913,7 @@ namespace Garlatix.AmcWebService.Models.Sxsmp
       var bitIndex = GarlatixLinq.ToEnum<Network.Mesh.RouteStatus.BitIndex>(index);
 
       // Bit 0 is the target count that sizes every list below, so it has to be decoded first.
-      var targetCountKey = FindKeys((int)TagsFields.TagsId.NetworkMeshRouteStatus, 0,
+      var targetCountKey = FindKeys((int)TagsFields.TagsId.NetworkMeshRouteStatus, (int)Network.Mesh.RouteStatus.BitIndex.TargetCount,
         properties.Select(t => t.Item1).ToList()).FirstOrDefault();
       var listCount = targetCountKey != null
         ? (byte)properties.Find(t => t.Item1 == targetCountKey).Item2.GetValue()
@@ -988,7 +988,7 @@ namespace Garlatix.AmcWebService.Models.Sxsmp
       dict[(int)TagsFields.TagsId.UserAccessBasicInfo] = (UtilitySystemUserInfo, typeof(Utility.System.UserInfo.BitIndex));
       dict[(int)TagsFields.TagsId.DriverBasicInfo] = (UtilityDriverBasicInfo, typeof(Utility.Driver.BasicInfo.BitIndex));
       dict[(int)TagsFields.TagsId.DriverSXSPEConnectionStatus] = (UtilityDriverSxspeConnectionStatus, typeof(Utility.Driver.SXSPEConnectionStatus.BitIndex));
-      dict[(int)TagsFields.TagsId.SVLforSerialBasicInfo] = (UtilitySvlSdsBasicInfo, typeof(Utility.SVLForSerial.BasicInfo.BitIndex));
+      dict[(int)TagsFields.TagsId.SVLForSerialBasicInfo] = (UtilitySvlSdsBasicInfo, typeof(Utility.SVLForSerial.BasicInfo.BitIndex));
       dict[(int)TagsFields.TagsId.SVLForBelvoviaBasicInfo] = (UtilitySvlBelvoviaBasicInfo, typeof(Utility.SVLForBelvovia.BasicInfo.BitIndex));
       dict[(int)TagsFields.TagsId.SVLForBelvoviaBasicStatus] = (UtilitySvlBelvoviaBasicStatus, typeof(Utility.SVLForBelvovia.BasicStatus.BitIndex));
 
@@ -1067,7 +1067,7 @@ namespace Garlatix.AmcWebService.Models.Sxsmp
       var bitIndex = GarlatixLinq.ToEnum<Utility.Driver.SXSPEConnectionStatus.BitIndex>(index);
 
       // Bit 0 is the connected count that sizes every list below, so it has to be decoded first.
-      var connectedCountKey = FindKeys((int)TagsFields.TagsId.DriverSXSPEConnectionStatus, 0,
+      var connectedCountKey = FindKeys((int)TagsFields.TagsId.DriverSXSPEConnectionStatus, (int)Utility.Driver.SXSPEConnectionStatus.BitIndex.ConnectedCount,
         properties.Select(t => t.Item1).ToList()).FirstOrDefault();
       var listCount = connectedCountKey != null
         ? (byte)properties.Find(t => t.Item1 == connectedCountKey).Item2.GetValue()
@@ -1291,7 +1291,7 @@ namespace Garlatix.AmcWebService.Models.Sxsmp
           offset += count + 1; // next address
           result = new TagsStatus<string>(strVal);
           break;
-        case System.Info.MachineInfo.BitIndex.FirnwareVersion:
+        case System.Info.MachineInfo.BitIndex.FirmwareVersion:
           // Four version bytes are followed by a NUL-terminated text.
           byte[] versionCode = data.SubArray(offset, 4);
           offset += 4;
@@ -1359,7 +1359,6 @@ namespace Garlatix.AmcWebService.Models.Sxsmp
 
     private static ITagsStatus SystemInfoInterfaceIndexInfo(int index, byte[] data, ref int offset, List<(string, ITagsStatus)> properties)
     {
-      ITagsStatus result = null;
       var bitIndex = GarlatixLinq.ToEnum<System.Info.InterfaceIndexInfo.BitIndex>(index);
 
       // The leading count byte is consumed before the switch, even for a bit with no case.
@@ -1392,8 +1391,7 @@ namespace Garlatix.AmcWebService.Models.Sxsmp
         default: return null;
       }
 
-      result = new TagsStatus<byte[]>(bytes);
-      return result;
+      return new TagsStatus<byte[]>(bytes);
     }
 
     private static ITagsStatus SystemInfoServiceInfo(int index, byte[] data, ref int offset, List<(string, ITagsStatus)> properties)
@@ -1561,8 +1559,7 @@ namespace Garlatix.AmcWebService.Models.Sxsmp
         tempvalue += (UInt64)array[startIndex + i] << (8 * ((length - 1) - i));
       }
 
-      result = (T)(dynamic)tempvalue;
-      return result;
+      return (T)(dynamic)tempvalue;
     }
 
     /// <summary>
@@ -1635,12 +1632,12 @@ namespace Garlatix.AmcWebService.Models.Sxsmp
     /// <summary>
     /// Assume 0-based bit index(fixed 2-hex + '_' + fixed 2-digit)
     /// </summary>
-    public static IList<string> FindKeys(int tagsid, int bitIndex, IList<string> keys)
+    public static IList<string> FindKeys(int tagsId, int bitIndex, IList<string> keys)
     {
       // The interface part matches any two hex digits, so one search finds the field on every
       // interface in keys. Example: (0x1A2B, 0) matches "001A2B_03_00". An interface index above
       // 0xFF formats to three digits and is never matched.
-      Regex regex = new Regex($@"^{tagsid:X6}_[0-9a-fA-F]{{2}}_{bitIndex:D2}$");
+      Regex regex = new Regex($@"^{tagsId:X6}_[0-9a-fA-F]{{2}}_{bitIndex:D2}$");
 
       // A null keys list gives null rather than an empty list.
       return

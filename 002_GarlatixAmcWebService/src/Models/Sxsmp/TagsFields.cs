@@ -28,8 +28,8 @@ namespace Garlatix.AmcWebService.Models.Sxsmp
             WiredBasicInfo = IF.Wired.BasicInfo.TagsId,
             WiredBasicStatus = IF.Wired.BasicStatus.TagsId,
             WiredErrorStatus = IF.Wired.ErrorStatus.TagsId,
-            NetworkTraficBasicStatus = Network.Trafic.BasicStatus.TagsId,
-            NetworkTraficErrorStatus = Network.Trafic.ErrorStatus.TagsId,
+            NetworkTrafficBasicStatus = Network.Traffic.BasicStatus.TagsId,
+            NetworkTrafficErrorStatus = Network.Traffic.ErrorStatus.TagsId,
             NetworkIpBasicInfo = Network.IP.BasicInfo.TagsId,
             NetworkNasBasicInfo = Network.NAS.BasicInfo.TagsId,
             NetworkNasBasicStatus = Network.NAS.BasicStatus.TagsId,
@@ -41,7 +41,7 @@ namespace Garlatix.AmcWebService.Models.Sxsmp
             UserAccessBasicInfo = Utility.System.UserInfo.TagsId,
             DriverBasicInfo = Utility.Driver.BasicInfo.TagsId,
             DriverSXSPEConnectionStatus = Utility.Driver.SXSPEConnectionStatus.TagsId,
-            SVLforSerialBasicInfo = Utility.SVLForSerial.BasicInfo.TagsId,
+            SVLForSerialBasicInfo = Utility.SVLForSerial.BasicInfo.TagsId,
             SVLForBelvoviaBasicInfo = Utility.SVLForBelvovia.BasicInfo.TagsId,
             SVLForBelvoviaBasicStatus = Utility.SVLForBelvovia.BasicStatus.TagsId,
             InterfaceInfo = System.Info.InterfaceInfo.TagsId,
@@ -50,7 +50,7 @@ namespace Garlatix.AmcWebService.Models.Sxsmp
             InterfaceIndexInfo = System.Info.InterfaceIndexInfo.TagsId,
             ServiceInfo = System.Info.ServiceInfo.TagsId,
             BasicStatus = System.Status.BasicStatus.TagsId,
-            ErrorStatus = System.Status.ErrorStatus.Tagsid,
+            ErrorStatus = System.Status.ErrorStatus.TagsId,
         }
     }
 }

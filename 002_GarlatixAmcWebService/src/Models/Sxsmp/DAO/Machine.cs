@@ -18,7 +18,7 @@ namespace Garlatix.AmcWebService.Models.Sxsmp.DAO
         /// SxsmpContext.GetMachineId matches host ids against this column.
         /// </summary>
         [Column("EthernetAddress")]
-        public byte[] EthenetAddress { get; set; } = null;
+        public byte[] EthernetAddress { get; set; } = null;
     }
 
     [Table("MachineInfoTable")]

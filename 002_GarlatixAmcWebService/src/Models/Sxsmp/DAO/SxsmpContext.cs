@@ -49,7 +49,7 @@ namespace Garlatix.AmcWebService.Models.Sxsmp.DAO
         /// </summary>
         public long GetMachineId(byte[] hostId)
         {
-            var result = this.MachineTable.Where(m => m.EthenetAddress == hostId);
+            var result = this.MachineTable.Where(m => m.EthernetAddress == hostId);
 
             if (result == null || result.Count() == 0) {
                 return 0;
@@ -138,9 +138,9 @@ namespace Garlatix.AmcWebService.Models.Sxsmp.DAO
             }
 
             var list = result.ToList();
-            list.ForEach(delegate(TagsRecord table)
+            list.ForEach(delegate(TagsRecord record)
             {
-                table.SetInterfaceIndex(ifIndex);
+                record.SetInterfaceIndex(ifIndex);
             });
 
             return list;
@@ -191,7 +191,7 @@ namespace Garlatix.AmcWebService.Models.Sxsmp.DAO
         {
             // Only the newest row is read. Returns null when the host, the table or any row is
             // missing.
-            var list = GetTagsDataList(hostId, 0x101204, 1);
+            var list = GetTagsDataList(hostId, System.Info.InterfaceIndexInfo.TagsId, 1);
             if (list == null) {
                 return null;
             }

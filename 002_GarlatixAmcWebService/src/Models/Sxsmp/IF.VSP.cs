@@ -24,7 +24,7 @@ namespace Garlatix.AmcWebService.Models.Sxsmp
                     IfEnable,
 
                     /// <summary>SerialポートIFIndex</summary>
-                    SerilaIfIndex,
+                    SerialIfIndex,
 
                     /// <summary>Port名</summary>
                     PortName,

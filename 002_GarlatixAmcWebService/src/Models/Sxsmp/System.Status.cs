@@ -36,7 +36,7 @@ namespace Garlatix.AmcWebService.Models.Sxsmp
             public static class ErrorStatus
             {
                 /// <summary>SXSMP Tags ID</summary>
-                public const int Tagsid = 1057794;
+                public const int TagsId = 1057794;
 
                 /// <summary>SXSMP Tags Index</summary>
                 public enum BitIndex

@@ -7,7 +7,7 @@ namespace Garlatix.AmcWebService.Models.Sxsmp
         /// <summary>
         /// トラフィック
         /// </summary>
-        public static class Trafic
+        public static class Traffic
         {
             /// <summary>
             /// 稼動状態

@@ -43,7 +43,7 @@ namespace Garlatix.AmcWebService.Models.Sxsmp
                     ProductName,
 
                     /// <summary>ファームウェア</summary>
-                    FirnwareVersion,
+                    FirmwareVersion,
 
                     /// <summary>会社名</summary>
                     CompanyName,
