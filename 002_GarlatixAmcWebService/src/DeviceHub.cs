@@ -28,22 +28,22 @@ namespace Garlatix.AmcWebService
             DeviceInfo dev = smp.GetProperties(hostId,
                     new List<(int Code, int Type)>
                 {
-                    (0x101201, 0),
-                    (0x101202, 0),
-                    (0x101204, 0)
+                    (Models.Sxsmp.System.Info.InterfaceInfo.TagsId, 0),
+                    (Models.Sxsmp.System.Info.MachineInfo.TagsId, 0),
+                    (Models.Sxsmp.System.Info.InterfaceIndexInfo.TagsId, 0)
                 });
 
             var errors = new EventDataService()
                 .GetAllEvents(false)
-                .Where(a=>a.Level == 1 && a.Status != 3 && a.Status != 4)
+                .Where(a=>a.Level == (int)Models.Event.EventDefines.EventLevel.Error && a.Status != (int)Models.Event.EventDefines.EventStatus.Done && a.Status != (int)Models.Event.EventDefines.EventStatus.Complete)
                 .GroupBy(a=>a.HostId.ToEthernetString())
                 .ToList()
                 .ToDictionary(item=>item.First().HostId.ToEthernetString(), item=>item.First().Level);
 
             string mac = hostId.ToEthernetString().Replace(":", "");
-            string deviceType = dev.GetProperty(0x101202, 0, 4)?.ToString();
+            string hostName = dev.GetProperty(Models.Sxsmp.System.Info.MachineInfo.TagsId, 0, (int)Models.Sxsmp.System.Info.MachineInfo.BitIndex.HostName)?.ToString();
 
-            string deviceId = dev.GetProperty(0x101202, 0, 1)?.ToString();
+            string deviceName = dev.GetProperty(Models.Sxsmp.System.Info.MachineInfo.TagsId, 0, (int)Models.Sxsmp.System.Info.MachineInfo.BitIndex.ProductName)?.ToString();
 
             string location = string.IsNullOrEmpty(dev.Location)
                 ? Resources.StringResources.UnregisteredLocation
@@ -53,7 +53,7 @@ namespace Garlatix.AmcWebService
 
             List<string> linkList = ErrorMenuItemViewModel.GetLinkList(dev);
 
-            Clients.All.DeviceFound(mac, deviceType, location, deviceId, isError, linkList);
+            Clients.All.DeviceFound(mac, hostName, location, deviceName, isError, linkList);
         }
 
         public void AddErrorMarker(string macAddress)

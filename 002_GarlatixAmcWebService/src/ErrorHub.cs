@@ -37,7 +37,7 @@ namespace Garlatix.AmcWebService
             var record = service.GetEvent(id);
 
             var smp = new SmpDataService();
-            var deviceInfo = smp.GetProperties(record.HostId, new List<(int id, int n)> { (1053186, 0) });
+            var deviceInfo = smp.GetProperties(record.HostId, new List<(int id, int n)> { (Models.Sxsmp.System.Info.MachineInfo.TagsId, 0) });
 
             // クライアントにステータスの通知
             Clients.All.UpdateErrorStatus(eventId, record.Status);
@@ -73,7 +73,7 @@ namespace Garlatix.AmcWebService
             var record = service.GetEvent(id);
 
             var smp = new SmpDataService();
-            var deviceInfo = smp.GetProperties(record.HostId, new List<(int id, int n)> { (1053186, 0) });
+            var deviceInfo = smp.GetProperties(record.HostId, new List<(int id, int n)> { (Models.Sxsmp.System.Info.MachineInfo.TagsId, 0) });
 
             // デバイス一覧の更新
             var context = GlobalHost.ConnectionManager.GetHubContext<DeviceHub>();
@@ -117,7 +117,7 @@ namespace Garlatix.AmcWebService
                         // ジャムのイベントは個別に消去する
                         var smp = new SmpDataService();
                         var statusService = new DeviceStatusService();
-                        var deviceInfo = smp.GetProperties(evt.HostId, new List<(int id, int n)> { (1053186, 0) });
+                        var deviceInfo = smp.GetProperties(evt.HostId, new List<(int id, int n)> { (Models.Sxsmp.System.Info.MachineInfo.TagsId, 0) });
                         statusService.RemoveDeviceStatus(deviceInfo.HostId);
                     }
                 }
@@ -161,32 +161,32 @@ namespace Garlatix.AmcWebService
 
             var smp = new SmpDataService();
             var deviceInfo = smp.GetProperties(record.HostId, new List<(int id, int n)> {
-                (1053185, 0),
-                (1053186, 0),
-                (1053188, 0),
+                (Models.Sxsmp.System.Info.InterfaceInfo.TagsId, 0),
+                (Models.Sxsmp.System.Info.MachineInfo.TagsId, 0),
+                (Models.Sxsmp.System.Info.InterfaceIndexInfo.TagsId, 0),
             });
 
-            var productId = GarlatixLinq.ToEthernetString(deviceInfo.HostId).Replace(":", "");
+            var mac = GarlatixLinq.ToEthernetString(deviceInfo.HostId).Replace(":", "");
 
             Models.Event.EventDefines.EventType eventType = (Models.Event.EventDefines.EventType)Enum.ToObject(typeof(Models.Event.EventDefines.EventType), record.EventType);
             var eventText = ErrorMenuItemViewModel.GetEventText(eventType);
             var eventHelp = ErrorMenuItemViewModel.GetHelpText(eventType);
-            var name = deviceInfo.GetProperty(1053186, 0, 4)?.ToString();
+            var name = deviceInfo.GetProperty(Models.Sxsmp.System.Info.MachineInfo.TagsId, 0, (int)Models.Sxsmp.System.Info.MachineInfo.BitIndex.HostName)?.ToString();
             var location = string.IsNullOrEmpty(deviceInfo.Location) ? Resources.StringResources.UnregisteredLocation : deviceInfo.Location;
-            var ipAddress = deviceInfo.GetProperty(1053186, 0, 1)?.ToString();
+            var deviceName = deviceInfo.GetProperty(Models.Sxsmp.System.Info.MachineInfo.TagsId, 0, (int)Models.Sxsmp.System.Info.MachineInfo.BitIndex.ProductName)?.ToString();
             var date = record.Date.ToString("yyyyMMddHHmmss");
             var time = ErrorMenuItemViewModel.GetTimeText(record.Date);
             var link = ErrorMenuItemViewModel.GetLinkList(deviceInfo);
 
             // クライアントにステータスの通知
-            Clients.All.AddErrorItem(eventId.ToString(), record.Level, record.Status.ToString(), productId, eventText, eventHelp, name, location, ipAddress, time, date, link.ToArray());
+            Clients.All.AddErrorItem(eventId, record.Level, record.Status.ToString(), mac, eventText, eventHelp, name, location, deviceName, time, date, link.ToArray());
 
             // デバイス一覧の更新
             var context = GlobalHost.ConnectionManager.GetHubContext<DeviceHub>();
             context.Clients.All.AddErrorMarker(GarlatixLinq.ToEthernetString(deviceInfo.HostId).Replace(":", ""));
 
             // エラーメールの通知
-            Garlatix.AmcWebService.Models.MailerService.Instanse.PushMailItem($"Error/Main/{eventId}", name, ipAddress, eventText, location, record.Date);
+            Garlatix.AmcWebService.Models.MailerService.Instance.PushMailItem($"Error/Main/{eventId}", name, deviceName, eventText, location, record.Date);
         }
 
         public void Dummy(string test)

@@ -99,10 +99,9 @@ namespace Garlatix.AmcWebService
 
         public static string GetTokenString(string userId, string password)
         {
-            var temp = userId + ":" + password;
-            var bytes = Encoding.ASCII.GetBytes(temp);
-            var token = System.Convert.ToBase64String(bytes);
-            return token;
+            var credentials = userId + ":" + password;
+            var bytes = Encoding.ASCII.GetBytes(credentials);
+            return System.Convert.ToBase64String(bytes);
         }
 
         public static void AnalyzeToken(string token64, out string userId, out string password)
@@ -111,8 +110,8 @@ namespace Garlatix.AmcWebService
             password = "";
 
             var bytes = System.Convert.FromBase64String(token64);
-            var temp = Encoding.ASCII.GetString(bytes);
-            var parts = temp.Split(new[] { ':' }, 2);
+            var credentials = Encoding.ASCII.GetString(bytes);
+            var parts = credentials.Split(new[] { ':' }, 2);
             if (parts.Length == 2)
             {
                 userId = parts[0];

@@ -81,7 +81,7 @@ namespace Garlatix.AmcManager.Service.Tests
                 Page.Stop();
                 _host.Dispose();
                 // ErrorHub.AddErrorItem queued mail: its 60-second timer is not left to write a mail file.
-                var mailer = Garlatix.AmcWebService.Models.MailerService.Instanse;
+                var mailer = Garlatix.AmcWebService.Models.MailerService.Instance;
                 ((System.Timers.Timer)typeof(Garlatix.AmcWebService.Models.MailerService).GetField("_timer", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(mailer))?.Stop();
             }
         }

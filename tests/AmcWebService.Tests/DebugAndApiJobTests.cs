@@ -70,7 +70,7 @@ namespace AmcWebService.Tests
         {
             DeviceStatus("DELETE FROM DeviceStatusTable WHERE HostId = @p0", Mac);
             DeviceStatus("DELETE FROM DeviceControlTable WHERE HostId = @p0", Mac);
-            using (var db = EventContext.Craete())
+            using (var db = EventContext.Create())
             {
                 db.Database.ExecuteSqlCommand("DELETE FROM NotificationTable WHERE UserId IN (@p0, @p1) OR EventId IN (SELECT Id FROM EventTable WHERE HostId = @p2)", UserA, UserB, Mac);
                 db.Database.ExecuteSqlCommand("DELETE FROM EventTable WHERE HostId = @p0", Mac);
@@ -105,7 +105,7 @@ namespace AmcWebService.Tests
 
         private static List<NotificationRecord> Notifications(long eventId)
         {
-            using (var db = EventContext.Craete())
+            using (var db = EventContext.Create())
             {
                 return db.NotificationTable.Where(n => n.EventId == eventId).ToList();
             }

@@ -60,7 +60,7 @@ namespace AmcWebService.Tests
             {
                 db.Database.ExecuteSqlCommand("INSERT INTO DeviceStatusTable (HostId, FoundFlag, ReadFlag) VALUES (@p0, 1, 0), (@p1, 0, 0)", Mac(MacB), Mac(MacA));
             }
-            EventContext.Craete().Dispose();
+            EventContext.Create().Dispose();
 
             using (var db = OpenUsers(_userDb))
             {

@@ -61,7 +61,7 @@ namespace AmcWebService.Tests
 
         private static void Cleanup()
         {
-            using (var db = EventContext.Craete())
+            using (var db = EventContext.Create())
             {
                 db.Database.ExecuteSqlCommand("DELETE FROM NotificationTable WHERE EventId IN (SELECT Id FROM EventTable WHERE HostId = @p0)", Mac);
                 db.Database.ExecuteSqlCommand("DELETE FROM EventTable WHERE HostId = @p0", Mac);

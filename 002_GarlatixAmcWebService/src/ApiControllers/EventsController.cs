@@ -60,7 +60,7 @@ namespace Garlatix.AmcWebService.ApiControllers {
         private string GetTargetName(byte[] hostId) {
             var smpService = new SmpDataService();
             var deviceInfo = smpService.GetProperties(hostId, PropertyBasicViewModel.GetDisplayTagsList());
-            return deviceInfo.GetProperty(1053186, 0, 1)?.ToString();
+            return deviceInfo.GetProperty(Models.Sxsmp.System.Info.MachineInfo.TagsId, 0, (int)Models.Sxsmp.System.Info.MachineInfo.BitIndex.ProductName)?.ToString();
         }
 
         private string EventTypeToMessage(int eventType, string targetName) {

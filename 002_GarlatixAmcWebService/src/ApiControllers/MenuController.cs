@@ -14,7 +14,7 @@ namespace Garlatix.AmcWebService.ApiControllers {
     public class MenuController: ApiBaseController {
         public IEnumerable<MenuInfo> Get(string userId) {
             var basePath = HostingEnvironment.MapPath("~/Image");
-            var menuList = new List<MenuInfo>() {
+            return new List<MenuInfo>() {
                 new MenuInfo(){
                     Title = Resources.StringResources.Menu_Device,
                     ImageString = ImageToBase64(Path.Combine(basePath,"viewlist.png")),
@@ -26,7 +26,6 @@ namespace Garlatix.AmcWebService.ApiControllers {
                     Url = "/Error/Index"
                 }
             };
-            return menuList;
         }
 
         /// <summary>

@@ -115,9 +115,9 @@ namespace Garlatix.AmcWebService.Controllers
 				});
 
 			string eth = device.HostId.ToEthernetString().Replace(":", "");
-			var eventType2 = (EventDefines.EventType)Enum.ToObject(typeof(EventDefines.EventType), record.EventType);
-			var eventText = ErrorMenuItemViewModel.GetEventText(eventType2);
-			var helpText = ErrorMenuItemViewModel.GetHelpText(eventType2);
+			var storedEventType = (EventDefines.EventType)Enum.ToObject(typeof(EventDefines.EventType), record.EventType);
+			var eventText = ErrorMenuItemViewModel.GetEventText(storedEventType);
+			var helpText = ErrorMenuItemViewModel.GetHelpText(storedEventType);
 			var name = device.GetProperty(CommonProperty.ObjectId, CommonProperty.Instance, CommonProperty.HostName)?.ToString();
 			string locationName = string.IsNullOrEmpty(device.Location) ? Resources.StringResources.UnregisteredLocation : device.Location;
 			string pname = device.GetProperty(CommonProperty.ObjectId, CommonProperty.Instance, CommonProperty.PName)?.ToString();
@@ -133,7 +133,7 @@ namespace Garlatix.AmcWebService.Controllers
 			devHub.Clients.All.AddErrorMarker(device.HostId.ToEthernetString().Replace(":", ""));
 
 			// メールを発行する
-			MailerService.Instanse.PushMailItem($"Error/Main/{eventId}", name, pname, eventText, locationName, record.Date);
+			MailerService.Instance.PushMailItem($"Error/Main/{eventId}", name, pname, eventText, locationName, record.Date);
 
 			return Index();
 		}
@@ -320,10 +320,10 @@ namespace Garlatix.AmcWebService.Controllers
 							.Where(name => name != EventDefines.EventType.UnknownEvent.ToString())
 							.Select(eventName =>
 							{
-								var evnetType = (EventDefines.EventType)Enum.Parse(typeof(EventDefines.EventType), eventName);
+								var eventType = (EventDefines.EventType)Enum.Parse(typeof(EventDefines.EventType), eventName);
 								return new SelectListItem()
 								{
-									Text = GetEventText(evnetType),
+									Text = GetEventText(eventType),
 									Value = eventName,
 								};
 							});

@@ -39,7 +39,6 @@ namespace Garlatix.AmcWebService.Controllers
             var service = new SmpDataService();
             var events = new EventDataService().GetAllEvents(false);
             DeviceStatusService deviceService = new DeviceStatusService();
-            SmpDataService smpDataService = new SmpDataService();
 
             var statusList = deviceService.GetDeviceDetectStatusList();
             var deviceInfoList = service.GetDeviceBasicInfoList();
@@ -65,7 +64,7 @@ namespace Garlatix.AmcWebService.Controllers
             }
 
             var errorDictionary = events
-                .Where(a=> a.Level == 1 && a.Status != 3 && a.Status != 4)
+                .Where(a=> a.Level == (int)EventLevel.Error && a.Status != (int)EventStatus.Done && a.Status != (int)EventStatus.Complete)
                 .GroupBy(a=>GarlatixLinq.ToEthernetString(a.HostId)).ToList()
                 .ToDictionary(item=>GarlatixLinq.ToEthernetString(item.First().HostId), item=>item.First().Level);
 

@@ -56,7 +56,7 @@ namespace Garlatix.AmcWebService.Controllers
             }
 
             var allList = new EventDataService().GetAllEvents(false)
-               .Where(a => a.Status != 4)
+               .Where(a => a.Status != (int)EventStatus.Complete)
                .OrderByDescending(a => a.Date);
 
             if (allList.Count() == 0)
@@ -122,22 +122,20 @@ namespace Garlatix.AmcWebService.Controllers
         {
             DeviceInfo deviceInfo = smpService.GetProperties(record.HostId, new List<(int Code, int Repeat)>()
                     {
-                        (1053185, 0),
-                        (1053186, 0),
-                        (1053188, 0)
+                        (Models.Sxsmp.System.Info.InterfaceInfo.TagsId, 0),
+                        (Models.Sxsmp.System.Info.MachineInfo.TagsId, 0),
+                        (Models.Sxsmp.System.Info.InterfaceIndexInfo.TagsId, 0)
                     });
             if (deviceInfo == null)
             {
                 return null;
             }
 
-            var eventType = (EventType)System.Enum.ToObject(typeof(EventType), record.EventType);
-
             ApplicationUserManager userManager = HttpContext.GetOwinContext().Get<ApplicationUserManager>();
             string responderId = userManager != null ? userManager.FindById(record.ResponderId)?.Id : null;
-            string responserName = userManager != null ? userManager.FindById(record.ResponderId)?.UserName : null;
+            string responderName = userManager != null ? userManager.FindById(record.ResponderId)?.UserName : null;
 
-            return new ErrorMenuItemViewModel(record, deviceInfo, responderId, responserName);
+            return new ErrorMenuItemViewModel(record, deviceInfo, responderId, responderName);
         }
 
         #endregion

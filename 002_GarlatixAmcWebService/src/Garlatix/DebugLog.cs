@@ -85,14 +85,14 @@ namespace Garlatix
 
             // The timestamp becomes part of the format string, so literal braces in the caller's
             // format must be doubled, and both outputs format it with the same args.
-            string str = DateTime.Now.ToString() + ":" + format;
+            string message = DateTime.Now.ToString() + ":" + format;
 
             if (writer != null)
             {
                 // Requests log at the same time; one writer at a time keeps lines whole.
                 lock (writer)
                 {
-                    writer.WriteLine(str, args);
+                    writer.WriteLine(message, args);
                     // Flushing every line keeps the file complete if the process stops without
                     // closing the writer.
                     writer.Flush();
@@ -101,7 +101,7 @@ namespace Garlatix
 
             if (doTrace)
             {
-                Trace.WriteLine(String.Format(str, args));
+                Trace.WriteLine(String.Format(message, args));
             }
         }
         

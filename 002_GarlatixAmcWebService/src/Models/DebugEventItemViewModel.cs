@@ -35,7 +35,7 @@ namespace Garlatix.AmcWebService.Models
             this.EventType = eventType;
             // A null device gives the placeholder text. A missing property prints as empty, so
             // with both missing the result is " ()".
-            this.DeviceName = device == null ? "NO Device Info" : string.Format("{0} ({1})", device?.GetProperty(0x101202, 0x0, 0x4)?.ToString(), device?.GetProperty(0x101202, 0x0, 0x1)?.ToString());
+            this.DeviceName = device == null ? "NO Device Info" : string.Format("{0} ({1})", device?.GetProperty(Sxsmp.System.Info.MachineInfo.TagsId, 0x0, (int)Sxsmp.System.Info.MachineInfo.BitIndex.HostName)?.ToString(), device?.GetProperty(Sxsmp.System.Info.MachineInfo.TagsId, 0x0, (int)Sxsmp.System.Info.MachineInfo.BitIndex.ProductName)?.ToString());
             this.Location = device?.Location;
             this.DateTime = dateTime.ToString("yyyy/MM/dd HH:mm:ss");
             // An empty charge shows "未割当" whatever the status is.

@@ -38,7 +38,7 @@ namespace Garlatix.AmcWebService.Models
             FlippedHorizontal = 0x4,
             FlippedRotate90 = 0x5,
             Rotate90 = 0x6,
-            FlippedRptate270 = 0x7,
+            FlippedRotate270 = 0x7,
             Rotate270 = 0x8,
         }
 
@@ -57,7 +57,7 @@ namespace Garlatix.AmcWebService.Models
         /// </summary>
         /// <param name="path">ファイル名</param>
         /// <returns>"{" / "}" を除くファイル名</returns>
-        private static string Mold(this string path)
+        private static string RemoveBraces(this string path)
         {
             // 識別文字列には波括弧をつかっている。
             // Web やファイル名には含まれてはいけない文字列であるため取り去る
@@ -114,7 +114,7 @@ namespace Garlatix.AmcWebService.Models
                     case ExifOrientation.Rotate90:
                         rotation = RotateFlipType.Rotate90FlipNone;
                         break;
-                    case ExifOrientation.FlippedRptate270:
+                    case ExifOrientation.FlippedRotate270:
                         rotation = RotateFlipType.Rotate270FlipX;
                         break;
                     case ExifOrientation.Rotate270:
@@ -153,7 +153,7 @@ namespace Garlatix.AmcWebService.Models
             {
                 // Only the last name segment is kept. A later call with the same file name from
                 // another location returns the already stored file.
-                string filename = Mold(Path.GetFileName(imagePath));
+                string filename = RemoveBraces(Path.GetFileName(imagePath));
                 // Control APIにて取得に必要なURLを作成
                 string filepath = string.Format("{0}/{1}", DeviceImageDirectory, filename);
                 // サービスを起動しているディレクトリを起点に画像のある場所
@@ -217,7 +217,7 @@ namespace Garlatix.AmcWebService.Models
             try
             {
                 string directory = GetDirectoryPath();
-                string filename = Mold(name);
+                string filename = RemoveBraces(name);
                 string serverPath = Path.Combine(directory, filename);
                 // A name holding ".." or a rooted path can resolve outside the folder.
                 // Path.Combine keeps a rooted second argument, so the result is checked before
@@ -288,13 +288,13 @@ namespace Garlatix.AmcWebService.Models
 
             // This is lazy, so the brace removal runs again for every Contains check below. The
             // stored images are named by the source's file name (GetImagePath, SaveImageFromBase64).
-            IEnumerable<string> fileList = imageList.Select(img => Mold(Path.GetFileName(img)));
+            IEnumerable<string> fileList = imageList.Select(img => RemoveBraces(Path.GetFileName(img)));
             string directory = GetDirectoryPath();
-            string[] dictn = Directory.GetFiles(directory);
-            var dictify = dictn.Where(file => !fileList.Contains(Path.GetFileName(file)));
-            if (dictify != null && dictify.Any())
+            string[] files = Directory.GetFiles(directory);
+            var unusedFiles = files.Where(file => !fileList.Contains(Path.GetFileName(file)));
+            if (unusedFiles != null && unusedFiles.Any())
             {
-                foreach (var file in dictify)
+                foreach (var file in unusedFiles)
                 {
                     // Directory.GetFiles returns rooted paths, and Path.Combine returns a rooted
                     // second argument unchanged, so this deletes file itself.

@@ -20,8 +20,8 @@ namespace Garlatix.AmcWebService.Models
         {
             // GetProperty can return null, and the ?. then leaves HostName or DeviceName null
             // instead of throwing.
-            this.HostName = device.GetProperty(1053186, 0, 4)?.ToString();
-            this.DeviceName = device.GetProperty(1053186, 0, 1)?.ToString();
+            this.HostName = device.GetProperty(Sxsmp.System.Info.MachineInfo.TagsId, 0, (int)Sxsmp.System.Info.MachineInfo.BitIndex.HostName)?.ToString();
+            this.DeviceName = device.GetProperty(Sxsmp.System.Info.MachineInfo.TagsId, 0, (int)Sxsmp.System.Info.MachineInfo.BitIndex.ProductName)?.ToString();
             // A null or empty location shows the localized "unregistered" text.
             this.Location = (String.IsNullOrEmpty(device.Location)) ? Resources.StringResources.UnregisteredLocation : device.Location;
             // Colons are removed, e.g. "00:11:22:33:44:55" becomes "001122334455", so the value

@@ -70,10 +70,10 @@ namespace Garlatix.AmcWebService.Models
             // get a label but empty help.
             this.Help = ErrorMenuItemViewModel.GetHelpText(evType);
 
-            this.HostName = device.GetProperty(1053186, 0, 4)?.ToString();
+            this.HostName = device.GetProperty(Sxsmp.System.Info.MachineInfo.TagsId, 0, (int)Sxsmp.System.Info.MachineInfo.BitIndex.HostName)?.ToString();
             this.Location = (String.IsNullOrEmpty(device.Location)) ? Resources.StringResources.UnregisteredLocation : device.Location;
             this.MailAddress = mailAddr;
-            this.DeviceName = device.GetProperty(1053186, 0, 1)?.ToString();
+            this.DeviceName = device.GetProperty(Sxsmp.System.Info.MachineInfo.TagsId, 0, (int)Sxsmp.System.Info.MachineInfo.BitIndex.ProductName)?.ToString();
             // The relative text is fixed at construction against DateTime.Now and does not age if
             // the model is kept.
             this.GenTimeStr = ErrorMenuItemViewModel.GetTimeText(record.Date);

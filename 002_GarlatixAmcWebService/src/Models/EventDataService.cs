@@ -21,7 +21,7 @@ namespace Garlatix.AmcWebService.Models
         {
             // ToList runs inside the using. A query returned unexecuted would fail after the
             // context is disposed.
-            using (var context = EventContext.Craete())
+            using (var context = EventContext.Create())
             {
                 if (ignoreCompleted)
                 {
@@ -38,7 +38,7 @@ namespace Garlatix.AmcWebService.Models
         public IEnumerable<EventRecord> GetCurrentErrorEvents(string macAddress)
         {
             byte[] hostId = macAddress.ToByteArrayFromHexString();
-            using (var context = EventContext.Craete())
+            using (var context = EventContext.Create())
             {
                 // "Current" means Error level with status NoOne, InTask or InConfirm.
                 return context.EventTable.Where(record => (record.Level == (int)EventDefines.EventLevel.Error) && (record.Status != (int)EventDefines.EventStatus.Done && record.Status != (int)EventDefines.EventStatus.Complete) && (record.HostId == hostId)).ToList();
@@ -48,7 +48,7 @@ namespace Garlatix.AmcWebService.Models
 
         public EventRecord GetEvent(long eventId)
         {
-            using (var context = EventContext.Craete())
+            using (var context = EventContext.Create())
             {
                 // Null when no event has this id.
                 return context.EventTable.FirstOrDefault(evt => evt.Id == eventId);
@@ -62,7 +62,7 @@ namespace Garlatix.AmcWebService.Models
         /// <param name="userId"></param>
         public void SetCharge(long eventId, string userId)
         {
-            using (var context = EventContext.Craete())
+            using (var context = EventContext.Create())
             {
                 EventRecord record = context.EventTable.SingleOrDefault(evt => evt.Id == eventId);
                 if (record != null)
@@ -82,7 +82,7 @@ namespace Garlatix.AmcWebService.Models
         /// <param name="eventId"></param>
         public void ConfirmEvent(long eventId)
         {
-            using (var context = EventContext.Craete())
+            using (var context = EventContext.Create())
             {
                 EventRecord record = context.EventTable.SingleOrDefault(evt => evt.Id == eventId);
                 if (record != null)
@@ -100,7 +100,7 @@ namespace Garlatix.AmcWebService.Models
         /// <param name="eventId"></param>
         public void CompleteEvent(long eventId)
         {
-            using (var context = EventContext.Craete())
+            using (var context = EventContext.Create())
             {
                 EventRecord record = context.EventTable.SingleOrDefault(evt => evt.Id == eventId);
                 if (record != null)
@@ -113,7 +113,7 @@ namespace Garlatix.AmcWebService.Models
 
         public IEnumerable<NotificationRecord> GetNewNotification(string userId)
         {
-            using (var context = EventContext.Craete())
+            using (var context = EventContext.Create())
             {
                 var records = context.NotificationTable.Where(ntf => ntf.UserId == userId && ntf.Status == (int)EventDefines.NotificationStatus.NotRead);
                 // Count() and ToList() each query the table. The method returns null, not an empty
@@ -158,7 +158,7 @@ namespace Garlatix.AmcWebService.Models
         /// </summary>
         private long InsertEvent(EventDefines.EventType eventType, byte[] hostId)
         {
-            using (var context = EventContext.Craete())
+            using (var context = EventContext.Create())
             {
                 EventRecord record = new EventRecord()
                 {
@@ -185,7 +185,7 @@ namespace Garlatix.AmcWebService.Models
                 users = context.UserInfoTable.Select(user => user.Id).ToList();
             }
 
-            using (var context = EventContext.Craete())
+            using (var context = EventContext.Create())
             {
                 var records = users.Select(user =>
                     new NotificationRecord()

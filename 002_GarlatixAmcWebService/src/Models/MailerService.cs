@@ -44,18 +44,18 @@ namespace Garlatix.AmcWebService.Models
         /// <summary>
         /// シングルトン
         /// </summary>
-        private static MailerService _insetanse;
-        public static MailerService Instanse
+        private static MailerService _instance;
+        public static MailerService Instance
         {
             get
             {
                 // Request threads may ask at the same moment: only the first instance made is kept.
-                if (_insetanse == null)
+                if (_instance == null)
                 {
-                    System.Threading.Interlocked.CompareExchange(ref _insetanse, new MailerService(), null);
+                    System.Threading.Interlocked.CompareExchange(ref _instance, new MailerService(), null);
                 }
 
-                return _insetanse;
+                return _instance;
             }
         }
 
@@ -146,7 +146,7 @@ namespace Garlatix.AmcWebService.Models
         /// <param name="list">メール送信予約リスト</param>
         private async Task<string> CreateMailAsync(List<EventInfo> list)
         {
-            string filePath = await Task.Run(() =>
+            return await Task.Run(() =>
             {
                 string folder = GetTempFolderPath();
                 // The name has one-second resolution. Two batches created in the same second would
@@ -175,7 +175,7 @@ namespace Garlatix.AmcWebService.Models
                             writer.WriteLine("<br />");
                             writer.WriteLine(string.Format(Resources.StringResources.Mail_Location, item.Location));
                             writer.WriteLine("<br />");
-                            writer.WriteLine(string.Format(Resources.StringResources.Mail_DateTime, item.OccuredTime.ToString(Resources.StringResources.Mail_DateTimeFormat)));
+                            writer.WriteLine(string.Format(Resources.StringResources.Mail_DateTime, item.OccurredTime.ToString(Resources.StringResources.Mail_DateTimeFormat)));
                             writer.WriteLine("<br />");
                             // Mail_Detail is used as a format string with the link as {0}. An item
                             // with no Url gets an empty url in its link.
@@ -203,8 +203,6 @@ namespace Garlatix.AmcWebService.Models
 
                 return file;
             });
-
-            return filePath;
         }
 
         /// <summary>
@@ -284,14 +282,14 @@ namespace Garlatix.AmcWebService.Models
             /// All fields are read-only. An item cannot change after it is queued.
             /// </summary>
             private readonly string _hostName;
-            private readonly DateTime _occuredTime;
+            private readonly DateTime _occurredTime;
             private readonly string _deviceName;
             private readonly string _url;
             private readonly string _message;
             private readonly string _location;
 
             public string HostName => this._hostName;
-            public DateTime OccuredTime => this._occuredTime;
+            public DateTime OccurredTime => this._occurredTime;
             public string DeviceName => this._deviceName;
             public string Url => this._url;
             public string Message => this._message;
@@ -303,7 +301,7 @@ namespace Garlatix.AmcWebService.Models
                 this._deviceName = deviceName;
                 this._message = message;
                 this._url = url;
-                this._occuredTime = time;
+                this._occurredTime = time;
                 this._location = location;
             }
         }

@@ -41,8 +41,8 @@ namespace Garlatix.AmcWebService.Models
             this.EthernetAddress = device.EthernetAddress.ToEthernetString();
             // Uppercase hexadecimal, padded to at least two digits.
             this.HostId = device.HostId.ToString("X2", "");
-            var hostName = device.GetProperty(1053186, 0, 4)?.ToString(); // 1053186: Garlatix_StringList_Groupd_1, 0: 0, 4: HostName
-            var deviceName = device.GetProperty(1053186, 0, 1)?.ToString(); // 1053186: Garlatix_StringList_Groupd_1, 0: 0, 1: DeviceName
+            var hostName = device.GetProperty(Sxsmp.System.Info.MachineInfo.TagsId, 0, (int)Sxsmp.System.Info.MachineInfo.BitIndex.HostName)?.ToString();
+            var deviceName = device.GetProperty(Sxsmp.System.Info.MachineInfo.TagsId, 0, (int)Sxsmp.System.Info.MachineInfo.BitIndex.ProductName)?.ToString();
             // Interpolating a null gives empty text, so missing properties show as e.g. "ap1 ()"
             // or " ()".
             this.Name = $"{hostName} ({deviceName})";

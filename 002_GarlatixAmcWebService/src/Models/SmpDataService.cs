@@ -105,18 +105,18 @@ namespace Garlatix.AmcWebService.Models
                 return null;
             }
 
-            TagsRecord interfaceInfoRecord = null;
+            TagsRecord serviceInfoRecord = null;
             using (var db = SxsmpContext.Create())
             {
-                interfaceInfoRecord = db.GetTagsDataList(hostId, 1053189, 0, 1)?.FirstOrDefault();
+                serviceInfoRecord = db.GetTagsDataList(hostId, Sxsmp.System.Info.ServiceInfo.TagsId, 0, 1)?.FirstOrDefault();
             }
 
-            if (interfaceInfoRecord != null)
+            if (serviceInfoRecord != null)
             {
-                var interfaceInfo = TagsDataHelper.AnalyzeTagsRecord(interfaceInfoRecord);
+                var serviceInfo = TagsDataHelper.AnalyzeTagsRecord(serviceInfoRecord);
 
                 device.Properties = new Dictionary<string, ITagsStatus>();
-                device.Properties.Add(interfaceInfo);
+                device.Properties.Add(serviceInfo);
                 return device;
             }
 
@@ -134,18 +134,18 @@ namespace Garlatix.AmcWebService.Models
                 return null;
             }
 
-            TagsRecord interfaceInfoRecord = null;
+            TagsRecord utilityInfoRecord = null;
             using (var db = SxsmpContext.Create())
             {
-                interfaceInfoRecord = db.GetTagsDataList(hostId, 13636097, 0, 1)?.FirstOrDefault();
+                utilityInfoRecord = db.GetTagsDataList(hostId, Sxsmp.Utility.System.BasicInfo.TagsId, 0, 1)?.FirstOrDefault();
             }
 
-            if (interfaceInfoRecord != null)
+            if (utilityInfoRecord != null)
             {
-                var interfaceInfo = TagsDataHelper.AnalyzeTagsRecord(interfaceInfoRecord);
+                var utilityInfo = TagsDataHelper.AnalyzeTagsRecord(utilityInfoRecord);
 
                 device.Properties = new Dictionary<string, ITagsStatus>();
-                device.Properties.Add(interfaceInfo);
+                device.Properties.Add(utilityInfo);
                 return device;
             }
 

@@ -19,7 +19,7 @@ namespace Garlatix.AmcWebService.Models.Event
             CreateTable();
         }
 
-        public static EventContext Craete()
+        public static EventContext Create()
         {
             String db_file = System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData);
             db_file = System.IO.Path.Combine(db_file, "garlatix", "Sxsmp Service", "event.db");
