@@ -58,14 +58,7 @@ namespace Garlatix.AmcManager.Service
                 if (jsonProperty != null)
                 {
                     var value = property.GetValue(data);
-                    if (value is string)
-                    {
-                        values.Add(string.Format(@"""{0}"" : {1}", jsonProperty.Key, Newtonsoft.Json.JsonConvert.ToString((string)value)));
-                    }
-                    else
-                    {
-                        values.Add(string.Format(@"""{0}"" : {1}", jsonProperty.Key, Newtonsoft.Json.JsonConvert.SerializeObject(value)));
-                    }
+                    values.Add(string.Format(@"""{0}"" : {1}", jsonProperty.Key, Newtonsoft.Json.JsonConvert.SerializeObject(value)));
                 }
             }
 

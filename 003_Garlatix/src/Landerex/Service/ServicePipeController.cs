@@ -740,20 +740,18 @@ namespace Garlatix.Landerex.Service
 
         private SxsmpTagSysInfoMac AnalyzeSysInfoMac(int level, byte[] buffer, ref int start)
         {
-            // String widths are counted in UTF-16 units. 65 units take 130 bytes, TagsDataCodeMax
-            // takes 6 bytes and TagsDataInfoSize takes 258. The country code is present from level 2
-            // and the status info from level 4.
-            const int MaximumLength = 65;
-
+            // String widths are counted in UTF-16 units. TagsDataNameMax takes 130 bytes,
+            // TagsDataCodeMax 6 bytes and TagsDataInfoSize 258. The country code is present from
+            // level 2 and the status info from level 4.
             var offset = start;
 
             var tagId = ServiceHelper.ToTagsId(buffer, ref offset);
             var category = ServiceHelper.ToUInt32(buffer, ref offset);
-            var name = ServiceHelper.ToString(buffer, ref offset, MaximumLength);
+            var name = ServiceHelper.ToString(buffer, ref offset, SxsmpDefines.TagsDataNameMax);
             var version = ServiceHelper.ToUInt32(buffer, ref offset);
-            var versionString = ServiceHelper.ToString(buffer, ref offset, MaximumLength);
-            var company = ServiceHelper.ToString(buffer, ref offset, MaximumLength);
-            var hostName = ServiceHelper.ToString(buffer, ref offset, MaximumLength);
+            var versionString = ServiceHelper.ToString(buffer, ref offset, SxsmpDefines.TagsDataNameMax);
+            var company = ServiceHelper.ToString(buffer, ref offset, SxsmpDefines.TagsDataNameMax);
+            var hostName = ServiceHelper.ToString(buffer, ref offset, SxsmpDefines.TagsDataNameMax);
             string countryCode = null;
             if (level >= 2)
             {
@@ -1040,8 +1038,6 @@ namespace Garlatix.Landerex.Service
 
         private LanderexTagIfVapInfo AnalyzeVapInfo(int level, byte[] buffer, ref int start)
         {
-            const int SsidLength = 33;
-
             var offset = start;
 
             var tagId = ServiceHelper.ToTagsId(buffer, ref offset);
@@ -1051,7 +1047,7 @@ namespace Garlatix.Landerex.Service
             var state = ServiceHelper.ToByte(buffer, ref offset);
             var type = ServiceHelper.ToByte(buffer, ref offset);
             // The SSID is a fixed 33 units, which is 66 bytes.
-            var ssid = ServiceHelper.ToString(buffer, ref offset, SsidLength);
+            var ssid = ServiceHelper.ToString(buffer, ref offset, SxsmpDefines.TagsDataSsidMax);
             var appStatus = ServiceHelper.ToBool(buffer, ref offset);
             var bandwidth = ServiceHelper.ToUInt16(buffer, ref offset);
             var size = ServiceHelper.ToUInt16(buffer, ref offset);
