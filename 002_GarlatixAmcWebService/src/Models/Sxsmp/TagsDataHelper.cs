@@ -1433,19 +1433,12 @@ namespace Garlatix.AmcWebService.Models.Sxsmp
 
           // With zero CPUs only the count byte is consumed and the property is an empty list, so
           // the fields after it are still read.
-          if (cpuCount != 0)
-          {
-            // Two bytes per CPU: 4 CPUs read 8 bytes.
-            int countInByte = cpuCount * 2;
+          // Two bytes per CPU: 4 CPUs read 8 bytes.
+          int countInByte = cpuCount * 2;
 
-            var bytesTemp = data.SubArray(offset, countInByte);
-            offset += countInByte;
-            result = new TagsStatus<byte[]>(bytesTemp);
-          }
-          else
-          {
-            result = new TagsStatus<byte[]>(new byte[0]);
-          }
+          var bytesTemp = data.SubArray(offset, countInByte);
+          offset += countInByte;
+          result = new TagsStatus<byte[]>(bytesTemp);
           break;
         case System.Status.BasicStatus.BitIndex.TickCount:
           UInt32 val = data.ToValue<UInt32>(offset);
